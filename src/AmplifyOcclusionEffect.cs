@@ -1,0 +1,7 @@
+using UnityEngine;
+
+[AddComponentMenu( "Image Effects/Amplify Occlusion" )]
+[ExecuteInEditMode]
+public class AmplifyOcclusionEffect : AmplifyOcclusionBase
+{
+}

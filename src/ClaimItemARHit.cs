@@ -1,0 +1,6 @@
+using UnityEngine;
+using UnityEngine.XR.iOS;
+
+public class ClaimItemARHit : UnityARHitTestExample {
+
+}

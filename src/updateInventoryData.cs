@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class updateInventoryData
+{
+    public string idItem;
+    public int limit;
+}
