@@ -24,6 +24,7 @@ namespace UnityEngine
             }
             protected override IEnumerable<Task> GetScheduledTasks() { lock (queue) return queue.ToArray(); }
             internal int Count { get { lock (queue) return queue.Count; } }
+            internal void Drop() { lock (queue) queue.Clear(); }
             internal void RunQueued()
             {
                 for (int n = Count; n > 0; n--)
@@ -59,6 +60,25 @@ namespace UnityEngine
                 Errors.Add(text);
                 Console.WriteLine("Exception " + text);
             }
+        }
+
+        // Stand-ins with state of their own (databases, sign-in, caches) forget it here on Reset.
+        public static readonly List<Action> ResetActions = new List<Action>();
+        // Ends the running game: every object goes, nothing stays pending (a new start of the player).
+        public static void Reset()
+        {
+            RunOnMain(() =>
+            {
+                foreach (var s in loaded.ToArray()) Unload(s);
+                foreach (var root in persistent.roots.ToArray()) DestroyNow(root);
+            });
+            routines.Clear(); invokes.Clear(); destroys.Clear(); pendingLoads.Clear(); asyncLoads.Clear();
+            behaviours.Clear(); Errors.Clear(); BusyChecks.Clear();
+            Scheduler.Drop();
+            SceneManager.sceneLoaded = null;
+            PlayerPrefs.Reload();
+            Input.Clear();
+            foreach (var a in ResetActions) a();
         }
 
         // ---- the frame loop ------------------------------------------------------------------------------
@@ -446,7 +466,7 @@ namespace UnityEngine
         // ---- scenes --------------------------------------------------------------------------------------------------
         public static readonly Dictionary<string, Action> Scenes = new Dictionary<string, Action>();
         public static readonly Dictionary<string, string> SceneAliases = new Dictionary<string, string>();
-        internal static readonly SceneData persistent = new SceneData { name = "DontDestroyOnLoad" };
+        public static readonly SceneData persistent = new SceneData { name = "DontDestroyOnLoad" };
         internal static readonly List<SceneData> loaded = new List<SceneData>();
         static readonly List<(string name, LoadSceneMode mode, AsyncOperation op)> pendingLoads = new List<(string, LoadSceneMode, AsyncOperation)>();
         static readonly List<(string name, AsyncOperation op, float progress)> asyncLoads = new List<(string, AsyncOperation, float)>();

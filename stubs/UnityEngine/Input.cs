@@ -60,6 +60,7 @@ namespace UnityEngine
         {
             script.Enqueue(new Frame { touch = new Touch { position = p, deltaPosition = delta, phase = phase } });
         }
+        internal static void Clear() { script.Clear(); current = new Frame(); previous = new Frame(); }
         public static bool Pending { get { return script.Count > 0; } }
         internal static void NextFrame()
         {

@@ -35,7 +35,7 @@ namespace UnityEngine
         public bool LoadImage(byte[] data)
         {
             ImageResult image;
-            try { image = ImageResult.FromMemory(data, ColorComponents.RedGreenBlueAlpha); }
+            try { image = ImageResult.FromMemory(data, StbImageSharp.ColorComponents.RedGreenBlueAlpha); }
             catch { return false; }
             width = image.Width; height = image.Height;
             pixels = new Color32[width * height];
