@@ -1,0 +1,14 @@
+// Stand-in for TextMesh Pro: TMP_Text and TextMeshProUGUI keep their text (and the Graphic's color); nothing is drawn.
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace TMPro
+{
+    public abstract class TMP_Text : MaskableGraphic
+    {
+        [SerializeField] protected string m_text = string.Empty;
+        public virtual string text { get { return m_text; } set { m_text = value; } }
+    }
+
+    public class TextMeshProUGUI : TMP_Text { }
+}

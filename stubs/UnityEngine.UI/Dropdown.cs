@@ -1,0 +1,60 @@
+// Stand-in for Unity UI (uGUI): Dropdown keeps its options and value; setting a new value fires
+// onValueChanged and shows the chosen option in captionText.
+using System;
+using System.Collections.Generic;
+using UnityEngine.Events;
+
+namespace UnityEngine.UI
+{
+    public class Dropdown : Selectable
+    {
+        [Serializable]
+        public class OptionData
+        {
+            [SerializeField] private string m_Text;
+            public OptionData() { }
+            public OptionData(string text) { m_Text = text; }
+            public string text { get { return m_Text; } set { m_Text = value; } }
+        }
+
+        [Serializable] public class DropdownEvent : UnityEvent<int> { }
+
+        [SerializeField] private Text m_CaptionText;
+        [SerializeField] private List<OptionData> m_Options = new List<OptionData>();
+        [SerializeField] private int m_Value;
+        [SerializeField] private DropdownEvent m_OnValueChanged = new DropdownEvent();
+
+        public DropdownEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
+        public Text captionText { get { return m_CaptionText; } set { m_CaptionText = value; RefreshShownValue(); } }
+        public List<OptionData> options { get { return m_Options; } set { m_Options = value; RefreshShownValue(); } }
+
+        public int value
+        {
+            get { return m_Value; }
+            set
+            {
+                if (value == m_Value || m_Options.Count == 0) return;
+                m_Value = Math.Clamp(value, 0, m_Options.Count - 1);
+                RefreshShownValue();
+                m_OnValueChanged.Invoke(m_Value);
+            }
+        }
+
+        public void RefreshShownValue()
+        {
+            if (m_CaptionText == null) return;
+            bool has = m_Options.Count > 0 && m_Value >= 0 && m_Value < m_Options.Count;
+            m_CaptionText.text = has ? m_Options[m_Value].text ?? string.Empty : string.Empty;
+        }
+
+        public void AddOptions(List<OptionData> options) { m_Options.AddRange(options); RefreshShownValue(); }
+
+        public void AddOptions(List<string> options)
+        {
+            foreach (var s in options) m_Options.Add(new OptionData(s));
+            RefreshShownValue();
+        }
+
+        public void ClearOptions() { m_Options.Clear(); m_Value = 0; RefreshShownValue(); }
+    }
+}
