@@ -50,7 +50,7 @@ namespace UnityEngine.EventSystems
                     var b = c as Behaviour;
                     if (b != null && !(b.enabled && b.gameObject.activeInHierarchy)) continue;
                     try { handler.OnSelect(data); }
-                    catch (Exception e) { Debug.LogException(e); }
+                    catch (Exception e) { Debug.LogError(e); }
                 }
             }
             m_SelectionGuard = false;
