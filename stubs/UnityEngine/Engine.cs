@@ -111,7 +111,7 @@ namespace UnityEngine
                 return Scheduler.Count > 0 || pendingLoads.Count > 0 || asyncLoads.Count > 0 || destroys.Count > 0
                     || behaviours.Any(b => b.awoken && !b.started && b.isActiveAndEnabled)
                     || routines.Any(r => r.busy) || invokes.Any(i => i.repeat < 0)
-                    || Input.Pending || BusyChecks.Any(c => c());
+                    || Input.Pending || Net.Busy || BusyChecks.Any(c => c());
             }
         }
         // Runs frames until nothing is pending (at least minFrames, at most maxSeconds of game time).
