@@ -70,23 +70,23 @@ namespace GamePlayer
             {
                 switch (words[0])
                 {
-                    case "click": Main(() => Click(Find(words[1]))); break;
-                    case "type": Main(() => Type(Find(words[1]), rest(2))); break;
-                    case "toggle": Main(() => Get<Toggle>(words[1]).isOn = words[2] == "on"); break;
-                    case "select": Main(() => Select(Find(words[1]), int.Parse(words[2]))); break;
-                    case "slide": Main(() => Get<Slider>(words[1]).value = Number(words[2])); break;
-                    case "call": Main(() => Call(Find(words[1]), words[2], words.Skip(3).ToArray())); break;
+                    case "click": OnMain(() => Click(Find(words[1]))); break;
+                    case "type": OnMain(() => Type(Find(words[1]), rest(2))); break;
+                    case "toggle": OnMain(() => Get<Toggle>(words[1]).isOn = words[2] == "on"); break;
+                    case "select": OnMain(() => Select(Find(words[1]), int.Parse(words[2]))); break;
+                    case "slide": OnMain(() => Get<Slider>(words[1]).value = Number(words[2])); break;
+                    case "call": OnMain(() => Call(Find(words[1]), words[2], words.Skip(3).ToArray())); break;
                     case "tap": UnityEngine.Input.Tap(new Vector2(Number(words[1]), Number(words[2]))); break;
                     case "drag": UnityEngine.Input.Drag(new Vector2(Number(words[1]), Number(words[2])), new Vector2(Number(words[3]), Number(words[4]))); break;
                     case "key": UnityEngine.Input.Key((KeyCode)Enum.Parse(typeof(KeyCode), words[1], true)); break;
                     case "wait": Engine.RunFor(Number(words[1])); break;
                     case "show": Console.Write(Show(words.Length > 1 ? words[1] : null)); break;
                     case "scene": Console.WriteLine(string.Join(", ", Engine.LoadedScenes.Select(s => s.name)) + " (active: " + SceneManager.GetActiveScene().name + ")"); break;
-                    case "spawn": Main(() => Spawn(words[1], words.Length > 2 ? Find(words[2]).transform : null)); break;
+                    case "spawn": OnMain(() => Spawn(words[1], words.Length > 2 ? Find(words[2]).transform : null)); break;
                     default:
                         MethodInfo handler;
                         if (!commands.TryGetValue(words[0], out handler)) { Console.WriteLine("Unknown command: " + words[0]); return; }
-                        Main(() => handler.Invoke(null, new object[] { words.Skip(1).ToArray() }));
+                        OnMain(() => handler.Invoke(null, new object[] { words.Skip(1).ToArray() }));
                         break;
                 }
             }
@@ -102,7 +102,7 @@ namespace GamePlayer
             return sw.ToString();
         }
 
-        static void Main(Action a)
+        static void OnMain(Action a)
         {
             Exception error = null;
             Engine.RunOnMain(() => { try { a(); } catch (Exception e) { error = e; } });
@@ -140,17 +140,14 @@ namespace GamePlayer
             var data = new PointerEventData(EventSystem.current) { position = Vector2.zero };
             foreach (var h in go.GetComponents<IPointerDownHandler>()) h.OnPointerDown(data);
             foreach (var h in go.GetComponents<IPointerUpHandler>()) h.OnPointerUp(data);
-            foreach (var h in go.GetComponents<IPointerClickHandler>()) h.OnPointerClick(data);
             if (button != null) button.onClick.Invoke();
             if (toggle != null) toggle.isOn = !toggle.isOn;
         }
         static void Type(GameObject go, string text)
         {
             var field = go.GetComponent<InputField>();
-            if (field != null) { field.text = text; field.onEndEdit.Invoke(text); return; }
-            var tmp = go.GetComponent<TMP_InputField>();
-            if (tmp == null) throw new ArgumentException(go.name + " has no input field");
-            tmp.text = text; tmp.onEndEdit.Invoke(text);
+            if (field == null) throw new ArgumentException(go.name + " has no input field");
+            field.text = text; field.onEndEdit.Invoke(text);
         }
         static void Select(GameObject go, int index)
         {
@@ -217,7 +214,6 @@ namespace GamePlayer
                 if (c is Text t) parts.Add("\"" + t.text + "\"");
                 else if (c is TMP_Text tt) parts.Add("\"" + tt.text + "\"");
                 else if (c is InputField f) parts.Add("input \"" + f.text + "\"");
-                else if (c is TMP_InputField tf) parts.Add("input \"" + tf.text + "\"");
                 else if (c is Toggle tg) parts.Add(tg.isOn ? "on" : "off");
                 else if (c is Slider sl) parts.Add("value " + sl.value.ToString(CultureInfo.InvariantCulture));
                 else if (c is Dropdown d) parts.Add("select " + d.value + (d.value < d.options.Count ? " \"" + d.options[d.value].text + "\"" : ""));

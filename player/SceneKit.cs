@@ -42,7 +42,6 @@ namespace GamePlayer
         {
             var f = Ui<InputField>(name, parent);
             f.textComponent = Label("Text", f.transform);
-            f.placeholder = Label("Placeholder", f.transform);
             return f;
         }
     }

@@ -36,7 +36,7 @@ namespace GamePlayer
         [Scene("ExplorePage")] static void ExplorePage() { }
         [Scene("DetailExplorePage")] static void DetailExplorePage() { }
         [Scene("CreationViewer")] static void CreationViewer() { }
-        [Scene("Main")] static void Main() { }
+        [Scene("Main")] static void MainScene() { }
         [Scene("Purchase")] static void Purchase() { }
         [Scene("DailyMissionPopup")] static void DailyMissionPopup() { }
         [Scene("HuntMode")] static void HuntMode() { }

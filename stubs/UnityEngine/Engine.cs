@@ -190,7 +190,7 @@ namespace UnityEngine
             if (!b.awoken) { b.awoken = true; Call(b, "Awake"); }
             if (b.enabled && !b.onEnableCalled && !b.destroyed && b.gameObject.activeInHierarchy) { b.onEnableCalled = true; Call(b, "OnEnable"); }
         }
-        internal static void Activate(GameObject go)
+        public static void Activate(GameObject go)
         {
             if (building > 0 || !go.activeSelf || go.destroyed) return;
             foreach (var c in go.components.ToArray()) if (c is Behaviour b && go.activeInHierarchy) Wake(b);
@@ -483,21 +483,22 @@ namespace UnityEngine
         }
         static void RunSceneLoads()
         {
+            var now = pendingLoads.ToList();
+            pendingLoads.Clear();
+            foreach (var p in now) LoadNow(p.name, p.mode, p.op);
+            // an async load activates in the frame after it is allowed to
             for (int i = 0; i < asyncLoads.Count; i++)
             {
                 var e = asyncLoads[i];
                 if (e.progress < 0.9f) asyncLoads[i] = (e.name, e.op, e.progress >= 0.45f ? 0.9f : 0.45f);
                 else if (e.op.allowSceneActivation) { asyncLoads.RemoveAt(i--); pendingLoads.Add((e.name, LoadSceneMode.Single, e.op)); }
             }
-            var now = pendingLoads.ToList();
-            pendingLoads.Clear();
-            foreach (var p in now) LoadNow(p.name, p.mode, p.op);
         }
         // Loads a scene at once: builds its objects, then wakes them, then tells sceneLoaded.
         public static void LoadNow(string name, LoadSceneMode mode, AsyncOperation op = null)
         {
             string canonical;
-            if (!SceneAliases.TryGetValue(name, out canonical)) canonical = name;
+            if (!SceneAliases.TryGetValue(name ?? "", out canonical)) canonical = name ?? "";
             Action builder;
             if (!Scenes.TryGetValue(canonical, out builder))
             {
