@@ -1,0 +1,2 @@
+// Stand-in for the Assets.Scripts namespace: src imports the namespace but uses no type from it.
+namespace Assets.Scripts { internal static class NamespaceMarker { } }

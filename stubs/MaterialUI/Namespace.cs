@@ -1,0 +1,2 @@
+// Stand-in for MaterialUI: src imports the namespace but uses no type from it.
+namespace MaterialUI { internal static class NamespaceMarker { } }
