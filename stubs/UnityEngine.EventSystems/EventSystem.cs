@@ -13,6 +13,8 @@ namespace UnityEngine.EventSystems
         // Set by the player when the pointer is over a UI element (no UI raycasting here).
         public static bool pointerOverUI;
 
+        static EventSystem() { Engine.ResetActions.Add(() => { s_Systems.Clear(); pointerOverUI = false; }); }
+
         public static EventSystem current
         {
             get { return s_Systems.Count > 0 ? s_Systems[0] : null; }
