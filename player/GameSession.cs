@@ -191,7 +191,12 @@ namespace GamePlayer
         public static string Show(string path)
         {
             var sb = new StringBuilder();
-            if (path != null) ShowTree(Find(path), 0, sb);
+            if (path != null)
+            {
+                var go = Find(path);
+                if (!go.activeInHierarchy) sb.AppendLine(go.name + "  (inactive)");
+                ShowTree(go, 0, sb);
+            }
             else
                 foreach (var s in Engine.LoadedScenes.Concat(new[] { Engine.persistent }))
                 {

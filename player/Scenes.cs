@@ -30,7 +30,6 @@ namespace GamePlayer
     static class EmptyScenes
     {
         // Scenes whose objects come with the issues that bring their scripts in.
-        [Scene("LoginScene", "SignIn", "Assetbundle")] static void LoginScene() { }
         [Scene("MenuProfile", "MainMenu")] static void MenuProfile() { }
         [Scene("UserProfilePage")] static void UserProfilePage() { }
         [Scene("ExplorePage")] static void ExplorePage() { }

@@ -14,7 +14,7 @@ namespace UnityEngine
     }
     public enum KeyCode { None = 0, Escape = 27, A = 97, D = 100, R = 114, S = 115, T = 116, U = 117, W = 119, LeftCommand = 310 }
 
-    public static class Input
+    public static partial class Input
     {
         class Frame { public Touch? touch; public KeyCode key; }
         static readonly Queue<Frame> script = new Queue<Frame>();
