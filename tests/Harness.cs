@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Text.Json.Nodes;
 using GamePlayer;
 using Xunit;
 
@@ -11,17 +12,40 @@ namespace Game.Tests
     public sealed class Play : IDisposable
     {
         public readonly string Data = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
-        public readonly GameSession Session;
+        public GameSession Session;
 
         public Play(string scene = null, Action before = null)
         {
             Directory.CreateDirectory(Data);
             Environment.SetEnvironmentVariable("UNITY_DATA", Data);
+            Environment.SetEnvironmentVariable("FIREBASE_DB_FILE", Path.Combine(Data, "db.json"));
+            foreach (var setting in new[] { "FACEBOOK_USER", "IMAGE_PICKER_FILE", "UNITY_SEED" }) Environment.SetEnvironmentVariable(setting, null);
             Session = new GameSession();
             before?.Invoke();
             if (scene != null) Start(scene);
         }
         public string Start(string scene) { return Capture(() => Session.Start(scene)); }
+        // A later start of the player on the same device and data.
+        public string Restart(string scene)
+        {
+            Session.Stop();
+            Session = new GameSession();
+            return Start(scene);
+        }
+        // A record of the replacement database, as JSON (null when there is none).
+        public JsonNode Db(string path)
+        {
+            var file = Path.Combine(Data, "db.json");
+            JsonNode node = System.IO.File.Exists(file) ? JsonNode.Parse(System.IO.File.ReadAllText(file)) : null;
+            foreach (var key in path.Split('/')) node = node?[key];
+            return node;
+        }
+        public string File(string name, string text)
+        {
+            var path = Path.Combine(Data, name);
+            System.IO.File.WriteAllText(path, text);
+            return path;
+        }
         public string Run(params string[] lines)
         {
             return Capture(() => { foreach (var l in lines) Session.Run(l); });
