@@ -41,6 +41,7 @@ namespace UnityEngine
         // Sends a request; the result comes back as (status code, body, error) on a task.
         public static Task<(long code, byte[] body, string error)> Send(string url, IEnumerable<KeyValuePair<string, string>> form)
         {
+            if (!url.Contains("://")) url = "http://" + url;   // as Unity, a URL without a scheme is http
             if (url.StartsWith("file://"))
             {
                 var path = Uri.UnescapeDataString(new Uri(url).AbsolutePath);

@@ -1,0 +1,39 @@
+using System.Collections;
+using UnityEngine;
+
+// Starts the editor scene: the loading panel, the favourite slots and materials, then the room's creation;
+// the state it loads is kept as "initialReset" for TransformObject.ResetTransform.
+public class StartUpManager : MonoBehaviour
+{
+    public favoriteSlotManager favoriteslotManager;
+    public GameObject loadingPanel;
+    public Animator LoadingAnimator;
+    public GameObject Tutorial;
+    public GameObject FriendStatus;
+    public RectTransform PhysicsToggler;
+    public GameObject tutorialPanel;
+
+    IEnumerator Start()
+    {
+        loadingPanel.SetActive(true);
+        LoadingAnimator.Play(GameStatic.LoadingType);
+        DataManager.current.isOffline = GameStatic.IsOffline;
+        DataManager.current.onPlay = false;
+        FriendStatus.SetActive(!GameStatic.IsSinglePlayer);
+
+        EditorManager editorManager = FindObjectOfType<EditorManager>();
+        editorManager.loadingData = true;
+        yield return null;
+
+        yield return StartCoroutine(favoriteslotManager.initializeFavoriteSlot());
+        FindObjectOfType<MaterialManager>().initializeMaterial();
+
+        editorManager.LoadGame(Backend.Instance._GameDataModule.CurrentRoomID);
+        while (editorManager.loadingData)
+        {
+            yield return null;
+        }
+        editorManager.SaveGame("initialReset");
+        loadingPanel.SetActive(false);
+    }
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+// The VR player's viewer, switched on in VR mode.
+public class VRViewer : MonoBehaviour
+{
+}
