@@ -169,7 +169,7 @@ namespace GamePlayer
             var result = method.Invoke(component, values);
             if (result is System.Collections.IEnumerator routine && component is MonoBehaviour mb) mb.StartCoroutine(routine);
         }
-        static object Convert(string s, System.Type t)
+        internal static object Convert(string s, System.Type t)
         {
             if (t == typeof(string)) return s;
             if (t.IsEnum) return Enum.Parse(t, s, true);
@@ -226,6 +226,8 @@ namespace GamePlayer
                 else if (c is Button b && !b.interactable) parts.Add("disabled");
                 else if (c is Image im && im.sprite != null) parts.Add("image " + im.sprite.name);
                 else if (c is RawImage ri && ri.texture != null) parts.Add("picture " + ri.texture.width + "x" + ri.texture.height);
+                else if (c is AudioSource au) parts.Add("audio " + (au.clip != null ? au.clip.name : "none") + (au.isPlaying ? " playing" : " stopped") + (au.loop ? " loop" : "") + " volume " + au.volume.ToString(CultureInfo.InvariantCulture));
+                else if (c is UnityEngine.Video.VideoPlayer vp) parts.Add("video " + vp.url + (vp.isPlaying ? " playing" : ""));
             }
             return parts.Count > 0 ? "  " + string.Join("  ", parts) : "";
         }

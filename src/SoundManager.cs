@@ -62,7 +62,7 @@ public class SoundManager : MonoBehaviour
         _BGMAudioSource.gameObject.name = "BGM " + clipname;
         _BGMAudioSource.clip = clip;
         _DefaultBGMVolume = volume;
-        _BGMAudioSource.volume = _DefaultBGMVolume;
+        _BGMAudioSource.volume = _IsBGMMuted ? 0 : _DefaultBGMVolume;
         _BGMAudioSource.Play();
     }
 
@@ -104,6 +104,7 @@ public class SoundManager : MonoBehaviour
         _SFXAudioSources[availableSFXSource].Audio.gameObject.name = "SFX " + clipname;
         _SFXAudioSources[availableSFXSource].Audio.clip = clip;
         _SFXAudioSources[availableSFXSource].Volume = volume;
+        _SFXAudioSources[availableSFXSource].Audio.volume = _IsSFXMuted ? 0 : volume;
         _SFXAudioSources[availableSFXSource].Audio.loop = false;
         _SFXAudioSources[availableSFXSource].Audio.Play();
     }
@@ -128,8 +129,9 @@ public class SoundManager : MonoBehaviour
         Debug.Log("loop " + availableSFXSource);
         _SFXAudioSources[availableSFXSource].Audio.gameObject.name = "SFX " + clipname;
         _SFXAudioSources[availableSFXSource].Audio.clip = clip;
-        _SFXAudioSources[availableSFXSource].Audio.loop = true;
+        _SFXAudioSources[availableSFXSource].Audio.loop = isloop;
         _SFXAudioSources[availableSFXSource].Volume = volume;
+        _SFXAudioSources[availableSFXSource].Audio.volume = _IsSFXMuted ? 0 : volume;
         _SFXAudioSources[availableSFXSource].Audio.Play();
     }
 
@@ -188,6 +190,7 @@ public class SoundManager : MonoBehaviour
 
         if (_BGMAudioSource == null)
         {
+            _IsBGMMuted = value;
             return;
         }
 
@@ -213,6 +216,7 @@ public class SoundManager : MonoBehaviour
 
         if (_SFXAudioSources.Count == 0)
         {
+            _IsSFXMuted = value;
             return;
         }
 

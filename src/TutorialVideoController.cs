@@ -41,6 +41,7 @@ public class TutorialVideoController : MonoBehaviour
     public void ShowPanel()
     {
         rt = GetComponent<RectTransform>();
+        Overlay.gameObject.SetActive(true);
         TweenFactory.Tween(rt, rt.anchoredPosition, ShowPosition, 0.5f, TweenScaleFunctions.QuadraticEaseOut, (ITween<Vector2> t) => { rt.anchoredPosition = t.CurrentValue; Overlay.color = new Color(0,0,0,t.CurrentProgress *0.5f); }, (ITween<Vector2> t) => { ChangeVideo(0); });
     }
     public void HidePanel()

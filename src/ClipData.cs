@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class ClipData
+{
+    public AudioSource Audio;
+    public float Volume;
+}
