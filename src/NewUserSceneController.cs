@@ -94,6 +94,7 @@ public class NewUserSceneController : MonoBehaviour
 
 	void FinishLogin(bool signedIn)
 	{
+		if (!signedIn) return;
 		if (PlayerPrefs.HasKey("AppOpened"))
 		{
 			if (!string.IsNullOrEmpty(Backend.Instance._UserDataModule.CurrentUserInfo.FacebookID))
@@ -221,6 +222,7 @@ public class NewUserSceneController : MonoBehaviour
 		}
 
 		int oldPage = CurrentPage;
+		CurrentPage = pageIndex;
 
         PageGroups[oldPage].DOFade(0, 0.5f).OnComplete(() =>
         {
@@ -389,6 +391,7 @@ public class NewUserSceneController : MonoBehaviour
 
 		for (int i = 0; i < userInfo.Count; i++)
 		{
+			if (FriendPrefab.transform.parent.Find(string.IsNullOrEmpty(userInfo[i].FirebaseID) ? userInfo[i].FacebookID : userInfo[i].FirebaseID) != null) continue;
 			GameObject newFriend = Instantiate(FriendPrefab, FriendPrefab.transform.position, FriendPrefab.transform.rotation, FriendPrefab.transform.parent);
 			newFriend.SetActive(true);
 
@@ -542,7 +545,7 @@ public class NewUserSceneController : MonoBehaviour
 
 		if (!Skip)
 		{
-			Backend.Instance._UserDataModule.UpdateUserProfile(UsernameField.text);
+			Backend.Instance._UserDataModule.UpdateUserProfile(UsernameField.text, Backend.Instance._UserDataModule.CurrentUserInfo.Bio, Backend.Instance._UserDataModule.CurrentUserInfo.Name);
 		}
 		
 		if (SelectedImage != null)

@@ -13,8 +13,9 @@ namespace GamePlayer
             Add<EventSystem>("EventSystem");
             var canvas = Ui("Canvas").transform;
             Intro(canvas);
-            LoginForm(canvas);
+            var form = LoginForm(canvas);
             Popup(canvas);
+            Onboarding(canvas, form);
         }
 
         static Sprite Blank(string name) { var s = new Texture2D(4, 4).ConvertTexture2DToSprite(); s.name = name; return s; }
@@ -43,7 +44,7 @@ namespace GamePlayer
             Button("Next", intro.transform, "Next").onClick.AddListener(intro.ShowNext);
         }
 
-        static void LoginForm(Transform canvas)
+        static LoginFormController LoginForm(Transform canvas)
         {
             var form = Ui<LoginFormController>("LoginForm", canvas);
             form.Window = Ui("LoginWindow", form.transform, false);
@@ -55,6 +56,7 @@ namespace GamePlayer
             form.SignInButton = Button("SignIn", window, "Sign in");
             form.FacebookButton = Button("Facebook", window, "Continue with Facebook");
             form.ErrorText = Label("Error", window);
+            return form;
         }
 
         // An input field with its floating label (InputFieldLabel.CheckInput on every change).
@@ -65,6 +67,66 @@ namespace GamePlayer
             label.Label = Label("Label", field.transform, name);
             field.onValueChanged.AddListener(label.CheckInput);
             return field;
+        }
+
+        public static Confirmation ConfirmationWindow(string name, Transform parent)
+        {
+            var c = Ui<Confirmation>(name, parent);
+            c.Panel = Ui("Panel", c.transform, false);
+            c.Message = Label("Message", c.Panel.transform);
+            c.YesButton = Button("Yes", c.Panel.transform, "Yes");
+            c.NoButton = Button("No", c.Panel.transform, "No");
+            c.OkButton = Button("OK", c.Panel.transform, "OK");
+            return c;
+        }
+
+        // The new user's pages: Username (and photo), Login, Friend and Creator, chosen by their names.
+        static void Onboarding(Transform canvas, LoginFormController form)
+        {
+            var pages = Ui<NewUserSceneController>("NewUser", canvas);
+            Ui<Kakera.Unimgpicker>("ImagePicker", canvas);
+            pages.LoginController = form;
+            pages.NotificationWindow = ConfirmationWindow("Notification", canvas);
+            CanvasGroup Page(string name)
+            {
+                var g = Ui(name, pages.transform, false).AddComponent<CanvasGroup>();
+                g.alpha = 0;
+                Button("Back", g.transform, "Back").onClick.AddPersistentListener(pages, "PreviousPage");
+                return g;
+            }
+            var username = Page("UsernamePage");
+            pages.UsernameField = Field("Username", username.transform);
+            pages.UsernameField.onValueChanged.AddPersistentListener(pages, "CheckUsername");
+            pages.ProfilePicture = Ui<Image>("ProfilePicture", username.transform);
+            Button("SelectPhoto", username.transform, "Choose photo").onClick.AddPersistentListener(pages, "SelectImage");
+            pages.UsernameContinueButton = Button("Continue", username.transform, "Continue");
+            pages.UsernameContinueButton.onClick.AddPersistentListener(pages, "CheckUsernameAvailability");
+            var skip = Button("Skip", username.transform, "Skip");
+            skip.onClick.AddPersistentListener(pages, "SkipUsername");
+            skip.onClick.AddPersistentListener(pages, "NextPage");
+            var login = Page("LoginPage");
+            Button("Continue", login.transform, "Continue").onClick.AddPersistentListener(pages, "NextPage");
+            var friends = Page("FriendPage");
+            pages.FriendPrefab = Person("FriendPrefab", Ui("Friends", friends.transform).transform, pages, "SelectFriend");
+            Button("Continue", friends.transform, "Continue").onClick.AddPersistentListener(pages, "NextPage");
+            var creators = Page("CreatorPage");
+            pages.ProjectPrefab = Person("ProjectPrefab", Ui("Creators", creators.transform).transform, pages, "SelectCreator");
+            Ui<Image>("creation", Ui("creation-mask", pages.ProjectPrefab.transform).transform);
+            Button("Finish", creators.transform, "Finish").onClick.AddPersistentListener(pages, "NextPage");
+            pages.PageGroups = new[] { username, login, friends, creators };
+        }
+
+        // A row to follow: name, @username, picture and the toggle that selects it.
+        static GameObject Person(string name, Transform list, NewUserSceneController pages, string select)
+        {
+            var row = Ui(name, list, false);
+            var toggle = row.AddComponent<Toggle>();
+            toggle.isOn = false;
+            toggle.onValueChanged.AddPersistentListener(pages, select, toggle);
+            Label("displayname", row.transform);
+            Label("username", row.transform);
+            Ui<Image>("sprite", Ui("mask", row.transform).transform);
+            return row;
         }
 
         static void Popup(Transform canvas)

@@ -274,15 +274,16 @@ namespace UnityEngine
             internal object waitingOn;
             internal float resumeAt;
             internal bool finished;
+            internal int nullFrames;   // frames in a row the routine has waited on a plain `yield return null`
             internal Coroutine handle;
             // waiting on something that ends by itself (not on every frame or a condition)
             internal bool busy
             {
                 get
                 {
-                    return waitingOn is WaitForSeconds || waitingOn is AsyncOperation
+                    return (waitingOn == null && nullFrames < 30) || waitingOn is WaitForSeconds || waitingOn is AsyncOperation
                         || (waitingOn is Coroutine c && !c.routine.finished && c.routine.busy)
-                        || (waitingOn is CustomYieldInstruction && BusyChecks.Any(x => x()));
+                        || (waitingOn is CustomYieldInstruction cy && !cy.keepWaiting);
                 }
             }
         }
@@ -311,7 +312,6 @@ namespace UnityEngine
         // Runs the routine until its next wait.
         static void Advance(Routine r)
         {
-            r.waitingOn = null;
             while (r.stack.Count > 0 && !r.finished)
             {
                 var top = r.stack.Peek();
@@ -321,6 +321,7 @@ namespace UnityEngine
                 if (!more) { r.stack.Pop(); continue; }
                 var y = top.Current;
                 if (y is IEnumerator nested && !(y is CustomYieldInstruction)) { r.stack.Push(nested); continue; }
+                r.nullFrames = y == null && r.waitingOn == null ? r.nullFrames + 1 : 0;
                 r.waitingOn = y;
                 if (y is WaitForSeconds w) r.resumeAt = Time.time + w.seconds;
                 return;
@@ -428,7 +429,14 @@ namespace UnityEngine
                 {
                     bool serialized = type.Assembly == stubsAssembly
                         || (f.IsPublic && !f.IsNotSerialized) || f.IsDefined(typeof(SerializeField), false);
-                    if (!serialized || IsEvent(f.FieldType) || typeof(Delegate).IsAssignableFrom(f.FieldType)) continue;
+                    if (!serialized || typeof(Delegate).IsAssignableFrom(f.FieldType)) continue;
+                    if (IsEvent(f.FieldType))
+                    {
+                        var fromEvent = f.GetValue(from) as UnityEngine.Events.UnityEventBase;
+                        var toEvent = f.GetValue(to) as UnityEngine.Events.UnityEventBase;
+                        if (fromEvent != null && toEvent != null) fromEvent.CopyPersistentTo(toEvent, o => Remap(o, map));
+                        continue;
+                    }
                     f.SetValue(to, Remap(f.GetValue(from), map));
                 }
         }
