@@ -152,10 +152,8 @@ namespace GamePlayer
         static void Select(GameObject go, int index)
         {
             var dropdown = go.GetComponent<Dropdown>();
-            if (dropdown != null) { dropdown.value = index; return; }
-            var tmp = go.GetComponent<TMP_Dropdown>();
-            if (tmp == null) throw new ArgumentException(go.name + " has no dropdown");
-            tmp.value = index;
+            if (dropdown == null) throw new ArgumentException(go.name + " has no dropdown");
+            dropdown.value = index;
         }
         static void Call(GameObject go, string target, string[] args)
         {
@@ -222,7 +220,6 @@ namespace GamePlayer
                 else if (c is Toggle tg) parts.Add(tg.isOn ? "on" : "off");
                 else if (c is Slider sl) parts.Add("value " + sl.value.ToString(CultureInfo.InvariantCulture));
                 else if (c is Dropdown d) parts.Add("select " + d.value + (d.value < d.options.Count ? " \"" + d.options[d.value].text + "\"" : ""));
-                else if (c is TMP_Dropdown td) parts.Add("select " + td.value + (td.value < td.options.Count ? " \"" + td.options[td.value].text + "\"" : ""));
                 else if (c is Button b && !b.interactable) parts.Add("disabled");
                 else if (c is Image im && im.sprite != null) parts.Add("image " + im.sprite.name);
                 else if (c is RawImage ri && ri.texture != null) parts.Add("picture " + ri.texture.width + "x" + ri.texture.height);
