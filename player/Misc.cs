@@ -41,7 +41,7 @@ namespace GamePlayer
         {
             var b = Button(name, parent, label);
             var player = b.GetComponentInParent<SoundPlayer>() ?? b.gameObject.AddComponent<SoundPlayer>();
-            b.onClick.AddListener(() => player.PlaySFX(clip));
+            b.onClick.AddPersistentListener(player, "PlaySFX", clip);
             return b;
         }
 
@@ -64,14 +64,13 @@ namespace GamePlayer
             panel.Tutorials = titles.Select((t, i) =>
             {
                 var item = Tmp("Tutorial" + i, list);
-                var index = i;
-                item.gameObject.AddComponent<Button>().onClick.AddListener(() => panel.ChangeVideo(index));
+                item.gameObject.AddComponent<Button>().onClick.AddPersistentListener(panel, "ChangeVideo", i);
                 return item.transform;
             }).ToArray();
             panel.CurrentTutorial = Ui<Image>("Current", list).transform;
             panel.Description = Tmp("Description", panel.transform);
-            Button("Close", panel.transform, "Close").onClick.AddListener(panel.HidePanel);
-            SoundButton("Tutorial", canvas, "Tutorial", "click").onClick.AddListener(panel.ShowPanel);
+            Button("Close", panel.transform, "Close").onClick.AddPersistentListener(panel, "HidePanel");
+            SoundButton("Tutorial", canvas, "Tutorial", "click").onClick.AddPersistentListener(panel, "ShowPanel");
             return panel;
         }
 

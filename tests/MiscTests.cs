@@ -1,0 +1,112 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    public class MiscTests
+    {
+        static void Near(Vector3 expected, Vector3 actual) { Assert.True(Vector3.Distance(expected, actual) < 1e-4f, expected + " != " + actual); }
+
+        [Fact]
+        public void MusicAndEffectsStartStopAndMuteEvenBeforeTheFirstSound()
+        {
+            using (var p = new Play("LoginScene"))
+            {
+                p.Run("call SoundManager SoundManager.SetMuteSFX true", "call SoundManager SoundManager.PlayBGM theme 0.8",
+                    "call SoundManager SoundManager.PlaySFX click");
+                Assert.Contains("BGM theme  audio theme playing loop volume 0.8", p.Show("SoundManager"));
+                Assert.Contains("SFX click  audio click playing volume 0\n", p.Show("SoundManager"));
+                p.Run("call SoundManager SoundManager.SetMuteSFX false", "wait 1", "call SoundManager SoundManager.PlaySFX place 0.5 true",
+                    "call SoundManager SoundManager.SetMuteBGM true");
+                var shown = p.Show("SoundManager");
+                Assert.Contains("BGM theme  audio theme playing loop volume 0\n", shown);
+                // the one-shot click had ended, so its source plays the looping effect now
+                Assert.Contains("SFX place  audio place playing loop volume 0.5", shown);
+                Assert.DoesNotContain("SFX click", shown);
+                p.Run("call SoundManager SoundManager.SetMuteBGM false", "call SoundManager SoundManager.StopSFXByClipName place", "call SoundManager SoundManager.StopBGM");
+                Assert.Contains("BGM theme  audio theme stopped loop volume 0.8", p.Show("SoundManager"));
+                Assert.Contains("SFX place  audio place stopped loop volume 0.5", p.Show("SoundManager"));
+            }
+        }
+
+        [Fact]
+        public void OfflineBannerAppearsAndItsRetryRemovesItOnceTheConnectionAnswers()
+        {
+            var free = new TcpListener(IPAddress.Loopback, 0);
+            free.Start(); int port = ((IPEndPoint)free.LocalEndpoint).Port; free.Stop();
+            Environment.SetEnvironmentVariable("UNITY_HOSTS", "8.8.8.8=127.0.0.1:" + port);
+            try
+            {
+                using (var p = new Play("LoginScene"))
+                {
+                    Assert.Contains("Offline", p.Run("wait 7"));
+                    Assert.Contains("Message  \"No internet connection.\"", p.Show("ConnectionOffline"));
+                    var server = new TcpListener(IPAddress.Loopback, port);
+                    server.Start();
+                    try { p.Run("click ConnectionOffline/Panel/Box/Retry"); } finally { server.Stop(); }
+                    Assert.Null(GameObject.Find("ConnectionOffline"));
+                }
+            }
+            finally { Environment.SetEnvironmentVariable("UNITY_HOSTS", null); }
+        }
+
+        [Fact]
+        public void AnalyticsRecordsEachSceneOpenedInItsSession()
+        {
+            using (var p = new Play())
+            {
+                GameStatic.NextScene = "ExplorePage";
+                GameStatic.LoadingType = "single";
+                p.Start("LoadingScene");
+                p.Session.Stop();
+                // the first scene is open before Analytics starts listening, as in Unity
+                Assert.Equal("session start\nscreen ExplorePage\nsession stop\n", File.ReadAllText(Path.Combine(p.Data, "persistent", "analytics.txt")));
+            }
+        }
+
+        [Fact]
+        public void DevScriptsSpawnedOnTheBenchDoTheirWork()
+        {
+            using (var p = new Play("DevBench"))
+            {
+                Assert.Equal("click", p.Run("spawn testClick", "tap 10 10").Trim());
+                Assert.Equal("UINameChecker", p.Run("spawn UINameChecker", "click UINameChecker").Trim());
+                p.Run("spawn testlighting Bench", "set testlighting testlighting.colorsize 0.2 0.3 0.4",
+                    "spawn OpenOrCloseOtherGameObject Bench",
+                    "set OpenOrCloseOtherGameObject OpenOrCloseOtherGameObject.openGameObjectOnEnable PanelB",
+                    "set OpenOrCloseOtherGameObject OpenOrCloseOtherGameObject.closeGameObjectOnEnable PanelA",
+                    "set OpenOrCloseOtherGameObject OpenOrCloseOtherGameObject.OpenGameObjectOnDisable PanelA",
+                    "set OpenOrCloseOtherGameObject OpenOrCloseOtherGameObject.closeGameObjectOnDisable",
+                    "spawn pinchzoomrotate Bench", "set pinchzoomrotate pinchzoomrotate.TitleText Title",
+                    "set pinchzoomrotate pinchzoomrotate.ObjectCreate Cube Sphere", "set pinchzoomrotate pinchzoomrotate.ParentObject Viewer",
+                    "set pinchzoomrotate pinchzoomrotate.objEdit Viewer", "set pinchzoomrotate pinchzoomrotate.axis y",
+                    "set Bench active on", "call pinchzoomrotate pinchzoomrotate.NextObject", "drag 500 900 530 900");
+                Assert.Equal(new Color(0.2f, 0.3f, 0.4f, 1), RenderSettings.ambientSkyColor);
+                Assert.True(GameObject.Find("PanelB") && !GameObject.Find("PanelA"));
+                Assert.Contains("Title  \"Sphere\"", p.Show());
+                Assert.Contains("Viewer\n    Sphere(Clone)", p.Show());
+                Assert.Equal(330f, GameObject.Find("Viewer").transform.eulerAngles.y, 2);
+                p.Run("set Bench active off");
+                Assert.True(GameObject.Find("PanelA") && GameObject.Find("PanelB"));
+
+                // getFace writes the snap data of the mesh's faces; testraycast snaps blocks onto faces and boxes
+                var faces = p.Run("spawn getFace", "set getFace getFace.gm Marker", "set getFace getFace.parent Creation", "tap 540 480");
+                Assert.Contains("10 = 36 normal 0", faces);
+                Assert.Contains("  obj11", p.Show("Shape"));
+                var snap = GameObject.Find("Shape").GetComponent<ColliderSnapData>();
+                Near(new Vector3(-1f / 6, 1f / 6, -0.5f), snap.snapDataPosition[10]);
+                p.Run("set getFace active off", "spawn testraycast", "set testraycast testraycast.perfab Cube",
+                    "set testraycast testraycast.parentt Creation", "tap 540 480", "tap 540 960", "tap 540 960");
+                var placed = GameObject.Find("Creation").GetComponentsInChildren<BoxCollider>();
+                Assert.Equal(4, placed.Length);
+                Near(new Vector3(-1f / 6, -3 + 1f / 6, -1f), placed[1].transform.position);
+                Near(new Vector3(0, 0, -1), placed[2].transform.position);
+                Near(new Vector3(0, 0, -2), placed[3].transform.position);
+            }
+        }
+    }
+}
