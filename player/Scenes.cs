@@ -35,7 +35,6 @@ namespace GamePlayer
         [Scene("ExplorePage")] static void ExplorePage() { }
         [Scene("DetailExplorePage")] static void DetailExplorePage() { }
         [Scene("CreationViewer")] static void CreationViewer() { }
-        [Scene("Main")] static void MainScene() { }
         [Scene("Purchase")] static void Purchase() { }
         [Scene("DailyMissionPopup")] static void DailyMissionPopup() { }
         [Scene("HuntMode")] static void HuntMode() { }

@@ -1,4 +1,5 @@
 using System.Collections;
+using System.IO;
 using UnityEngine;
 
 // Starts the editor scene: the loading panel, the favourite slots and materials, then the room's creation;
@@ -28,7 +29,12 @@ public class StartUpManager : MonoBehaviour
         yield return StartCoroutine(favoriteslotManager.initializeFavoriteSlot());
         FindObjectOfType<MaterialManager>().initializeMaterial();
 
-        editorManager.LoadGame(Backend.Instance._GameDataModule.CurrentRoomID);
+        string roomID = Backend.Instance._GameDataModule.CurrentRoomID;
+        editorManager.LoadGame(roomID);
+        if (DataManager.current.isOffline && !File.Exists(DataManager.current.saveDataPath + "localFiles/" + roomID + ".txt"))
+        {
+            editorManager.loadingData = false;
+        }
         while (editorManager.loadingData)
         {
             yield return null;
