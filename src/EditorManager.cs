@@ -579,6 +579,7 @@ public class EditorManager : MonoBehaviour
         TransformObject transformObj = FindObjectOfType<TransformObject>();
         if (transformObj != null)
         {
+            transformObj.ResetHighlight();
             transformObj.ResetSelection();
         }
         loadingSaveData = true;
@@ -599,7 +600,7 @@ public class EditorManager : MonoBehaviour
 
         if (creationHolder.transform.childCount > 0)
         {
-            for (int ii = 0; ii < creationHolder.transform.childCount; ii++)
+            for (int ii = 1; ii < creationHolder.transform.childCount; ii++)
             {
                 if (creationHolder.transform.GetChild(ii).name.Contains("temp"))
                 {
@@ -773,6 +774,7 @@ public class EditorManager : MonoBehaviour
         Debug.Log("loading data false");
         loadingData = false;
 
+        if (gameData == null) return;
         if (DataManager.current.isSingle)
         {
             StartCoroutine(loadAllAssetsData(gameData.nameObject.ToArray(), gameData.positionObject.ToArray(), gameData.rotationObject.ToArray(), gameData.sizeObject.ToArray(), gameData.materialNameObject.ToArray(), 0));

@@ -1,7 +1,7 @@
 // The editor (Main): the creation holder with TheWorld as child 0, the camera with its view gizmo, the move,
 // rotate and scale gizmos (handles x, y, z and scale), the managers, the UI that UIManager hands out, and the
 // confirmation windows. Also the Resources prefabs the editor loads, the content download scene
-// (getallassetbundle) and the `where` command that prints an object's transform and screen point.
+// (getallassetbundle), the inventory manager if no one made it, and the `where` command that prints an object's transform and screen point.
 using System;
 using System.Globalization;
 using System.Linq;
@@ -28,6 +28,7 @@ namespace GamePlayer
         [Persistent(30)]
         static void EditorResources()
         {
+            if (GameObject.Find("UserInventoryManager") == null) Add<UserInventoryManager>("UserInventoryManager");
             Resources.Registry["Limit"] = Engine.Asset(() => Badge("Limit"));
             Resources.Registry["LimitMaterial"] = Engine.Asset(() => Badge("LimitMaterial"));
         }
