@@ -1,7 +1,8 @@
 // The editor (Main): the creation holder with TheWorld as child 0, the camera with its view gizmo, the move,
 // rotate and scale gizmos (handles x, y, z and scale), the managers, the UI that UIManager hands out, and the
 // confirmation windows. Also the Resources prefabs the editor loads, the content download scene
-// (getallassetbundle), the inventory manager if no one made it, and the `where` command that prints an object's transform and screen point.
+// (getallassetbundle), the inventory manager if no one made it, and the commands `where` (an object's transform and
+// screen point), `pinch` and `drag2` (two-finger gestures).
 using System;
 using System.Globalization;
 using System.Linq;
@@ -97,7 +98,7 @@ namespace GamePlayer
             Add<EventSystem>("EventSystem");
 
             // camera, view gizmo
-            var cam = Add<Camera>("Main Camera");
+            var cam = Add<Camera>("MainCamera");
             cam.tag = "MainCamera";
             cam.transform.position = new Vector3(0, 10, -10);
             cam.transform.eulerAngles = new Vector3(45, 0, 0);
@@ -283,6 +284,22 @@ namespace GamePlayer
             Set(ui, "ActiveObjects", new GameObject[0]);
             Set(ui, "InactiveObjects", new GameObject[0]);
         }
+
+        // pinch X Y FROM TO: two fingers centred at X Y, FROM pixels apart, moving to TO pixels apart.
+        [Command("pinch")]
+        static void Pinch(string[] a)
+        {
+            var c = new Vector2(N(a[0]), N(a[1])); var from = new Vector2(N(a[2]) / 2, 0); var to = new Vector2(N(a[3]) / 2, 0);
+            Input.TwoFingers(c - from, c + from, c - to, c + to);
+        }
+        // drag2 X1 Y1 X2 Y2: two fingers 200 pixels apart dragged together from X1 Y1 to X2 Y2.
+        [Command("drag2")]
+        static void Drag2(string[] a)
+        {
+            var from = new Vector2(N(a[0]), N(a[1])); var to = new Vector2(N(a[2]), N(a[3])); var gap = new Vector2(100, 0);
+            Input.TwoFingers(from - gap, from + gap, to - gap, to + gap);
+        }
+        static float N(string s) { return float.Parse(s, CultureInfo.InvariantCulture); }
 
         // where PATH: the object's local position, rotation and scale, its world position and screen point.
         [Command("where")]

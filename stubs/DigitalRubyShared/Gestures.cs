@@ -1,7 +1,7 @@
 // Stand-in for Fingers - Touch Gestures (DigitalRubyShared): FingersScript feeds its gestures from the engine's
-// Input each frame. A pan follows the one touch: Began at the first move, Executing with DeltaX/DeltaY for each
-// move, Ended on release. The stand-in's Input has a single touch, so gestures that need two touches (the scale
-// gesture, or a pan with MinimumNumberOfTouchesToTrack = 2) never fire from input.
+// Input each frame. A pan follows the touch (two touches: their midpoint): Began at the first move, Executing with
+// DeltaX/DeltaY for each move, Ended on release. The scale gesture follows the distance between two touches:
+// ScaleMultiplier is its change since the last move.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -66,12 +66,34 @@ namespace DigitalRubyShared
         }
     }
 
-    // Needs two touches; with the stand-in's single touch it stays Possible and ScaleMultiplier stays 1.
     public class ScaleGestureRecognizer : GestureRecognizer
     {
+        float last;
         public ScaleGestureRecognizer() { MinimumNumberOfTouchesToTrack = 2; MaximumNumberOfTouchesToTrack = 2; }
         public float ZoomSpeed { get; set; } = 3f;
-        public float ScaleMultiplier { get { return 1f; } }
+        public float ScaleMultiplier { get; private set; } = 1f;
+        internal override void Process(int touchCount, Touch touch, List<GestureRecognizer> all)
+        {
+            if (touchCount != 2 || touch.phase == TouchPhase.Ended || touch.phase == TouchPhase.Canceled)
+            {
+                ScaleMultiplier = 1f;
+                if (Running) SetState(GestureRecognizerState.Ended);
+                Reset();
+                last = 0f;
+                return;
+            }
+            float spread = FingersScript.Spread;
+            if (last == 0f) { last = spread; return; }
+            if (spread == last) return;
+            if (!Running)
+            {
+                if (!CanBegin(all)) return;
+                SetState(GestureRecognizerState.Began);
+            }
+            ScaleMultiplier = spread / last;
+            last = spread;
+            SetState(GestureRecognizerState.Executing);
+        }
     }
 
     // Made in the current scene on first use, so its gestures go when the scene unloads.
@@ -79,6 +101,7 @@ namespace DigitalRubyShared
     {
         static FingersScript instance;
         readonly List<GestureRecognizer> gestures = new List<GestureRecognizer>();
+        internal static float Spread;   // the distance between the two touches this frame
 
         public static FingersScript Instance
         {
@@ -99,6 +122,12 @@ namespace DigitalRubyShared
         {
             int count = Input.touchCount;
             var touch = count > 0 ? Input.GetTouch(0) : new Touch { phase = TouchPhase.Canceled };
+            if (count == 2)
+            {
+                var other = Input.GetTouch(1);
+                Spread = Vector2.Distance(touch.position, other.position);
+                touch.position = (touch.position + other.position) / 2f;
+            }
             foreach (var g in gestures.ToArray()) g.Process(count, touch, gestures);
         }
     }

@@ -16,14 +16,14 @@ namespace UnityEngine
 
     public static partial class Input
     {
-        class Frame { public Touch? touch; public KeyCode key; }
+        class Frame { public Touch? touch, second; public KeyCode key; }
         static readonly Queue<Frame> script = new Queue<Frame>();
         static Frame current = new Frame(), previous = new Frame();
         static Vector3 mouse;
 
         public static bool simulateMouseWithTouches { get; set; } = true;
-        public static int touchCount { get { return current.touch != null ? 1 : 0; } }
-        public static Touch GetTouch(int index) { if (current.touch == null) throw new ArgumentException("Index out of bounds."); return current.touch.Value; }
+        public static int touchCount { get { return (current.touch != null ? 1 : 0) + (current.second != null ? 1 : 0); } }
+        public static Touch GetTouch(int index) { if (index == 1 && current.second != null) return current.second.Value; if (current.touch == null) throw new ArgumentException("Index out of bounds."); return current.touch.Value; }
         public static Vector3 mousePosition { get { return mouse; } }
         public static bool GetMouseButtonDown(int button) { return button == 0 && Phase() == TouchPhase.Began; }
         public static bool GetMouseButtonUp(int button) { return button == 0 && Phase() == TouchPhase.Ended; }
