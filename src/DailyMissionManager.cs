@@ -4,7 +4,7 @@ using System.Linq;
 using UnityEngine;
 
 // The day's missions of the signed-in user: daily-missions/{uid}/{yyyy-MM-dd}/{index} = status
-// (0 not done, 1 done and not claimed, 2 claimed). A claim adds its prize to UserProfile/{uid}.
+// (0 not done, 1 done and not claimed, 2 claimed). A claim adds its prize to UserProfile/{uid} and reloads the wallet.
 public class DailyMissionManager : MonoBehaviour {
     public static DailyMissionManager Instance;
 
@@ -88,6 +88,10 @@ public class DailyMissionManager : MonoBehaviour {
             profile["Diamond"] = (profile.ContainsKey("Diamond") ? System.Convert.ToInt64(profile["Diamond"]) : 0) + MissionPrizeDiamond[index];
             data.Value = profile;
             return TransactionResult.Success(data);
+        }).ContinueWith(task => {
+            if (!task.IsFaulted && UserInventoryManager.current != null) {
+                UserInventoryManager.current.Initialize();
+            }
         });
     }
 

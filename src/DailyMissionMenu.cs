@@ -77,6 +77,7 @@ public class DailyMissionMenu : MonoBehaviour
 			MissionList.GetChild (mission).GetChild (0).GetComponent<TextMeshProUGUI> ().text = DailyMissionManager.Instance.MissionDescription [mission];
 
 			int index = mission;
+			MissionList.GetChild (index).GetChild (1).GetComponent<Button> ().onClick.RemoveAllListeners ();
 			MissionList.GetChild (index).GetChild (1).GetComponent<Button> ().onClick.AddListener (delegate
 			{
 				DailyMissionManager.Instance.ClaimRewardBtn (index);

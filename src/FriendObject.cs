@@ -44,6 +44,7 @@ public class FriendObject : MonoBehaviour
 
     private void GetFriendProfile(UserInfo profile)
     {
-
+        if (profile == Info && profile.ProfilePicture != null)
+            SetPicture(profile.ProfilePicture);
     }
 }

@@ -34,6 +34,7 @@ public class FriendPicker : MonoBehaviour {
 
 	private void Start () {
         Backend.Instance._UserDataModule.OnGetFriendProfile += PopulateFriends;
+        Backend.Instance.onGetFacebookFriend += PopulateFriends;
 		SelectedCollaborator = new List<UserInfo>();
 		FriendObjects = new List<GameObject>();
 		SelectedFriendObjects = new List<GameObject>();
@@ -131,7 +132,7 @@ public class FriendPicker : MonoBehaviour {
 
 	void SetProfilePicture()
 	{
-		Backend.Instance._UserDataModule.onGetFacebookUserInfo -= SetProfilePicture;
+		Backend.Instance.onGetFacebookUserInfo -= SetProfilePicture;
 		FacebookFriends = Backend.Instance._UserDataModule.FacebookFriends;
 		if (FacebookFriends == null)
 			return;
@@ -290,7 +291,7 @@ public class FriendPicker : MonoBehaviour {
 		if (Backend.Instance._UserDataModule.FacebookFriends == null)
 			return;
 		FacebookFriends = Backend.Instance._UserDataModule.FacebookFriends;
-	    Backend.Instance._UserDataModule.onGetFacebookUserInfo += SetProfilePicture;
+	    Backend.Instance.onGetFacebookUserInfo += SetProfilePicture;
 		Backend.Instance._UserDataModule.ResetIndex();
 		Backend.Instance._UserDataModule.GetFriendsProfilePicture();
 		for (int i = 0; i < FacebookFriends.Count; i++)

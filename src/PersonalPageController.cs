@@ -125,6 +125,7 @@ public class PersonalPageController : MonoBehaviour
         Backend.Instance._UserDataModule.OnGetProfilePictureEvent -= OnProfilePictureRetrieved;
         Backend.Instance._ExploreDataModule.OnGetFollowerCount -= OnGetFollowerCount;
         Backend.Instance._ExploreDataModule.OnGetFollowingCount -= OnGetFollowingCount;
+        Backend.Instance.OnEmailEvent -= OnGetUserProfile;
         if (inventory != null)
         {
             inventory.OnProfileInitialized -= SetInventory;

@@ -136,7 +136,7 @@ public class RoomObject : MonoBehaviour, IPointerDownHandler, IPointerUpHandler 
 
     public void Delete() {
         Confirmation.OnConfirmEvent += DeleteFcn;
-        
+        FindObjectOfType<Confirmation>().ShowPanel("Delete this room?");
     }
 
     void DeleteFcn(bool confirm) {

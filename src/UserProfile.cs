@@ -32,6 +32,9 @@ public class UserProfile : MonoBehaviour
         SetEXPTable();
         SetLevel();
         Backend.Instance._UserDataModule.OnProfilePictureUpdated += UpdateProfilePicture;
+        Backend.Instance._ExploreDataModule.OnGetFollowerCount += SetFollowerCount;
+        Backend.Instance._ExploreDataModule.OnGetFollowingCount += SetFollowingCount;
+        Backend.Instance._RoomDataModule.OnGetRoomDataEvent += GetRoomCount;
     }
 
     private void OnDestroy()

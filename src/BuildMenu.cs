@@ -4,9 +4,11 @@ using UnityEngine.UI;
 using DG.Tweening;
 using System.Collections.Generic;
 using System.Linq;
+using System.Collections;
+using Firebase.Database;
 using DigitalRuby.Tween;
 
-public class RoomSceneController : MonoBehaviour {
+public class BuildMenu : MonoBehaviour {
     public CanvasGroup Creator;
     public Image Overlay;
     List<RoomDB> Rooms;
@@ -36,6 +38,15 @@ public class RoomSceneController : MonoBehaviour {
     PhotonConnectionManager photonConnectionManager;
     public ShowStatusWhenConnecting showStatus;
 
+    public Dictionary<string, Texture2D> roomTextures = new Dictionary<string, Texture2D>();
+    public GameObject RenameWindow;
+    public InputField RenameField;
+    string editRoomID;
+
+    // The tiles of invited and local rooms (RoomObjects holds the hosted ones, in the order of Rooms).
+    List<RoomObject> OtherRoomObjects = new List<RoomObject>();
+    List<RoomDB> LocalRooms = new List<RoomDB>();
+
     // Use this for initialization
     void Start () {
         photonConnectionManager = FindObjectOfType<PhotonConnectionManager>();
@@ -44,6 +55,7 @@ public class RoomSceneController : MonoBehaviour {
         Backend.Instance._RoomDataModule.OnRoomDataEvent += OnGetRoomEvent;
         Backend.Instance._RoomDataModule.OnRoomDetailEvent += OnGetRoomDetails;
         Backend.Instance._RoomDataModule.OnInvitedRoomDataEvent += OnGetInvitedRoomEvent;
+        Backend.Instance._RoomDataModule.OnGetRoomDataEvent += OnGetRoomData;
 
         RoomRT = RoomObj.GetComponent<RectTransform>();
         RoomObjects = new List<RoomObject>();
@@ -103,12 +115,18 @@ public class RoomSceneController : MonoBehaviour {
     #endregion
 
     public void GetRooms() {
+        if (Backend.Instance.CurrentUser == null) {
+            LoadLocalRooms();
+            return;
+        }
         Backend.Instance._RoomDataModule.FetchRoomHostedByUser(Backend.Instance.CurrentUser.UserId);
         Backend.Instance._RoomDataModule.FetchRoomByUser(Backend.Instance.CurrentUser.UserId);
     }
 
     void OnGetInvitedRoomEvent() {
-
+        foreach (RoomDB room in Backend.Instance._RoomDataModule.InvitedRooms) {
+            AddTile(room);
+        }
     }
 
     void OnGetRoomEvent() {
@@ -221,5 +239,152 @@ public class RoomSceneController : MonoBehaviour {
         showStatus.enabled = true;
 
         photonConnectionManager.ApplyUserIdAndConnect();
+    }
+
+    void OnDestroy() {
+        Backend.Instance._RoomDataModule.OnRoomDataEvent -= OnGetRoomEvent;
+        Backend.Instance._RoomDataModule.OnRoomDetailEvent -= OnGetRoomDetails;
+        Backend.Instance._RoomDataModule.OnInvitedRoomDataEvent -= OnGetInvitedRoomEvent;
+        Backend.Instance._RoomDataModule.OnGetRoomDataEvent -= OnGetRoomData;
+    }
+
+    void OnGetRoomData(RoomDB room) {
+        RoomObject tile = RoomObjects.FirstOrDefault(r => r.RoomID == room.ID);
+        if (tile != null) {
+            SetTile(tile, room);
+        }
+    }
+
+    RoomObject AddTile(RoomDB room) {
+        RoomObject tile = OtherRoomObjects.FirstOrDefault(r => r.RoomID == room.ID);
+        if (tile == null) {
+            GameObject obj = Instantiate(RoomObj, Content);
+            obj.SetActive(true);
+            tile = obj.GetComponent<RoomObject>();
+            OtherRoomObjects.Add(tile);
+        }
+        SetTile(tile, room);
+        return tile;
+    }
+
+    // Title, created time, type and thumbnail of a room on its tile (named after the room, as friend tiles are).
+    void SetTile(RoomObject tile, RoomDB room) {
+        tile.name = room.ID;
+        tile.SetID(room.ID);
+        tile.SetTitle(room.Name);
+        if (!string.IsNullOrEmpty(room.CreatedTime)) {
+            tile.SetCreatedTime(room.CreatedTime);
+        }
+        tile.SetType(room.Mode == RoomDB.PlayMode.Personal);
+        if (!string.IsNullOrEmpty(room.thumbnail)) {
+            StartCoroutine(LoadThumbnail(tile, room));
+        }
+    }
+
+    IEnumerator LoadThumbnail(RoomObject tile, RoomDB room) {
+        WWW www = new WWW(room.thumbnail);
+        yield return www;
+        if (string.IsNullOrEmpty(www.error) && tile != null) {
+            roomTextures[room.ID] = www.texture;
+            tile.SetImage(www.texture);
+        }
+    }
+
+    RoomDB FindRoom(string roomID) {
+        return (Rooms ?? new List<RoomDB>()).Concat(Backend.Instance._RoomDataModule.InvitedRooms).Concat(LocalRooms).FirstOrDefault(r => r.ID == roomID);
+    }
+
+    RoomObject FindTile(string roomID) {
+        return RoomObjects.Concat(OtherRoomObjects).FirstOrDefault(r => r.RoomID == roomID);
+    }
+
+    public List<RoomDB> GetSelfRooms() {
+        return Backend.Instance._RoomDataModule.HostedRooms;
+    }
+
+    // Opens a room: a personal one in the editor through LoadingScene, a collab one through Photon.
+    public void SetCurrentRoom(string roomID) {
+        Backend.Instance._GameDataModule.SetCurrentRoom(FindRoom(roomID));
+        if (!GameStatic.IsSinglePlayer) {
+            ChangeCurrentRoom(roomID);
+            return;
+        }
+        currentRoomID = roomID;
+        GameStatic.LoadingType = "single";
+        GameStatic.NextScene = "Main";
+        SceneManager.LoadScene("LoadingScene");
+    }
+
+    // Offline rooms live on the device (PlayerPrefs "LocalRooms", one JSON record a line).
+    void LoadLocalRooms() {
+        foreach (string json in PlayerPrefs.GetString("LocalRooms").Split('\n')) {
+            if (json.Length > 0) {
+                LocalRooms.Add(JsonUtility.FromJson<RoomDB>(json));
+                AddTile(LocalRooms.Last());
+            }
+        }
+    }
+
+    void SaveLocalRooms() {
+        PlayerPrefs.SetString("LocalRooms", string.Join("\n", LocalRooms.Select(r => JsonUtility.ToJson(r)).ToArray()));
+    }
+
+    public void CreateLocalRoom(RoomDB room) {
+        room.ID = "local-" + System.DateTime.Now.Ticks;
+        LocalRooms.Add(room);
+        SaveLocalRooms();
+        AddTile(room);
+    }
+
+    public void StartDeleteMode() {
+        foreach (RoomObject tile in RoomObjects.Concat(OtherRoomObjects)) {
+            tile.ShowEditPanel();
+        }
+    }
+
+    // The host deletes the room; a collaborator leaves it.
+    public void DeleteRoom(string roomID) {
+        RoomDB room = FindRoom(roomID);
+        DatabaseReference reference = Backend.Instance._RoomDataModule.dataReference.Child("DBrooms").Child(roomID);
+        if (LocalRooms.Remove(room)) {
+            SaveLocalRooms();
+        } else if (room != null && room.HostID != Backend.Instance.CurrentUser.UserId) {
+            room.FriendsID.Remove(Backend.Instance.CurrentUser.UserId);
+            reference.Child("FriendsID").SetRawJsonValueAsync(MiniJSON.Json.Serialize(room.FriendsID));
+            Backend.Instance._RoomDataModule.InvitedRooms.Remove(room);
+        } else {
+            reference.RemoveValueAsync();
+            if (Rooms != null) {
+                Rooms.Remove(room);
+            }
+        }
+        RoomObject tile = FindTile(roomID);
+        if (tile != null) {
+            RoomObjects.Remove(tile);
+            OtherRoomObjects.Remove(tile);
+            Destroy(tile.gameObject);
+        }
+    }
+
+    public void SelectRoomToEdit(string roomID) {
+        editRoomID = roomID;
+        RenameField.text = FindRoom(roomID).Name;
+        RenameWindow.SetActive(true);
+    }
+
+    public void RenameRoom() {
+        RoomDB room = FindRoom(editRoomID);
+        if (room == null || RenameField.text.Length == 0) {
+            return;
+        }
+        room.Name = RenameField.text;
+        if (LocalRooms.Contains(room)) {
+            SaveLocalRooms();
+        } else {
+            Backend.Instance._RoomDataModule.dataReference.Child("DBrooms").Child(room.ID).Child("Name").SetValueAsync(room.Name);
+        }
+        FindTile(room.ID).SetTitle(room.Name);
+        FindTile(room.ID).HideEditPanel();
+        RenameWindow.SetActive(false);
     }
 }
