@@ -1,26 +1,201 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Threading.Tasks;
+using Firebase.Auth;
+using Firebase.Database;
+using GamePlayer;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
-using Xunit.Abstractions;
 
 namespace Game.Tests
 {
+    // The network up: the connection check's host (google.com) answers from loopback.
+    sealed class Network : IDisposable
+    {
+        readonly HttpListener server = new HttpListener();
+        public Network()
+        {
+            int port = 20000 + new System.Random().Next(20000);
+            server.Prefixes.Add("http://127.0.0.1:" + port + "/");
+            server.Start();
+            Task.Run(() => { while (server.IsListening) try { var c = server.GetContext(); c.Response.StatusCode = 200; c.Response.Close(); } catch (Exception) { } });
+            Environment.SetEnvironmentVariable("UNITY_HOSTS", "google.com=127.0.0.1:" + port);
+        }
+        public void Dispose() { server.Stop(); Environment.SetEnvironmentVariable("UNITY_HOSTS", null); }
+    }
+
     public class EditorTests
     {
-        readonly ITestOutputHelper log;
-        public EditorTests(ITestOutputHelper log) { this.log = log; }
+        const string Cube = "01_basicgeometry_01_cube_id000", Sphere = "01_basicgeometry_02_sphere_id000";
+
+        // The content copied as a first start does, then the editor opened on a room of a signed-in user.
+        // offline: a local room of a signed-out user; otherwise the room of a signed-in one.
+        static Play Editor(string room = "-R1", Action before = null, bool offline = true)
+        {
+            var p = new Play("ContentDownload", before);
+            OpenRoom(p, room, offline);
+            return p;
+        }
+        static void OpenRoom(Play p, string room, bool offline)
+        {
+            Engine.RunOnMain(() =>
+            {
+                GameStatic.IsOffline = offline; GameStatic.IsSinglePlayer = true;
+                Backend.Instance._GameDataModule.CurrentRoomID = room;
+                SceneManager.LoadScene("Main");
+            });
+            Settle(p);
+        }
+        // Runs frames until the editor has loaded or shows its load error (the connection check takes real time).
+        static void Settle(Play p)
+        {
+            for (int i = 0; i < 100; i++)
+            {
+                p.Run("wait 0.2");
+                if (!GameObject.Find("LoadingPanel") || GameObject.Find("LoadError/Panel")) return;
+                System.Threading.Thread.Sleep(50);
+            }
+        }
+        static void Put(string path, string json) { FirebaseDatabase.DefaultInstance.RootReference.Child(path).SetRawJsonValueAsync(json.Replace('\'', '"')).Wait(); }
+        static Transform T(string name) { return GameObject.Find(name).transform; }
+        static string Mat(string name) { return T(name).GetComponent<Renderer>().sharedMaterial.name.Replace(" (Instance)", ""); }
+        static Vector3 Screen(Vector3 world) { return Camera.main.WorldToScreenPoint(world); }
+        static string Tap(Vector3 world) { var s = Screen(world); return "tap " + F(s.x) + " " + F(s.y); }
+        // A drag from the object's screen point by dx, dy pixels.
+        static string Drag(string path, float dx, float dy) { var s = Screen(GameSession.Find(path).transform.position); return "drag " + F(s.x) + " " + F(s.y) + " " + F(s.x + dx) + " " + F(s.y + dy); }
+        static string F(float f) { return f.ToString("0.##", CultureInfo.InvariantCulture); }
+        // The placed blocks with their local transforms, as a text to compare.
+        static string Creation()
+        {
+            return string.Join("\n", T("CreationHolder").Cast<Transform>().Skip(1).OrderBy(t => t.name).Select(t => t.name + " " + t.localPosition + " " + t.localEulerAngles + " " + t.localScale));
+        }
+        static string[] PlaceCubeAndSphere() { return new[] { Tap(Vector3.zero), "click FavoriteSlots/01_basicgeometry_02_sphere", Tap(new Vector3(4, 0, 0)) }; }
 
         [Fact]
-        public void Debug()
+        public void ContentDownloadCopiesManifestButtonsBasicAndMaterialsOnce()
         {
+            using (var p = new Play())
+            {
+                var ios = Path.Combine(Application.persistentDataPath, "Resources", "ios");
+                Directory.CreateDirectory(Path.Combine(ios, "button"));
+                File.WriteAllText(Path.Combine(ios, "button", "animals.drameren"), "item kept");
+                p.Start("ContentDownload");
+                foreach (var f in new[] { "ios", "button/basicgeometry.drameren", "button/mechanical.drameren", "basicgeometry/basic.drameren", "materials.drameren", "materials/button/colors.drameren" })
+                    Assert.True(File.Exists(Path.Combine(ios, f)), f);
+                Assert.False(Directory.Exists(Path.Combine(ios, "architectural")));
+                Assert.Equal("item kept", File.ReadAllText(Path.Combine(ios, "button", "animals.drameren")));
+                Assert.Equal("LoginScene", SceneManager.GetActiveScene().name);
+            }
+        }
+
+        [Fact]
+        public void OpeningARoomFromTheMenuLoadsSlotsMaterialsAndTheCreation()
+        {
+            using (new Network())
             using (var p = new Play("ContentDownload"))
             {
-                p.Start("Main");
-                foreach (var l in File.ReadAllLines("/tmp/dbg/run23.txt").TakeWhile(l => !l.StartsWith("click Duplicate"))) log.WriteLine(p.Run(l));
-                try { Engine.RunOnMain(() => UnityEngine.Object.FindObjectOfType<TransformObject>().CopyObjects()); } catch (Exception e) { log.WriteLine(e.ToString()); }
-                log.WriteLine(string.Join("\n", Engine.Errors));
+                string uid = FirebaseAuth.DefaultInstance.CreateUserWithEmailAndPasswordAsync("ann@example.com", "secret123").Result.UserId;
+                Put("UserProfile/" + uid, "{'Name':'Ann'}");
+                Put("DBrooms/-A1", "{'ID':'-A1','Name':'Castle','HostID':'" + uid + "','Mode':0,'FriendsID':[],'CreatedTime':'2020-01-01 10:00:00'}");
+                Put("build-data/-A1", "{'nameObject':['" + Cube + "'],'positionObject':[{'x':2,'y':0.5,'z':0}],'rotationObject':[{'x':0,'y':90,'z':0}],'sizeObject':[{'x':1,'y':2,'z':1}],'materialNameObject':['02_bricks_bricks-red'],'SaveTime':'2020-01-01 10:00:00'}");
+                Engine.RunOnMain(() => SceneManager.LoadScene("MenuProfile"));
+                p.Run("wait 1", "click -A1");
+                Settle(p);
+                Assert.Equal("Main", SceneManager.GetActiveScene().name);
+                Assert.Contains("01_animals_01_cat  image 01_animals_01_cat", p.Show("FavoriteSlots"));
+                Assert.Contains("02_bricks_bricks-red", p.Show("MaterialContainer"));
+                Assert.Equal(Cube + " (2.0, 0.5, 0.0) (0.0, 90.0, 0.0) (1.0, 2.0, 1.0)", Creation());
+                Assert.Equal("02_bricks_bricks-red", Mat(Cube));
+                Assert.Contains("LoadingPanel  (inactive)", p.Show("LoadingPanel"));
+            }
+        }
+
+        static string Build(float x, string time)
+        {
+            return ("{'nameObject':['" + Cube + "'],'positionObject':[{'x':" + x + ",'y':0.5,'z':0}],'rotationObject':[{'x':0,'y':0,'z':0}],"
+                + "'sizeObject':[{'x':1,'y':1,'z':1}],'materialNameObject':['null'],'SaveTime':'" + time + "'}").Replace('\'', '"');
+        }
+        internal static void Copies(string room, float serverX, string serverTime, float localX, string localTime)
+        {
+            Put("build-data/" + room, Build(serverX, serverTime));
+            var dir = Path.Combine(Application.persistentDataPath, "Resources", "localData");
+            Directory.CreateDirectory(dir);
+            File.WriteAllText(Path.Combine(dir, room + ".txt"), Build(localX, localTime));
+        }
+
+        [Fact]
+        public void TheNewerOfLocalCopyAndServerLoadsAndNoCopyOfflineShowsTheError()
+        {
+            using (new Network())
+            {
+                using (var p = Editor("-R2", () => Copies("-R2", 1, "2021-05-01 10:00:00", 3, "2021-06-01 10:00:00"), false))
+                {
+                    Assert.Equal(3f, T(Cube).localPosition.x);
+                    Assert.Equal(3, (double)p.Db("build-data/-R2/positionObject/0/x"));
+                }
+                using (var p = Editor("-R3", () => Copies("-R3", 1, "2021-07-01 10:00:00", 3, "2021-06-01 10:00:00"), false))
+                    Assert.Equal(1f, T(Cube).localPosition.x);
+            }
+            using (var p = Editor("-R4", null, false))
+            {
+                Assert.Contains("\"Error while loading project. Check your internet connection and try again.\"", p.Show("LoadError"));
+                p.Run("click LoadError/Panel/Yes");
+                Assert.Equal("MenuProfile", SceneManager.GetActiveScene().name);
+            }
+        }
+
+        [Fact]
+        public void TappingTheWorldOrABlockPlacesTheChosenItemAgainstTheFace()
+        {
+            using (var p = Editor())
+            {
+                p.Run(Tap(Vector3.zero), "click FavoriteSlots/01_basicgeometry_02_sphere", Tap(new Vector3(0, 1, 0)));
+                Assert.Equal(Cube + " (0.0, 0.5, 0.0) (0.0, 0.0, 0.0) (1.0, 1.0, 1.0)\n" + Sphere + " (0.0, 1.5, 0.0) (0.0, 0.0, 0.0) (1.0, 1.0, 1.0)", Creation());
+                Assert.Equal("01_bricks_bricks-payne-grey", Mat(Cube));
+                Assert.Equal("02_bricks_bricks-red", Mat(Sphere));
+                Assert.Equal(2, EditorManager.current.undoRedoData.Count);
+            }
+        }
+
+        [Fact]
+        public void TapsRectangleAndSelectAllSelectAndDoneDeselects()
+        {
+            using (var p = Editor())
+            {
+                p.Run(PlaceCubeAndSphere());
+                var selection = UnityEngine.Object.FindObjectOfType<TransformObject>().SelectedList;
+                p.Run("click SelectMode", Tap(new Vector3(0, 0.5f, 0)), Tap(new Vector3(4, 0.5f, 0)));
+                Assert.Equal(new[] { Cube, Sphere }, selection.Select(g => g.name));
+                Assert.Equal("tempTransform", T(Cube).parent.name);
+                Assert.NotNull(T(Cube).GetComponent<cakeslice.Outline>());
+                p.Run(Tap(new Vector3(0, 0.5f, 0)));
+                Assert.Equal(new[] { Sphere }, selection.Select(g => g.name));
+                p.Run("click Done", "click SelectAll");
+                Assert.Equal(2, selection.Count);
+                p.Run("click Done");
+                Assert.Empty(selection);
+                Assert.Equal("CreationHolder", T(Cube).parent.name);
+                var s = Screen(new Vector3(4, 0.5f, 0));
+                p.Run("toggle RectSelect on", "drag " + F(s.x - 60) + " " + F(s.y - 60) + " " + F(s.x + 60) + " " + F(s.y + 60));
+                Assert.Equal(new[] { Sphere }, selection.Select(g => g.name));
+            }
+        }
+
+        [Fact]
+        public void GizmoHandlesMoveScaleRotateAndFlipTheSelection()
+        {
+            using (var p = Editor())
+            {
+                p.Run(Tap(Vector3.zero), "click SelectMode", Tap(new Vector3(0, 0.5f, 0)), "toggle Snap on", "toggle Move on");
+                p.Run(Drag("MoveGizmo/x", 200, 0), "toggle Move off", "toggle Scale on");
+                Assert.Equal(new Vector3(2, 1, 0), T(Cube).position);
+                p.Run(Drag("ScaleGizmo/x", 150, 0), "toggle Scale off", "toggle Rotate on");
+                p.Run(Drag("RotateGizmo/y", 0, 300), "toggle Rotate off", "click FlipZ", "click Done");
+                Assert.Equal(Cube + " (2.0, 1.0, 0.0) (0.0, 90.0, 0.0) (3.0, 1.0, -1.0)", Creation());
             }
         }
     }
