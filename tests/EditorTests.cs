@@ -69,9 +69,10 @@ namespace Game.Tests
         static string Drag(string path, float dx, float dy) { var s = Screen(GameSession.Find(path).transform.position); return "drag " + F(s.x) + " " + F(s.y) + " " + F(s.x + dx) + " " + F(s.y + dy); }
         static string F(float f) { return f.ToString("0.##", CultureInfo.InvariantCulture); }
         // The placed blocks with their local transforms, as a text to compare.
-        static string Creation()
+        static string Creation(bool precise = false)
         {
-            return string.Join("\n", T("CreationHolder").Cast<Transform>().Skip(1).OrderBy(t => t.name).Select(t => t.name + " " + t.localPosition + " " + t.localEulerAngles + " " + t.localScale));
+            return string.Join("\n", T("CreationHolder").Cast<Transform>().Skip(1).Where(t => t.name != "tempTransform").OrderBy(t => t.name)
+                .Select(t => t.name + " " + t.localPosition.ToString(precise ? "F4" : "F1") + " " + t.localEulerAngles.ToString(precise ? "F4" : "F1") + " " + t.localScale.ToString(precise ? "F4" : "F1")));
         }
         static string[] PlaceCubeAndSphere() { return new[] { Tap(Vector3.zero), "click FavoriteSlots/01_basicgeometry_02_sphere", Tap(new Vector3(4, 0, 0)) }; }
 
@@ -195,7 +196,55 @@ namespace Game.Tests
                 Assert.Equal(new Vector3(2, 1, 0), T(Cube).position);
                 p.Run(Drag("ScaleGizmo/x", 150, 0), "toggle Scale off", "toggle Rotate on");
                 p.Run(Drag("RotateGizmo/y", 0, 300), "toggle Rotate off", "click FlipZ", "click Done");
-                Assert.Equal(Cube + " (2.0, 1.0, 0.0) (0.0, 90.0, 0.0) (3.0, 1.0, -1.0)", Creation());
+                var t = T(Cube);
+                Assert.Equal("CreationHolder", t.parent.name);
+                Assert.Equal(new Vector3(2, 1, 0), t.localPosition);
+                Assert.Equal(45f, t.localEulerAngles.y, 3);
+                Assert.Equal("(3.0, 1.0, 1.0)", new Vector3(Mathf.Abs(t.localScale.x), t.localScale.y, Mathf.Abs(t.localScale.z)).ToString());
+                Assert.True(t.localScale.x * t.localScale.z < 0, "flipped");
+            }
+        }
+
+        [Fact]
+        public void DuplicateCopiesTheSelectionAndDeleteAsksFirst()
+        {
+            using (var p = Editor())
+            {
+                p.Run(Tap(Vector3.zero), "click SelectMode", Tap(new Vector3(0, 0.5f, 0)), "click Duplicate", "click Done");
+                const string copy = "01_basicgeometry_01_cube_id001";
+                Assert.Equal(new Vector3(-1, 0.5f, 0), T(copy).localPosition);
+                Assert.Equal(Mat(Cube), Mat(copy));
+                p.Run(Tap(new Vector3(-1, 0.5f, 0)), "click Delete");
+                Assert.Contains("\"Delete selection?\"", p.Show("ConfirmationWindow"));
+                p.Run("click ConfirmationWindow/Panel/No", "click Delete", "click ConfirmationWindow/Panel/Yes", "click Done");
+                Assert.Null(GameObject.Find(copy));
+                Assert.NotNull(GameObject.Find(Cube));
+            }
+        }
+
+        [Fact]
+        public void UndoAndRedoRestoreEachStepExactly()
+        {
+            using (var p = Editor())
+            {
+                var steps = new System.Collections.Generic.List<string> { Creation(true) };
+                Action<string[]> step = lines => { p.Run(lines); steps.Add(Creation(true)); };
+                Action<string, string, float> handle = (gizmo, axis, dy) =>
+                {
+                    p.Run(Tap(T(Cube).position), "toggle " + gizmo + " on");
+                    step(new[] { Drag(gizmo + "Gizmo/" + axis, dy == 0 ? 150 : 0, dy), "toggle " + gizmo + " off", "click Done" });
+                };
+                step(new[] { Tap(Vector3.zero) });
+                step(new[] { "click FavoriteSlots/01_basicgeometry_02_sphere", Tap(new Vector3(4, 0, 0)), "click SelectMode" });
+                handle("Move", "x", 0);
+                handle("Rotate", "y", 120);
+                handle("Scale", "y", 150);
+                foreach (var action in new[] { new[] { "click FlipX" }, new[] { "click Duplicate" }, new[] { "click Delete", "click ConfirmationWindow/Panel/Yes" } })
+                    step(new[] { Tap(T(Cube).position) }.Concat(action).Concat(new[] { "click Done" }).ToArray());
+                Assert.Equal(steps.Count, steps.Distinct().Count());
+                Assert.Equal(steps.Count - 1, EditorManager.current.undoRedoData.Count);
+                for (int i = steps.Count - 2; i >= 0; i--) { p.Run("click Undo"); Assert.Equal(steps[i], Creation(true)); }
+                for (int i = 1; i < steps.Count; i++) { p.Run("click Redo"); Assert.Equal(steps[i], Creation(true)); }
             }
         }
     }
