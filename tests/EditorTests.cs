@@ -247,5 +247,60 @@ namespace Game.Tests
                 for (int i = 1; i < steps.Count; i++) { p.Run("click Redo"); Assert.Equal(steps[i], Creation(true)); }
             }
         }
+
+        [Fact]
+        public void SaveWritesTheLocalFileAndBuildDataAndReopeningShowsTheSameCreation()
+        {
+            using (new Network())
+            using (var p = Editor("-S1", null, false))
+            {
+                p.Run(PlaceCubeAndSphere());
+                p.Run("click SelectMode", Tap(new Vector3(0, 0.5f, 0)), "toggle Snap on", "toggle Move on");
+                p.Run(Drag("MoveGizmo/x", 200, 0), "click Save");
+                string saved = Creation(true);
+                var local = JsonUtility.FromJson<GameSaveManager>(File.ReadAllText(Path.Combine(Application.persistentDataPath, "Resources", "localData", "-S1.txt")));
+                Assert.Equal(new[] { Sphere, Cube }, local.nameObject);
+                Assert.Equal(new[] { "02_bricks_bricks-red", "01_bricks_bricks-payne-grey" }, local.materialNameObject);
+                Assert.Equal(local.SaveTime, (string)p.Db("build-data/-S1/SaveTime"));
+                Assert.Equal((double)local.positionObject[0].x, (double)p.Db("build-data/-S1/positionObject/0/x"));
+                Assert.StartsWith("file://", (string)p.Db("DBrooms/-S1/thumbnail"));
+                p.Run("click SaveAndExit");
+                Assert.Equal("MenuProfile", SceneManager.GetActiveScene().name);
+                OpenRoom(p, "-S1", false);
+                Assert.Equal(saved, Creation(true));
+                Assert.Equal("02_bricks_bricks-red", Mat(Sphere));
+            }
+        }
+
+        [Fact]
+        public void ViewGizmoSetsTopAndFrontAndGesturesOrbitPanAndZoom()
+        {
+            using (var p = Editor())
+            {
+                var cam = Camera.main.transform;
+                p.Run("drag 540 960 740 960");
+                Assert.Equal(10f, cam.position.y, 3);
+                Assert.Equal(40f, cam.eulerAngles.y, 3);
+                Assert.Equal(10f, new Vector2(cam.position.x, cam.position.z).magnitude, 3);
+                var orbit = cam.position;
+                p.Run("drag2 540 960 640 960");
+                Assert.Equal(-2f, Vector3.Dot(cam.position - orbit, cam.right), 3);
+                var pan = cam.position;
+                p.Run("pinch 540 960 200 600");
+                Assert.True(Vector3.Dot(cam.position - pan, cam.forward) > 1f, "zoomed in");
+                for (int i = 0; i < 20; i++) p.Run("drag2 940 960 140 960");
+                Assert.Equal(50f, Mathf.Max(Mathf.Abs(cam.localPosition.x), Mathf.Abs(cam.localPosition.z)), 3);
+                p.Run("call ViewGizmo ViewGizmo.SetView viewGizmoY");
+                Assert.Equal("(0.0, 7.0, 0.0) (90.0, 0.0, 0.0)", cam.position + " " + cam.eulerAngles);
+                Assert.True(Camera.main.orthographic);
+                Assert.Contains("\"Top\"", p.Show("ViewMode"));
+                p.Run("call ViewGizmo ViewGizmo.SetView viewGizmoZ");
+                Assert.Equal("(0.0, 0.0, 7.5) (0.0, 180.0, 0.0)", cam.position + " " + cam.eulerAngles);
+                Assert.Contains("\"Front\"", p.Show("ViewMode"));
+                p.Run("drag 540 960 740 960");
+                Assert.Contains("\"Perspective\"", p.Show("ViewMode"));
+                Assert.False(Camera.main.orthographic);
+            }
+        }
     }
 }
