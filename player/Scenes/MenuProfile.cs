@@ -10,25 +10,6 @@ using static GamePlayer.SceneKit;
 
 namespace GamePlayer
 {
-    // A button's calls as the scene file lists them ("Component.Method" on this object or a parent), wired in Awake so
-    // that copies made by Instantiate keep them, as Unity's persistent listeners do.
-    sealed class SceneCalls : MonoBehaviour
-    {
-        public string[] calls;
-        void Awake()
-        {
-            foreach (var call in calls)
-            {
-                var p = call.Split('.');
-                Component target = null;
-                for (var t = transform; target == null && t != null; t = t.parent)
-                    target = t.GetComponents<Component>().FirstOrDefault(c => c.GetType().Name == p[0]);
-                var method = target.GetType().GetMethod(p[1], Type.EmptyTypes);
-                GetComponent<Button>().onClick.AddListener(() => method.Invoke(target, null));
-            }
-        }
-    }
-
     static class MenuProfileScene
     {
         [Persistent(20)]
@@ -66,7 +47,6 @@ namespace GamePlayer
             o.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(o, value);
         }
         static Sprite Blank(string name) { var s = new Texture2D(4, 4).ConvertTexture2DToSprite(); s.name = name; return s; }
-        static Button Calls(Button b, params string[] calls) { b.gameObject.AddComponent<SceneCalls>().calls = calls; return b; }
 
         [Scene("MenuProfile", "MainMenu")]
         static void MenuProfile()
@@ -79,22 +59,17 @@ namespace GamePlayer
             tabs.SlidingMenu = (RectTransform)Ui("Pages", tabs.transform).transform;
             tabs.Menu = new[] { (RectTransform)Ui("ProfilePage", tabs.SlidingMenu).transform, (RectTransform)Ui("RoomsPage", tabs.SlidingMenu).transform };
             tabs.NavigationButton = new[] { Button("ProfileTab", tabs.transform, "Profile"), Button("RoomsTab", tabs.transform, "Rooms") };
-            var confirmation = Dialog(canvas);
+            var confirmation = LoginScenes.ConfirmationWindow("Confirmation", canvas);
+            confirmation.SetButton(true);
+            // The rooms first: the friend picker is ready before the profile fills it.
+            var (personal, collab, connect) = Rooms(tabs.Menu[1], canvas);
             var page = Profile(tabs.Menu[0], canvas, confirmation);
-            Rooms(tabs.Menu[1], canvas, page);
+            page.PersonalRoomAnimator = Ui<Animator>("PersonalIcon", personal.transform);
+            page.CollabRoomAnimator = Ui<Animator>("CollabIcon", collab.transform);
+            connect.onClick.AddPersistentListener(page, "Login");
+            Set(page, "CollabRoomCreator", collab);
+            Set(page, "CollabFriendPicker", collab.FriendPicker);
             BottomMenu(canvas, page, confirmation);
-        }
-
-        static Confirmation Dialog(Transform canvas)
-        {
-            var c = Ui<Confirmation>("Confirmation", canvas);
-            c.Panel = Ui("ConfirmPanel", c.transform, false);
-            c.Message = Label("Message", c.Panel.transform);
-            c.YesButton = Button("Yes", c.Panel.transform, "Yes");
-            c.NoButton = Button("No", c.Panel.transform, "No");
-            c.OkButton = Button("OK", c.Panel.transform, "OK");
-            c.OkButton.gameObject.SetActive(false);
-            return c;
         }
 
         static PersonalPageController Profile(Transform parent, Transform canvas, Confirmation confirmation)
@@ -111,29 +86,29 @@ namespace GamePlayer
             p.Coin = Tmp("Coin", t, "0");
             p.Diamond = Tmp("Diamond", t, "0");
             p.LogoutObjects = Ui("SignedIn", t);
-            Button("EditProfile", p.LogoutObjects.transform, "Edit profile").onClick.AddListener(p.ShowEditProfileWindow);
-            Button("Logout", p.LogoutObjects.transform, "Sign out").onClick.AddListener(p.Logout);
+            Button("EditProfile", p.LogoutObjects.transform, "Edit profile").onClick.AddPersistentListener(p, "ShowEditProfileWindow");
+            Button("Logout", p.LogoutObjects.transform, "Sign out").onClick.AddPersistentListener(p, "Logout");
             var myPage = Button("MyPage", t, "My page");
-            myPage.onClick.AddListener(p.GoToMyPage);
+            myPage.onClick.AddPersistentListener(p, "GoToMyPage");
             p.MyPageButton = myPage.gameObject;
             var shop = Button("Shop", t, "Shop");
-            shop.onClick.AddListener(() => p.OpenAddictedScene("Purchase"));
+            shop.onClick.AddPersistentListener(p, "OpenAddictedScene", "Purchase");
             p.shopMenu = shop.gameObject;
             p.LoginObjects = Ui("SignedOut", t);
-            Button("Login", p.LoginObjects.transform, "Sign in").onClick.AddListener(p.Login);
+            Button("Login", p.LoginObjects.transform, "Sign in").onClick.AddPersistentListener(p, "Login");
 
             var window = Ui("EditProfileWindow", canvas, false);
             var w = window.transform;
             p.Window = (RectTransform)w;
             p.ProfileCanvasGroup = window.AddComponent<CanvasGroup>();
             p.EditProfilePicture = Ui<Image>("EditPicture", w);
-            Button("ChangePhoto", w, "Change photo").onClick.AddListener(p.SelectImage);
+            Button("ChangePhoto", w, "Change photo").onClick.AddPersistentListener(p, "SelectImage");
             p.EditName = Field("EditName", w);
             p.EditUsername = Field("EditUsername", w);
-            p.EditUsername.onValueChanged.AddListener(p.CheckUsername);
+            p.EditUsername.onValueChanged.AddPersistentListener(p, "CheckUsername");
             p.EditBio = Field("EditBio", w);
-            Button("Save", w, "Save").onClick.AddListener(p.EditProfile);
-            Button("Cancel", w, "Cancel").onClick.AddListener(p.HideEditProfileWindow);
+            Button("Save", w, "Save").onClick.AddPersistentListener(p, "EditProfile");
+            Button("Cancel", w, "Cancel").onClick.AddPersistentListener(p, "HideEditProfileWindow");
             p.Overlay = Ui<Image>("Overlay", canvas);
             p.Overlay.gameObject.SetActive(false);
             p.ImagePicker = Add<Unimgpicker>("ImagePicker");
@@ -149,7 +124,7 @@ namespace GamePlayer
             return p;
         }
 
-        static void Rooms(Transform parent, Transform canvas, PersonalPageController page)
+        static (RoomCreator, RoomCreator, Button) Rooms(Transform parent, Transform canvas)
         {
             var b = Ui<BuildMenu>("RoomList", parent);
             b.ColumnPos = new[] { -330f, 0f, 330f };
@@ -159,32 +134,28 @@ namespace GamePlayer
             b.Content = (RectTransform)Ui("Content", b.transform).transform;
             b.RoomObj = RoomTile(b.Content);
             b.AddButton = Button("AddRoom", b.Content, "+");
-            b.AddButton.onClick.AddListener(b.ShowRoomCreator);
+            b.AddButton.onClick.AddPersistentListener(b, "ShowRoomCreator");
             b.RenameWindow = Ui("RenameWindow", canvas, false);
             b.RenameField = Field("RenameField", b.RenameWindow.transform);
-            Button("SaveName", b.RenameWindow.transform, "Save").onClick.AddListener(b.RenameRoom);
+            Button("SaveName", b.RenameWindow.transform, "Save").onClick.AddPersistentListener(b, "RenameRoom");
 
             var creator = Ui("RoomCreator", canvas);
             b.Creator = creator.AddComponent<CanvasGroup>();
             b.Creator.alpha = 0;
             b.Overlay = Ui<Image>("CreatorOverlay", canvas);
-            Button("CloseCreator", creator.transform, "Close").onClick.AddListener(b.HideRoomCreator);
+            Button("CloseCreator", creator.transform, "Close").onClick.AddPersistentListener(b, "HideRoomCreator");
             var personal = Creator("PersonalRoom", creator.transform, RoomDB.PlayMode.Personal);
             NameAndCreate(personal, personal.transform);
-            page.PersonalRoomAnimator = Ui<Animator>("PersonalIcon", personal.transform);
 
             b.Collaborator = Ui("Collaborator", creator.transform);
             var collab = Creator("CollabRoom", b.Collaborator.transform, RoomDB.PlayMode.Collaboration);
-            page.CollabRoomAnimator = Ui<Animator>("CollabIcon", collab.transform);
             collab.ConnectedObjects = Ui("CollabConnected", collab.transform, false);
             collab.DisconnectedObjects = Label("CollabDisconnected", collab.transform, "Sign in with Facebook to build with friends.").gameObject;
-            collab.FriendPicker = Friends(collab.ConnectedObjects.transform);
+            collab.FriendPicker = Friends(collab.transform);
             NameAndCreate(collab, collab.ConnectedObjects.transform);
             var connect = Button("ConnectFacebook", creator.transform, "Connect with Facebook");
-            connect.onClick.AddListener(page.Login);
             b.ConnectFacebook = connect.gameObject;
-            Set(page, "CollabRoomCreator", collab);
-            Set(page, "CollabFriendPicker", collab.FriendPicker);
+            return (personal, collab, connect);
         }
 
         static RoomCreator Creator(string name, Transform parent, RoomDB.PlayMode mode)
@@ -197,24 +168,26 @@ namespace GamePlayer
         static void NameAndCreate(RoomCreator c, Transform parent)
         {
             c.RoomName = Field(c.name + "Name", parent).textComponent;
-            Button("Create" + c.name, parent, "Create").onClick.AddListener(c.CreateRoom);
+            Button("Create" + c.name, parent, "Create").onClick.AddPersistentListener(c, "CreateRoom");
         }
 
         // The room tile the list copies: title, thumbnail, created time, collab tag and the edit buttons.
         static GameObject RoomTile(Transform parent)
         {
             var tile = Ui("RoomTile", parent, false);
-            Calls(tile.AddComponent<Button>(), "RoomObject.SetMode", "RoomObject.SetCurrentRoom");
+            var button = tile.AddComponent<Button>();
             var room = tile.AddComponent<RoomObject>();
+            button.onClick.AddPersistentListener(room, "SetMode");
+            button.onClick.AddPersistentListener(room, "SetCurrentRoom");
             room.RoomImage = Ui<Image>("Thumbnail", tile.transform);
             room.RoomImage.sprite = Blank("room");
             room.RoomTitle = Label("Title", tile.transform);
             room.MessageTime = Label("Created", tile.transform);
             room.CollabTag = Label("Collab", tile.transform, "Collab").gameObject;
             room.EditMode = (RectTransform)Ui("EditMode", tile.transform).transform;
-            Calls(Button("Delete", room.EditMode, "Delete"), "RoomObject.Delete");
-            Calls(Button("Rename", room.EditMode, "Rename"), "RoomObject.Rename");
-            Calls(Button("Done", room.EditMode, "Done"), "RoomObject.HideEditPanel");
+            Button("Delete", room.EditMode, "Delete").onClick.AddPersistentListener(room, "Delete");
+            Button("Rename", room.EditMode, "Rename").onClick.AddPersistentListener(room, "Rename");
+            Button("Done", room.EditMode, "Done").onClick.AddPersistentListener(room, "HideEditPanel");
             return tile;
         }
 
@@ -250,11 +223,11 @@ namespace GamePlayer
             var bottom = Ui<BottomMenuController>("BottomMenu", canvas);
             var t = bottom.transform;
             bottom.NotifPanel = confirmation;
-            Button("Home", t, "Home").onClick.AddListener(() => page.ChangeMenuScene("MenuProfile"));
-            Button("Explore", t, "Explore").onClick.AddListener(() => page.ChangeMenuScene("ExplorePage"));
-            Button("Missions", t, "Missions").onClick.AddListener(() => bottom.CheckLoggedInThenOpenAddictedScene("DailyMissionPopup"));
+            Button("Home", t, "Home").onClick.AddPersistentListener(page, "ChangeMenuScene", "MenuProfile");
+            Button("Explore", t, "Explore").onClick.AddPersistentListener(page, "ChangeMenuScene", "ExplorePage");
+            Button("Missions", t, "Missions").onClick.AddPersistentListener(bottom, "CheckLoggedInThenOpenAddictedScene", "DailyMissionPopup");
             var hunt = Button("Hunt", t, "Hunt");
-            hunt.onClick.AddListener(() => page.ChangeMenuScene("HuntMode"));
+            hunt.onClick.AddPersistentListener(page, "ChangeMenuScene", "HuntMode");
             bottom.RequireLoginObjects = new[] { hunt.gameObject };
         }
     }
