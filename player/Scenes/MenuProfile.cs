@@ -53,7 +53,7 @@ namespace GamePlayer
         {
             Add<EventSystem>("EventSystem");
             Add<DailyRewardManager>("DailyRewardManager");
-            Add<ShowStatusWhenConnecting>("ConnectionStatus").enabled = false;
+            Add<ShowStatusWhenConnecting>("ConnectionStatus");
             var canvas = Ui("Canvas").transform;
             var tabs = Ui<BaseMenuController>("Tabs", canvas);
             tabs.SlidingMenu = (RectTransform)Ui("Pages", tabs.transform).transform;
