@@ -6,8 +6,6 @@ namespace GamePlayer
 {
     static class DailyMissionPopupScene
     {
-        static Sprite Icon(string name) { var s = new Texture2D(4, 4).ConvertTexture2DToSprite(); s.name = name; return s; }
-
         // Additive over the menu: the day's missions, each with its prize (coin or diamond icon) and claim button.
         [Scene("DailyMissionPopup")]
         static void DailyMissionPopup()
@@ -26,8 +24,8 @@ namespace GamePlayer
                 claim.gameObject.AddComponent<Image>();
                 claim.gameObject.AddComponent<Outline>();
                 var prize = Tmp("Prize", claim.transform).transform;
-                Ui<Image>("Coin", prize).sprite = Icon("coin");
-                Ui<Image>("Diamond", prize).sprite = Icon("diamond");
+                Ui<Image>("Coin", prize).sprite = MenuProfileScene.Blank("coin");
+                Ui<Image>("Diamond", prize).sprite = MenuProfileScene.Blank("diamond");
                 Label("Claimed", claim.transform, "Claimed");
             }
             menu.CollectAllBtn = Button("CollectAll", t, "Collect all");

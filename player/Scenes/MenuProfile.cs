@@ -46,7 +46,7 @@ namespace GamePlayer
         {
             o.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(o, value);
         }
-        static Sprite Blank(string name) { var s = new Texture2D(4, 4).ConvertTexture2DToSprite(); s.name = name; return s; }
+        internal static Sprite Blank(string name) { var s = new Texture2D(4, 4).ConvertTexture2DToSprite(); s.name = name; return s; }
 
         [Scene("MenuProfile", "MainMenu")]
         static void MenuProfile()
