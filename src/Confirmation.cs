@@ -1,7 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 
-// The confirmation / notice window: a message with yes and no buttons, or with an OK button only.
+// The confirmation / notice window: a message with the buttons its scene gives it (yes and no, or OK only).
 public class Confirmation : MonoBehaviour {
     public delegate void ConfirmEvent(bool confirm);
     public static ConfirmEvent OnConfirmEvent;
@@ -13,9 +13,9 @@ public class Confirmation : MonoBehaviour {
     public Button OkButton;
 
     void Awake() {
-        YesButton.onClick.AddListener(() => Answer(true));
-        NoButton.onClick.AddListener(() => Answer(false));
-        OkButton.onClick.AddListener(HidePanel);
+        if (YesButton != null) YesButton.onClick.AddListener(() => Answer(true));
+        if (NoButton != null) NoButton.onClick.AddListener(() => Answer(false));
+        if (OkButton != null) OkButton.onClick.AddListener(() => Answer(true));
     }
 
     void Answer(bool confirm) {
@@ -25,11 +25,11 @@ public class Confirmation : MonoBehaviour {
         }
     }
 
-    // active: a yes/no question; otherwise a notice with OK.
+    // Shows the window's buttons, or none (a notice that waits, such as "Checking username").
     public void SetButton(bool active) {
-        YesButton.gameObject.SetActive(active);
-        NoButton.gameObject.SetActive(active);
-        OkButton.gameObject.SetActive(!active);
+        foreach (Button button in new[] { YesButton, NoButton, OkButton }) {
+            if (button != null) button.gameObject.SetActive(active);
+        }
     }
 
     public void ShowPanel(string message) {

@@ -54,7 +54,7 @@ namespace Game.Tests
                 p.Run("type Username danny", "click UsernamePage/Continue");
                 Assert.Contains("Username is not available.", p.Show("Notification"));
                 Assert.Contains("UsernamePage", p.Show("NewUser"));
-                p.Run("click Notification/Panel/Yes", "type Username bobby", "click UsernamePage/Continue");
+                p.Run("click Notification/Panel/OK", "type Username bobby", "click UsernamePage/Continue");
                 Assert.DoesNotContain("UsernamePage", p.Show("NewUser"));
                 Assert.Contains("LoginWindow", p.Show("LoginForm"));
             }

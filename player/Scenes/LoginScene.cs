@@ -69,14 +69,15 @@ namespace GamePlayer
             return field;
         }
 
-        public static Confirmation ConfirmationWindow(string name, Transform parent)
+        // A question window (Yes, No) or a notice window (OK).
+        public static Confirmation ConfirmationWindow(string name, Transform parent, bool question = true)
         {
             var c = Ui<Confirmation>(name, parent);
             c.Panel = Ui("Panel", c.transform, false);
             c.Message = Label("Message", c.Panel.transform);
+            if (!question) { c.OkButton = Button("OK", c.Panel.transform, "OK"); return c; }
             c.YesButton = Button("Yes", c.Panel.transform, "Yes");
             c.NoButton = Button("No", c.Panel.transform, "No");
-            c.OkButton = Button("OK", c.Panel.transform, "OK");
             return c;
         }
 
@@ -86,7 +87,7 @@ namespace GamePlayer
             var pages = Ui<NewUserSceneController>("NewUser", canvas);
             Ui<Kakera.Unimgpicker>("ImagePicker", canvas);
             pages.LoginController = form;
-            pages.NotificationWindow = ConfirmationWindow("Notification", canvas);
+            pages.NotificationWindow = ConfirmationWindow("Notification", canvas, false);
             CanvasGroup Page(string name)
             {
                 var g = Ui(name, pages.transform, false).AddComponent<CanvasGroup>();
