@@ -25,6 +25,14 @@ namespace GamePlayer
         public GameSession()
         {
             Engine.Reset();
+            // A new start of the program: the game's static fields as they are when it loads.
+            foreach (var t in gameAssembly.GetTypes().Where(t => !t.ContainsGenericParameters))
+            {
+                var fields = t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly).Where(f => !f.IsLiteral).ToList();
+                if (fields.Count == 0 || fields.Any(f => f.IsInitOnly)) continue;
+                foreach (var f in fields) f.SetValue(null, f.FieldType.IsValueType ? Activator.CreateInstance(f.FieldType) : null);
+                t.TypeInitializer?.Invoke(null, null);
+            }
             Engine.Scenes.Clear(); Engine.SceneAliases.Clear();
             foreach (var m in Methods<SceneAttribute>())
             {

@@ -144,7 +144,7 @@ namespace Game.Tests
             using (var p = Editor("-R4", null, false))
             {
                 Assert.Contains("\"Error while loading project. Check your internet connection and try again.\"", p.Show("LoadError"));
-                p.Run("click LoadError/Panel/Yes");
+                p.Run("click LoadError/Panel/OK");
                 Assert.Equal("MenuProfile", SceneManager.GetActiveScene().name);
             }
         }

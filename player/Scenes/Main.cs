@@ -77,19 +77,6 @@ namespace GamePlayer
             Handle("z", g.transform, new Vector3(90, 0, 0));
             return g.AddComponent<T>();
         }
-        static Confirmation Window(string name, Transform canvas, string yes, bool withNo)
-        {
-            var c = Ui<Confirmation>(name, canvas);
-            c.Panel = Ui("Panel", c.transform, false);
-            c.Message = Label("Message", c.Panel.transform);
-            c.YesButton = Button("Yes", c.Panel.transform, yes);
-            c.NoButton = Button("No", c.Panel.transform, "No");
-            c.OkButton = Button("OK", c.Panel.transform, "OK");
-            c.NoButton.gameObject.SetActive(withNo);
-            c.OkButton.gameObject.SetActive(false);
-            return c;
-        }
-
         [Scene("Main")]
         static void MainEditor()
         {
@@ -270,8 +257,8 @@ namespace GamePlayer
             Set(ui, "editorManager", editor);
             var fill = Ui<Image>("LoadingFill", canvas);
             Set(ui, "loadingFill", fill);
-            Set(ui, "OKConfirmation", Window("LoadError", canvas, "OK", false));
-            Set(ui, "ConfirmationWindow", Window("ConfirmationWindow", canvas, "Yes", true));
+            Set(ui, "OKConfirmation", LoginScenes.ConfirmationWindow("LoadError", canvas, false));
+            Set(ui, "ConfirmationWindow", LoginScenes.ConfirmationWindow("ConfirmationWindow", canvas));
             var notice = Ui("Notice", canvas, false);
             var noticeBox = Ui("Box", notice.transform).transform;
             Tmp("Message", noticeBox); Ui<Image>("Icon", noticeBox);
