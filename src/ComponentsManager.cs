@@ -204,7 +204,7 @@ public class ComponentsManager : MonoBehaviour,ISelectHandler
     public void showPanel() {
         if (!initializedComponent && componentsContainer.childCount ==0)
         {
-            StartCoroutine(materialManager.PopulateAssetBundleMaterialButtons("bricks"));
+            StartCoroutine(PopulateBasicButtonComponents(categoryComponent));
         }
 
         ShowHidePanels(true);

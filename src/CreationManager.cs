@@ -111,6 +111,20 @@ public class CreationManager : MonoBehaviour
         {
             return;
         }
+        // A limited item (for blocks, their material) that is used up opens the store instead.
+        bool painted = material != null && (component.CompareTag("basic") || component.CompareTag("architectural"));
+        if (UserInventoryManager.current != null && UserInventoryManager.current.countItemLimit(painted ? material.name : component.name) == 0)
+        {
+            if (painted)
+            {
+                _favoriteSlotManager.openStorePanelMaterial(material.name);
+            }
+            else
+            {
+                _favoriteSlotManager.openStorePanel(_favoriteSlotManager.transform.GetChild(_favoriteSlotManager.slotPosData));
+            }
+            return;
+        }
         Vector3 size = Vector3.Scale(component.GetComponent<BoxCollider>().size, component.transform.localScale);
         Vector3 normal = hit.normal;
         float itemHalf = Mathf.Abs(Vector3.Dot(size, normal)) / 2;
@@ -136,6 +150,10 @@ public class CreationManager : MonoBehaviour
             item.GetComponent<Renderer>().sharedMaterial = material;
         }
         EditorManager.current.recordActivity(item.transform, 0);
+        if (UserInventoryManager.current != null)
+        {
+            UserInventoryManager.current.UpdateAllLimitCreation();
+        }
         if (numberOfObjectIsChanging != null)
         {
             numberOfObjectIsChanging();

@@ -977,7 +977,7 @@ public class TransformObject : MonoBehaviour {
 
 		print(value + " = " + matCount);
 
-		if (value >= matCount || mat.name.Contains("color"))
+		if (value >= matCount || value < 0 || mat.name.Contains("color"))
 		{
 			RecordUndoRedo record = new RecordUndoRedo();
 			if (ObjTransform != null)
@@ -1080,7 +1080,7 @@ public class TransformObject : MonoBehaviour {
 				}
 
 				EditorManager.current.recordMultipleActivity(JsonUtility.ToJson(record));
-				EditorManager.current.materialLibrary.Add(mat);
+				if (!EditorManager.current.materialLibrary.Exists(x => x.name == mat.name)) EditorManager.current.materialLibrary.Add(mat);
 			}
 
 			UserInventoryManager.current.UpdateAllLimitCreation();

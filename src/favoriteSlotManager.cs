@@ -97,9 +97,9 @@ public class favoriteSlotManager : MonoBehaviour
 
   if (!DataManager.current.isSingle)
   {
-   if (File.Exists(DataManager.current.saveDataPath + "slot/favoriteSlotData.txt"))
+   if (File.Exists(DataManager.current.saveDataPath + "slot/favoriteSlotData_" + projectID + ".txt"))
    {
-    File.Delete(DataManager.current.saveDataPath + "slot/favoriteSlotData.txt");
+    File.Delete(DataManager.current.saveDataPath + "slot/favoriteSlotData_" + projectID + ".txt");
    }
   }
 
@@ -869,7 +869,7 @@ public class favoriteSlotManager : MonoBehaviour
   string component = "basic";
   if (type == 1)
   {
-   if (!componentName[slotPosData].Contains("basic"))
+   if (!componentName[slotPosData].Contains("basic") && !componentName[slotPosData].Contains("architectural"))
    {
     component = "customComponents";
    }

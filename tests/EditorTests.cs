@@ -34,13 +34,13 @@ namespace Game.Tests
 
         // The content copied as a first start does, then the editor opened on a room of a signed-in user.
         // offline: a local room of a signed-out user; otherwise the room of a signed-in one.
-        static Play Editor(string room = "-R1", Action before = null, bool offline = true)
+        internal static Play Editor(string room = "-R1", Action before = null, bool offline = true)
         {
             var p = new Play("ContentDownload", before);
             OpenRoom(p, room, offline);
             return p;
         }
-        static void OpenRoom(Play p, string room, bool offline)
+        internal static void OpenRoom(Play p, string room, bool offline)
         {
             Engine.RunOnMain(() =>
             {
@@ -51,7 +51,7 @@ namespace Game.Tests
             Settle(p);
         }
         // Runs frames until the editor has loaded or shows its load error (the connection check takes real time).
-        static void Settle(Play p)
+        internal static void Settle(Play p)
         {
             for (int i = 0; i < 100; i++)
             {
@@ -60,11 +60,11 @@ namespace Game.Tests
                 System.Threading.Thread.Sleep(50);
             }
         }
-        static void Put(string path, string json) { FirebaseDatabase.DefaultInstance.RootReference.Child(path).SetRawJsonValueAsync(json.Replace('\'', '"')).Wait(); }
-        static Transform T(string name) { return GameObject.Find(name).transform; }
-        static string Mat(string name) { return T(name).GetComponent<Renderer>().sharedMaterial.name.Replace(" (Instance)", ""); }
+        internal static void Put(string path, string json) { FirebaseDatabase.DefaultInstance.RootReference.Child(path).SetRawJsonValueAsync(json.Replace('\'', '"')).Wait(); }
+        internal static Transform T(string name) { return GameObject.Find(name).transform; }
+        internal static string Mat(string name) { return T(name).GetComponent<Renderer>().sharedMaterial.name.Replace(" (Instance)", ""); }
         static Vector3 Screen(Vector3 world) { return Camera.main.WorldToScreenPoint(world); }
-        static string Tap(Vector3 world) { var s = Screen(world); return "tap " + F(s.x) + " " + F(s.y); }
+        internal static string Tap(Vector3 world) { var s = Screen(world); return "tap " + F(s.x) + " " + F(s.y); }
         // A drag from the object's screen point by dx, dy pixels.
         static string Drag(string path, float dx, float dy) { var s = Screen(GameSession.Find(path).transform.position); return "drag " + F(s.x) + " " + F(s.y) + " " + F(s.x + dx) + " " + F(s.y + dy); }
         static string F(float f) { return f.ToString("0.##", CultureInfo.InvariantCulture); }

@@ -1,11 +1,11 @@
-// Stand-in for Unity UI (uGUI): Selectable (interactable, target graphic, selection) and Button (onClick).
+// Stand-in for Unity UI (uGUI): Selectable (interactable, target graphic, selection, a press selects it) and Button (onClick).
 using System;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
-    public class Selectable : UIBehaviour
+    public class Selectable : UIBehaviour, IPointerDownHandler
     {
         public enum Transition { None, ColorTint, SpriteSwap, Animation }
 
@@ -43,6 +43,8 @@ namespace UnityEngine.UI
             if (es == null || es.alreadySelecting) return;
             es.SetSelectedGameObject(gameObject);
         }
+
+        public virtual void OnPointerDown(PointerEventData eventData) { if (IsInteractable()) Select(); }
     }
 
     public class Button : Selectable
