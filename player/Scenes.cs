@@ -38,8 +38,6 @@ namespace GamePlayer
         [Scene("Main")] static void MainScene() { }
         [Scene("Purchase")] static void Purchase() { }
         [Scene("DailyMissionPopup")] static void DailyMissionPopup() { }
-        [Scene("HuntMode")] static void HuntMode() { }
-        [Scene("ClaimItem")] static void ClaimItem() { }
         [Scene("AdminScene")] static void AdminScene() { }
     }
 }

@@ -619,7 +619,7 @@ public class UserDataModule : DataModule {
     }
 
     public void GetCurrentUserInventory() {
-        string id = "abc";
+        string id = CurrentUserInfo.FirebaseID;
         var reference = FirebaseDatabase.DefaultInstance.GetReference("user-inventory");
         reference.Child(id).GetValueAsync().ContinueWith(task => {
             if (task.IsFaulted) {
@@ -664,7 +664,7 @@ public class UserDataModule : DataModule {
     }
 
     void AddItem(string inventoryType, ItemDB item) {
-        string id = "abc";
+        string id = CurrentUserInfo.FirebaseID;
         string rawItemData = JsonUtility.ToJson(item);
         var reference = dataReference.Child("user-inventory");
 
@@ -684,10 +684,10 @@ public class UserDataModule : DataModule {
     }
 
     public void UseClaimedItem(ItemDB item) {
-        string id = "abc";
+        string id = CurrentUserInfo.FirebaseID;
 
         if (Inventory.UseClaimedItem(item)) {
-            int newLimit = item.Limit--;
+            int newLimit = item.Limit;
             var reference = dataReference.Child("user-inventory");
 
             reference.Child(id).Child("ClaimedItems").Child(item.ID).Child("Limit").SetValueAsync(newLimit);
@@ -695,10 +695,10 @@ public class UserDataModule : DataModule {
     }
 
     public void UsePurchasedItem(ItemDB item) {
-        string id = "abc";
+        string id = CurrentUserInfo.FirebaseID;
 
         if (Inventory.UsePurchasedItem(item)) {
-            int newLimit = item.Limit--;
+            int newLimit = item.Limit;
             var reference = dataReference.Child("user-inventory");
 
             reference.Child(id).Child("PurchasedItems").Child(item.ID).Child("Limit").SetValueAsync(newLimit);
@@ -707,7 +707,7 @@ public class UserDataModule : DataModule {
     }
 
     public void CreationPlacement(string creationID, Coordinates location) {
-        string userID = "abc";
+        string userID = CurrentUserInfo.FirebaseID;
         Dictionary<string, object> placement = new Dictionary<string, object>();
         placement.Add("userID", userID);
         placement.Add("creationID", creationID);

@@ -159,7 +159,8 @@ namespace Geolocation
 				if (claim < ItemToRetrieve.Probability) 
 				{
 					Debug.Log("dapet");
-					Backend.Instance._UserDataModule.AddClaimedItem(ItemDB.ConvertFromGeolocationData(GameStatic.ItemData));
+					ItemToRetrieve.ClaimedTime = System.DateTime.Now;
+					Backend.Instance._UserDataModule.AddClaimedItem(ItemDB.ConvertFromGeolocationData(ItemToRetrieve));
 				}
 				else
 				{

@@ -49,6 +49,7 @@ namespace Geolocation {
                 GameStatic.HiddenLocation.Add(GameStatic.ItemData);
                 GameStatic.ItemData = null;
             }
+            ObjectObtained.AddRange(GameStatic.HiddenLocation.Where(data => data.ClaimedTime != default(System.DateTime)));
                 
 		}
 

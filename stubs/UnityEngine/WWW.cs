@@ -22,7 +22,10 @@ namespace UnityEngine
     {
         static readonly HttpClient client = new HttpClient { Timeout = TimeSpan.FromSeconds(10) };
         static int inFlight;
+        static readonly Dictionary<string, Task> lastToHost = new Dictionary<string, Task>();
         public static bool Busy { get { return Volatile.Read(ref inFlight) > 0; } }
+        // While a request is in flight, frames keep to real time (at most 1/60 s each), as the network answers in real time.
+        static Net() { Engine.BeforeFrame += () => { if (Busy) SpinWait.SpinUntil(() => !Busy, 16); }; }
 
         // The URL as it is sent here, or null when its host is not reachable (no network).
         public static string Resolve(string url)
@@ -49,10 +52,18 @@ namespace UnityEngine
             var target = Resolve(url);
             if (target == null) return Task.FromResult((0L, new byte[0], "Cannot resolve destination host"));
             Interlocked.Increment(ref inFlight);
-            return Task.Run(async () =>
+            // Requests to one host go out one after another in the order sent, as over one connection.
+            Task<(long code, byte[] body, string error)> task;
+            string host = new Uri(target).Authority;
+            lock (lastToHost)
+            {
+                Task before;
+                lastToHost.TryGetValue(host, out before);
+                lastToHost[host] = task = Task.Run(async () =>
             {
                 try
                 {
+                    if (before != null) await before;
                     var response = form == null ? await client.GetAsync(target) : await client.PostAsync(target, new FormUrlEncodedContent(form));
                     var body = await response.Content.ReadAsByteArrayAsync();
                     return ((long)response.StatusCode, body, response.IsSuccessStatusCode ? null : (int)response.StatusCode + " " + response.ReasonPhrase);
@@ -60,6 +71,8 @@ namespace UnityEngine
                 catch (Exception e) { return (0L, new byte[0], e.Message); }
                 finally { Interlocked.Decrement(ref inFlight); }
             });
+            }
+            return task;
         }
     }
 
