@@ -145,7 +145,7 @@ namespace Geolocation
             {
                 if (i < data.Count)
                 {
-                    Image Image = backpackObjects[i].GetComponentsInChildren<Image>()[1];
+                    Image Image = backpackObjects[i].GetComponentsInChildren<Image>(true)[1];
                     if (data[i].ObjectSprite != null)
                     {
                         Image.sprite = data[i].ObjectSprite;
