@@ -19,7 +19,7 @@ public class TypedLobby { }
 public class RoomOptions { public byte MaxPlayers { get; set; } public int PlayerTtl { get; set; } public bool PublishUserId { get; set; } }
 public class RoomInfo { public string Name { get; protected set; } }
 public class Room : RoomInfo { internal Room(string name) { Name = name; } }
-public class PhotonPlayer { public string NickName { get; set; } public string UserId { get; set; } }
+public class PhotonPlayer { public int ID { get; internal set; } public string NickName { get; set; } public string UserId { get; set; } }
 public class PhotonHandler : MonoBehaviour { public static void StopFallbackSendAckThread() { } }
 public class ShowStatusWhenConnecting : MonoBehaviour { }
 
@@ -30,10 +30,11 @@ public static class PhotonNetwork
     public static AuthenticationValues AuthValues { get; set; }
     public static string playerName { get; set; }
     public static bool autoCleanUpPlayerObjects { get; set; }
+    public static bool isMessageQueueRunning { get; set; } = true;
     public static bool connected { get; private set; }
     public static Room room { get; private set; }
     public static bool inRoom { get { return room != null; } }
-    public static PhotonPlayer player { get { return new PhotonPlayer { NickName = playerName, UserId = AuthValues != null ? AuthValues.UserId : null }; } }
+    public static PhotonPlayer player { get { return new PhotonPlayer { ID = 1, NickName = playerName, UserId = AuthValues != null ? AuthValues.UserId : null }; } }
     public static PhotonPlayer[] playerList { get { return inRoom ? new[] { player } : new PhotonPlayer[0]; } }
 
     public static bool ConnectUsingSettings(string gameVersion)
