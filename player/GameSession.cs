@@ -31,7 +31,7 @@ namespace GamePlayer
                 var fields = t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly).Where(f => !f.IsLiteral).ToList();
                 if (fields.Count == 0 || fields.Any(f => f.IsInitOnly)) continue;
                 foreach (var f in fields) f.SetValue(null, f.FieldType.IsValueType ? Activator.CreateInstance(f.FieldType) : null);
-                t.TypeInitializer?.Invoke(null, null);
+                if (t.TypeInitializer != null) RunAgain(t.TypeInitializer);
             }
             Engine.Scenes.Clear(); Engine.SceneAliases.Clear();
             foreach (var m in Methods<SceneAttribute>())
@@ -41,6 +41,15 @@ namespace GamePlayer
                 foreach (var alias in names.Skip(1)) Engine.SceneAliases[alias] = names[0];
             }
             foreach (var m in Methods<CommandAttribute>()) commands[m.GetCustomAttribute<CommandAttribute>().Name] = m;
+        }
+        // Runs a static constructor's body once more (ConstructorInfo.Invoke only makes sure it has run).
+        static void RunAgain(ConstructorInfo typeInitializer)
+        {
+            var run = new System.Reflection.Emit.DynamicMethod("cctor", null, System.Type.EmptyTypes, typeInitializer.Module, true);
+            var il = run.GetILGenerator();
+            il.Emit(System.Reflection.Emit.OpCodes.Call, typeInitializer);
+            il.Emit(System.Reflection.Emit.OpCodes.Ret);
+            run.Invoke(null, null);
         }
         static IEnumerable<MethodInfo> Methods<T>() where T : Attribute
         {

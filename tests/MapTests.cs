@@ -22,8 +22,6 @@ namespace Game.Tests
             p.File("db.json", "{\"UserProfile\":{\"u1\":{\"Name\":\"Ann\"}}" + records + "}");
             PlayerPrefs.SetString("FirebaseID", "u1");
             Environment.SetEnvironmentVariable("UNITY_SEED", seed);
-            GameStatic.ItemData = null;
-            GameStatic.HiddenLocation.Clear();
             p.Start("HuntMode");
             return p;
         }
@@ -113,6 +111,22 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ASerialIsRefusedAndWithoutNetworkTheUserIsTold()
+        {
+            using (var p = Hunt())
+            {
+                p.Run("type SerialInput ABCD-1234-EFGH", "click ClaimSerial");
+                Assert.Contains("\"Sorry, Wrong serial number\"", p.Show("SerialMessage"));
+                Assert.Contains("(inactive)", p.Show("SerialItems"));
+                var hosts = Environment.GetEnvironmentVariable("UNITY_HOSTS");
+                Environment.SetEnvironmentVariable("UNITY_HOSTS", hosts.Replace("serials.example", "offline.example"));
+                try { p.Run("click SerialMessage/OK", "click ClaimSerial"); }
+                finally { Environment.SetEnvironmentVariable("UNITY_HOSTS", hosts); }
+                Assert.Contains("\"Sorry, no internet connection\"", p.Show("SerialMessage"));
+            }
+        }
+
+        [Fact]
         public void TheUsersInventoryLoadsAndUsingAnItemLowersItsLimitByOne()
         {
             Func<string, string, int, string> item = (id, name, limit) => "\"" + id + "\":{\"ID\":\"" + id + "\",\"Name\":\"" + name + "\",\"Rarity\":1,\"Limit\":" + limit + "}";
@@ -161,8 +175,6 @@ namespace Game.Tests
             using (var p = new Play())
             {
                 PlayerPrefs.SetString("FirebaseID", "u1");
-                GameStatic.ItemData = null;
-                GameStatic.HiddenLocation.Clear();
                 foreach (var (name, chance, claimed) in new[] { ("Frog", 85, true), ("Zebra", 60, true), ("Ostrich", 45, true), ("Triceratops", 20, true), ("Tree", 95, false) })
                 {
                     var d = new ObjectLocationData();

@@ -22,7 +22,7 @@ namespace GamePlayer
             claim.CommonCube = Cube("CommonCube", claim.transform, Color.white);
             claim.RareCube = Cube("RareCube", claim.transform, Color.blue);
             claim.UltraRareCube = Cube("UltraRareCube", claim.transform, Color.magenta);
-            Button("Back", Ui("Canvas").transform, "Back").onClick.AddListener(claim.Back);
+            Button("Back", Ui("Canvas").transform, "Back").onClick.AddPersistentListener(claim, "Back");
         }
 
         // A cube of ten pieces that crack off one by one, held still until it opens.

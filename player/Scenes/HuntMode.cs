@@ -38,7 +38,7 @@ namespace GamePlayer
             ui.RarityRare = Blank("rare");
             ui.RarityUltraRare = Blank("ultra-rare");
             ui.ClaimButton = Button("Claim", ui.transform, "Claim");
-            ui.ClaimButton.onClick.AddListener(detector.GetNearbyComponents);
+            ui.ClaimButton.onClick.AddPersistentListener(detector, "GetNearbyComponents");
             ui.ClaimObjectImage = Ui<Image>("ClaimObject", ui.ClaimButton.transform);
             var nearby = Ui("Nearby", ui.transform).transform;
             ui.NearbyObjects = new Image[4];
@@ -53,12 +53,13 @@ namespace GamePlayer
                 ui.BackpackObjects[i].gameObject.SetActive(false);
             }
             ui.BackpackButton = Button("Backpack", ui.transform, "Backpack");
-            ui.BackpackButton.onClick.AddListener(ui.ShowBackpack);
-            ui.BackpackButton.onClick.AddListener(() => map.PopulateBackpack("all"));
-            Button("PlaceCreation", ui.transform, "Place creation").onClick.AddListener(map.PlaceCreation);
-            Button("Back", ui.transform, "Back").onClick.AddListener(map.Back);
+            ui.BackpackButton.onClick.AddPersistentListener(ui, "ShowBackpack");
+            ui.BackpackButton.onClick.AddPersistentListener(map, "PopulateBackpack", "all");
+            Button("PlaceCreation", ui.transform, "Place creation").onClick.AddPersistentListener(map, "PlaceCreation");
+            Button("Back", ui.transform, "Back").onClick.AddPersistentListener(map, "Back");
             Ui<Image>("Compass", ui.transform).gameObject.AddComponent<Compass>();
             Backpack(ui, map);
+            Serial(canvas);
         }
 
         static void Backpack(GeolocationUI ui, ObjectManager map)
@@ -67,8 +68,8 @@ namespace GamePlayer
             ui.BackpackUI.anchoredPosition = new Vector2(1080, 0);
             var panel = ui.BackpackUI.transform;
             foreach (var (name, category) in new[] { ("All", "all"), ("Common", "common"), ("Rare", "rare"), ("UltraRare", "ultra-rare") })
-                Button(name, panel, name).onClick.AddListener(() => map.PopulateBackpack(category));
-            Button("Close", panel, "Close").onClick.AddListener(ui.HideBackpack);
+                Button(name, panel, name).onClick.AddPersistentListener(map, "PopulateBackpack", category);
+            Button("Close", panel, "Close").onClick.AddPersistentListener(ui, "HideBackpack");
             ui.BackpackContent = Ui("Content", panel).transform;
             ui.BackpackPrefab = Engine.Asset(() => { var b = Button("BackpackItem", null); Ui<Image>("Icon", b.transform); return b.gameObject; });
             ui.ItemName = Label("ItemName", panel);
@@ -76,6 +77,23 @@ namespace GamePlayer
             ui.ItemRarity = Label("ItemRarity", panel);
             ui.ItemImage = Ui<Image>("ItemImage", panel);
             ui.RarityImage = Ui<Image>("RarityImage", panel);
+        }
+
+        // The serial number claim (Claim4DSerial): the number, the check, the message, and the items it would unlock.
+        static void Serial(Transform parent)
+        {
+            var serial = Ui<Claim4DSerial>("SerialClaim", parent);
+            serial.panelInput = Field("SerialInput", serial.transform);
+            serial.panelInput.onEndEdit.AddPersistentListener(serial, "updateSerialNumberToogle");
+            Button("ClaimSerial", serial.transform, "Claim serial").onClick.AddPersistentListener(serial, "ClaimSerial");
+            serial.emptySlot = Blank("empty");
+            serial.panelClaim = Ui("SerialItems", serial.transform, false);
+            serial.buttonContainer = Ui("Choices", serial.panelClaim.transform).transform;
+            serial.slotContainer = Ui("Slots", serial.panelClaim.transform).transform;
+            for (int i = 0; i < 7; i++) Ui<Image>("Empty", serial.slotContainer).sprite = serial.emptySlot;
+            serial.panelNotif = Ui("SerialMessage", serial.transform, false);
+            Label("Text", serial.panelNotif.transform);
+            Button("OK", serial.panelNotif.transform, "OK").onClick.AddPersistentListener(serial.panelNotif, "SetActive", false);
         }
     }
 }

@@ -70,9 +70,10 @@ namespace UnityEngine
                     return ((long)response.StatusCode, body, response.IsSuccessStatusCode ? null : (int)response.StatusCode + " " + response.ReasonPhrase);
                 }
                 catch (Exception e) { return (0L, new byte[0], e.Message); }
-                finally { Interlocked.Decrement(ref inFlight); }
             });
             }
+            // Busy until the result is there to read.
+            task.ContinueWith(_ => Interlocked.Decrement(ref inFlight), CancellationToken.None, TaskContinuationOptions.ExecuteSynchronously, TaskScheduler.Default);
             return task;
         }
     }
