@@ -31,15 +31,11 @@ namespace GamePlayer
     {
         // Scenes whose objects come with the issues that bring their scripts in.
         [Scene("MenuProfile", "MainMenu")] static void MenuProfile() { }
-        [Scene("UserProfilePage")] static void UserProfilePage() { }
-        [Scene("ExplorePage")] static void ExplorePage() { }
-        [Scene("DetailExplorePage")] static void DetailExplorePage() { }
         [Scene("CreationViewer")] static void CreationViewer() { }
         [Scene("Main")] static void MainScene() { }
         [Scene("Purchase")] static void Purchase() { }
         [Scene("DailyMissionPopup")] static void DailyMissionPopup() { }
         [Scene("HuntMode")] static void HuntMode() { }
         [Scene("ClaimItem")] static void ClaimItem() { }
-        [Scene("AdminScene")] static void AdminScene() { }
     }
 }

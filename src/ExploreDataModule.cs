@@ -54,6 +54,8 @@ public class ExploreDataModule : DataModule
 
 	public string FreshPageIDPagination;
 
+	private DatabaseReference notificationReference;
+
 	public ExploreDataModule()
 	{
 		Initialize();
@@ -786,6 +788,12 @@ public class ExploreDataModule : DataModule
 
 	public void NotificationListener()
 	{
+		if (notificationReference != null)
+		{
+			notificationReference.ChildAdded -= NotifAdded;
+		}
+		notificationReference = dataReference.Child("Notification").Child(Backend.Instance.CurrentUser.UserId);
+		notificationReference.ChildAdded += NotifAdded;
 	}
 
 	private void NotifAdded(object sender, ChildChangedEventArgs args)

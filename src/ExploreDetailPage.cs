@@ -27,6 +27,7 @@ public class ExploreDetailPage : MonoBehaviour
 
     private List<ExploreCommentObject> CommentObjects = new List<ExploreCommentObject>();
     private RectTransform rectTransform;
+    private bool Liking;
 
 
     public InputField CommentField;
@@ -72,10 +73,12 @@ public class ExploreDetailPage : MonoBehaviour
             if (active)
             {
                 LikeButton.color = LikedLikeColor;
-                Backend.Instance._ExploreDataModule.AddNotification(DetailRoomObject.Data.HostID, "like");
+                if (Liking)
+                    Backend.Instance._ExploreDataModule.AddNotification(DetailRoomObject.Data.HostID, "like");
             }
             else
                 LikeButton.color = NormalLikeColor;
+            Liking = false;
         }
     }
     private void OnGetLikeCount(string projectID, long count)
@@ -87,7 +90,7 @@ public class ExploreDetailPage : MonoBehaviour
     }
     private void SetCommentCount(string ID, long count)
     {
-        if (DetailRoomObject != null && DetailRoomObject.Data.HostID == ID)
+        if (DetailRoomObject != null && DetailRoomObject.Data.ID == ID)
         {
             Backend.Instance._ExploreDataModule.OnGetProjectCommentCount -= SetCommentCount;
             CommentCount.text = DramerenUtility.ShortenedNumeric(count);
@@ -227,6 +230,7 @@ public class ExploreDetailPage : MonoBehaviour
     {
         if (Backend.Instance.CurrentUser != null)
         {
+            Liking = true;
             Backend.Instance._ExploreDataModule.LikeProject(DetailRoomObject.Data.ID);
         }
         else

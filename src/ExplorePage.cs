@@ -89,6 +89,7 @@ public class ExplorePage : MonoBehaviour {
     // Use this for initialization
     void Start () {
         SearchResultPanel.SetActive(false);
+        Init();
 
         if (!PlayerPrefs.HasKey("explore_tutorial")) {
             PlayerPrefs.SetInt("explore_tutorial", 1);

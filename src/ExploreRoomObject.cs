@@ -46,6 +46,8 @@ public class ExploreRoomObject : MonoBehaviour
 	// Token: 0x0400000E RID: 14
 	public int TextDisplayLength;
 
+	private bool Liking;
+
 	private void Start()
 	{
 		if (LikeImage != null)
@@ -135,7 +137,8 @@ public class ExploreRoomObject : MonoBehaviour
 
 	public void LikeProject()
 	{
-		Backend.Instance._ExploreDataModule.LikeProject(Data.HostID);
+		Liking = true;
+		Backend.Instance._ExploreDataModule.LikeProject(Data.ID);
 	}
 
 	private void SetName(string userID, string name)
@@ -162,12 +165,14 @@ public class ExploreRoomObject : MonoBehaviour
 		if (active)
 		{
 			LikeImage.color = LikeButtonColor;
-			Backend.Instance._ExploreDataModule.AddNotification(Data.HostID, "like");
+			if (Liking)
+				Backend.Instance._ExploreDataModule.AddNotification(Data.HostID, "like");
 		}
 		else
 		{
 			LikeImage.color = InitLikeButtonColor;
 		}
+		Liking = false;
 	}
 
 	private void OnThumbnailRetrieved(string projectID, Sprite sprite)

@@ -272,7 +272,7 @@ public class UserDataModule : DataModule {
                 }
             }
         }).ContinueWith(task => {
-            if (task.IsCompleted) {
+            if (!task.IsFaulted && task.IsCompleted) {
                 if (bio == string.Empty && name == string.Empty) {
                     UpdateUserProfile(username);
                 } else {
@@ -896,9 +896,7 @@ public class UserDataModule : DataModule {
                 DataSnapshot res = task.Result;
 
                 // We don't need to fill these values because the app won't use it now, default value only
-                if (res.HasChild("FirebaseID")) {
-                    userInfo.FirebaseID = res.Child("FirebaseID").Value.ToString();
-                }
+                userInfo.FirebaseID = userID;
                 if (res.HasChild("Name")) {
                     userInfo.Name = res.Child("Name").Value.ToString();
                 }

@@ -88,8 +88,8 @@ namespace UnityEngine
             Time.Advance();
             Input.NextFrame();
             BeforeFrame?.Invoke();
+            RunStarts(); // as in Unity, scripts made last frame start before the queued continuations run
             Scheduler.RunQueued();
-            RunStarts();
             ForEachLive("FixedUpdate");
             FixedStep?.Invoke();
             RunStarts();
