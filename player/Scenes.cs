@@ -30,11 +30,9 @@ namespace GamePlayer
     static class EmptyScenes
     {
         // Scenes whose objects come with the issues that bring their scripts in.
-        [Scene("MenuProfile", "MainMenu")] static void MenuProfile() { }
         [Scene("CreationViewer")] static void CreationViewer() { }
         [Scene("Main")] static void MainScene() { }
         [Scene("Purchase")] static void Purchase() { }
-        [Scene("DailyMissionPopup")] static void DailyMissionPopup() { }
         [Scene("HuntMode")] static void HuntMode() { }
         [Scene("ClaimItem")] static void ClaimItem() { }
     }

@@ -36,7 +36,7 @@ namespace GamePlayer
             page.PostButton = Button("Post", t, "Post");
             page.PostButton.onClick.AddPersistentListener(page, "CommentPost");
             Button("Back", t, "Back").onClick.AddPersistentListener(page, "GoToPreviousScene");
-            page.ConfirmationPanel = LoginScenes.ConfirmationWindow("Confirmation", canvas);
+            page.ConfirmationPanel = LoginScenes.ConfirmationWindow("Confirmation", canvas, false);
             // The project shown, on the page's own texts and images.
             var room = page.DetailRoomObject = page.gameObject.AddComponent<ExploreRoomObject>();
             room.Thumbnail = page.Thumbnail;

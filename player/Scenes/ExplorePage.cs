@@ -23,7 +23,7 @@ namespace GamePlayer
             page.SearchObject = Found(page.SearchParent, page, "SearchProfile");
             Button("NewProject", page.transform, "Create new project").onClick.AddPersistentListener(page, "CreateNewProject");
             Button("Back", page.transform, "Back").onClick.AddPersistentListener(page, "ChangeSceneMenu", "MenuProfile");
-            page.ConfirmationPanel = LoginScenes.ConfirmationWindow("Confirmation", canvas);
+            page.ConfirmationPanel = LoginScenes.ConfirmationWindow("Confirmation", canvas, false);
             page.Overlay = Ui<Image>("Overlay", canvas);
             page.Overlay.color = Color.clear;
             page.Overlay.gameObject.SetActive(false);

@@ -27,7 +27,7 @@ namespace GamePlayer
             page.Loading = Ui("Loading", t, false);
             page.ProjectLoading = Ui("ProjectLoading", t);
             page.ProjectPrefab = ExploreScenes.Tile("Project", Ui("Projects", t).transform, page, "ViewCreation").gameObject;
-            page.confirmation = LoginScenes.ConfirmationWindow("Confirmation", canvas);
+            page.confirmation = LoginScenes.ConfirmationWindow("Confirmation", canvas, false);
 
             var lists = Ui<ExploreProjectManager>("FollowLists", canvas);
             lists.FollowerCount = page.FollowerCount;
