@@ -31,7 +31,6 @@ namespace GamePlayer
     {
         // Scenes whose objects come with the issues that bring their scripts in.
         [Scene("CreationViewer")] static void CreationViewer() { }
-        [Scene("Main")] static void MainScene() { }
         [Scene("Purchase")] static void Purchase() { }
         [Scene("HuntMode")] static void HuntMode() { }
         [Scene("ClaimItem")] static void ClaimItem() { }
