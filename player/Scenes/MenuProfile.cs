@@ -59,7 +59,7 @@ namespace GamePlayer
             tabs.SlidingMenu = (RectTransform)Ui("Pages", tabs.transform).transform;
             tabs.Menu = new[] { (RectTransform)Ui("ProfilePage", tabs.SlidingMenu).transform, (RectTransform)Ui("RoomsPage", tabs.SlidingMenu).transform };
             tabs.NavigationButton = new[] { Button("ProfileTab", tabs.transform, "Profile"), Button("RoomsTab", tabs.transform, "Rooms") };
-            var confirmation = LoginScenes.ConfirmationWindow("Confirmation", canvas, false);
+            var confirmation = LoginScenes.ConfirmationWindow("Confirmation", canvas);
             confirmation.SetButton(true);
             // The rooms first: the friend picker is ready before the profile fills it.
             var (personal, collab, connect) = Rooms(tabs.Menu[1], canvas);
