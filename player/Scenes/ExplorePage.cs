@@ -5,7 +5,7 @@ using static GamePlayer.SceneKit;
 
 namespace GamePlayer
 {
-    // The explore pages' scenes (ExplorePage, DetailExplorePage, UserProfilePage, AdminScene) and the prefabs they share.
+    // The ExplorePage scene, and the prefabs the explore scenes share.
     static class ExploreScenes
     {
         [Scene("ExplorePage")]
