@@ -1,6 +1,5 @@
 using Geolocation;
 using UnityEngine;
-using UnityEngine.UI;
 using UnityStandardAssets.Utility;
 using static GamePlayer.SceneKit;
 
