@@ -30,7 +30,6 @@ namespace GamePlayer
     static class EmptyScenes
     {
         // Scenes whose objects come with the issues that bring their scripts in.
-        [Scene("CreationViewer")] static void CreationViewer() { }
         [Scene("Purchase")] static void Purchase() { }
         [Scene("HuntMode")] static void HuntMode() { }
         [Scene("ClaimItem")] static void ClaimItem() { }

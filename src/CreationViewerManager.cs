@@ -114,7 +114,7 @@ public class CreationViewerManager : MonoBehaviour
         }
         else
         {
-            pathServer = DataManager.current.serverPath + DataManager.current.pathPlatform + "/";
+            pathServer = "file://" + DataManager.current.saveDataPath + pathPlatform + "/";
             www = new WWW(pathServer + pathPlatform);
             yield return www;
             if (string.IsNullOrEmpty(www.error))

@@ -1,6 +1,5 @@
 // Stand-in for Vuforia (AR camera): the device camera and the video background keep their settings; nothing is
 // captured. Only what ARManager and ARControl name.
-using UnityEngine;
 
 namespace Vuforia
 {
@@ -28,7 +27,3 @@ namespace Vuforia
         public virtual void SetVideoBackgroundConfig(VideoBGCfgData config) { this.config = config; }
     }
 }
-
-// Vuforia's sample scripts, global namespace as in the package.
-public class DefaultTrackableEventHandler : MonoBehaviour { }
-public class UDTEventHandler : MonoBehaviour { }
