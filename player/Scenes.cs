@@ -31,7 +31,5 @@ namespace GamePlayer
     {
         // Scenes whose objects come with the issues that bring their scripts in.
         [Scene("Purchase")] static void Purchase() { }
-        [Scene("HuntMode")] static void HuntMode() { }
-        [Scene("ClaimItem")] static void ClaimItem() { }
     }
 }
