@@ -270,6 +270,7 @@ namespace GamePlayer
             Set(ui, "ActiveObjects", new GameObject[0]);
             Set(ui, "InactiveObjects", new GameObject[0]);
             MainPalettes.Build(canvas, ui, slots, components, materials);
+            MainShareAR.Build(ui);
         }
 
         // pinch X Y FROM TO: two fingers centred at X Y, FROM pixels apart, moving to TO pixels apart.
