@@ -127,6 +127,24 @@ public class CreationManager : MonoBehaviour
             position.z = Mathf.Round(position.z);
         }
 
+        if (!DataManager.current.isSingle)
+        {
+            // In a collab room the item is placed for every player through the room.
+            string itemName = NextName(component.name);
+            string matName = material != null && (component.CompareTag("basic") || component.CompareTag("architectural")) ? material.name : "null";
+            FindObjectOfType<PhotonCreator>().loadGame(new[] { itemName }, new[] { creationHolder.transform.InverseTransformPoint(position) },
+                new[] { Vector3.zero }, new[] { component.transform.localScale }, new[] { matName }, true);
+            Transform placed = creationHolder.transform.Find(itemName);
+            if (placed != null)
+            {
+                EditorManager.current.recordActivity(placed, 0);
+            }
+            if (numberOfObjectIsChanging != null)
+            {
+                numberOfObjectIsChanging();
+            }
+            return;
+        }
         GameObject item = Instantiate(component, creationHolder.transform);
         item.transform.position = position;
         item.transform.localRotation = Quaternion.identity;

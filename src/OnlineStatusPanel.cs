@@ -25,7 +25,7 @@ public class OnlineStatusPanel : MonoBehaviour
     {
         onlineStatusPanel.SetActive(false);
 
-        Backend.Instance._UserDataModule.OnGetExploreProfile += GetPicture;
+        Backend.Instance._UserDataModule.OnGetFollowerProfile += GetPicture;
     }
 
     public void ShowStatusPanel()
@@ -160,7 +160,7 @@ public class OnlineStatusPanel : MonoBehaviour
             }
             else
             {
-                buttonText.text = "Disconnected";
+                buttonText.text = "Disconnect";
             }
         }
     }

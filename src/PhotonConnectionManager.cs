@@ -201,8 +201,8 @@ public class PhotonConnectionManager : Photon.PunBehaviour
         }
         else
         {
-            PhotonNetwork.JoinOrCreateRoom(roomSceneController.currentRoomID, new RoomOptions() { MaxPlayers = 5, PlayerTtl = 20000, PublishUserId = true }, null);
-            Debug.Log("joining room" + roomSceneController.currentRoomID + "user id" + UserId);
+            PhotonNetwork.JoinOrCreateRoom(Backend.Instance._GameDataModule.CurrentRoomID, new RoomOptions() { MaxPlayers = 5, PlayerTtl = 20000, PublishUserId = true }, null);
+            Debug.Log("joining room" + Backend.Instance._GameDataModule.CurrentRoomID + "user id" + UserId);
         }
 
         CommonInfo.isAlreadyLoadFromMaster = false;
@@ -211,7 +211,7 @@ public class PhotonConnectionManager : Photon.PunBehaviour
 
     public void JoinRoom(string roomID)
     {
-        OnConnectedToMaster();
+        PhotonNetwork.JoinOrCreateRoom(roomID, new RoomOptions() { MaxPlayers = 5, PlayerTtl = 20000, PublishUserId = true }, null);
     }
 
     public void LeaveRoom()
@@ -239,6 +239,15 @@ public class PhotonConnectionManager : Photon.PunBehaviour
         foreach (var pl in playrzz)
         {
             Debug.Log(pl.NickName);
+        }
+
+        if (SceneManager.GetActiveScene().name != "Main")
+        {
+            GameStatic.IsOffline = false;
+            GameStatic.IsSinglePlayer = false;
+            GameStatic.LoadingType = "multiplayer";
+            GameStatic.NextScene = "Main";
+            SceneManager.LoadScene("LoadingScene");
         }
     }
 
