@@ -89,5 +89,97 @@ namespace Game.Tests
                 Assert.Equal(new[] { Cube, "01_basicgeometry_01_cube_id1001" }, Items());
             }
         }
+            static void Until(Play p, Func<bool> done)
+        {
+            for (int i = 0; i < 100 && !done(); i++) { p.Run("wait 0.2"); System.Threading.Thread.Sleep(50); }
+        }
+
+        [Fact]
+        public void TheBuildDataIsSharedThroughTheTmpSaveAndLoadedOnceFromTheMaster()
+        {
+            const string cube = "01_basicgeometry_01_cube_id1001";
+            using (new Network())
+            using (var p = CollabRoom())
+            {
+                p.Run("call CreationHolder EditorManager.SaveGame -C1_tmp");
+                Assert.Equal(cube, (string)p.Db("build-data/-C1_tmp/nameObject/0"));
+                Assert.Equal(1001, (int)p.Db("build-data/-C1_tmp/viewID/0"));
+                // a player whose copy differs gets the master's message and loads the shared copy
+                Engine.RunOnMain(() => Obj(cube).transform.localPosition = new Vector3(9, 0.5f, 0));
+                p.Run("call PhotonCreator PhotonCreator.LoadDataFromMaster -C1_tmp");
+                Until(p, () => Obj(cube).transform.localPosition.x == 2);
+                Assert.Equal(2, Obj(cube).transform.localPosition.x);
+                Assert.Equal(1001, View(cube).viewID);
+                Assert.Equal(new[] { cube }, Items());
+                // later messages find the creation loaded already
+                Engine.RunOnMain(() => Obj(cube).transform.localPosition = new Vector3(9, 0.5f, 0));
+                p.Run("call PhotonCreator PhotonCreator.LoadDataFromMaster -C1_tmp", "wait 2");
+                Assert.Equal(9, Obj(cube).transform.localPosition.x);
+            }
+        }
+
+        [Fact]
+        public void TheOnlinePanelListsThePlayersWithPicturesAndReconnectRejoinsTheRoom()
+        {
+            try
+            {
+                using (new Network())
+                using (var p = CollabRoom(() =>
+                {
+                    Environment.SetEnvironmentVariable("PHOTON_PLAYERS", "bea=Bea");
+                    string png = Path.Combine(Application.persistentDataPath, "bea.png");
+                    File.WriteAllBytes(png, new Texture2D(32, 24).EncodeToPNG());
+                    Put("UserProfile/bea", "{'Name':'Bea','ProfilePictureURL':'file://" + png + "'}");
+                }))
+                {
+                    var panel = Obj("FriendStatus").GetComponent<OnlineStatusPanel>();
+                    p.Run("click Online");
+                    Assert.Equal("Bea", panel.FriendsName[0].text);
+                    Assert.Equal(32, panel.FriendsName[0].transform.Find("Picture").GetComponent<UnityEngine.UI.Image>().sprite.texture.width);
+                    Assert.Equal("Ann", panel.myNickName.text);
+                    Assert.Equal("Joined", panel.connectStatus.text);
+                    Assert.Contains("\"Disconnect\"", p.Show("FriendStatus/Connect"));
+
+                    p.Run("click Connect", "click Online");
+                    Assert.False(PhotonNetwork.connected);
+                    Assert.Contains("\"Connect\"", p.Show("FriendStatus/Connect"));
+                    p.Run("click Connect", "click Online");
+                    Assert.Equal("-C1", PhotonNetwork.room.Name);
+                    Assert.Equal("Main", SceneManager.GetActiveScene().name);
+                    Assert.Equal(new[] { "01_basicgeometry_01_cube_id2001" }, Items());
+                    Assert.Equal("Bea", panel.FriendsName[0].text);
+                    Assert.Contains("\"Disconnect\"", p.Show("FriendStatus/Connect"));
+                }
+            }
+            finally { Environment.SetEnvironmentVariable("PHOTON_PLAYERS", null); }
+        }
+
+        [Fact]
+        public void AnItemNotOnTheDeviceStandsAsABoxUntilItsBundleIsDownloaded()
+        {
+            using (new Network())
+            using (var p = CollabRoom(() =>
+            {
+                string content = new Uri(DataManager.current.serverPath).LocalPath, server = Path.Combine(Application.persistentDataPath, "server");
+                foreach (var f in Directory.GetFiles(content, "*", SearchOption.AllDirectories))
+                {
+                    string to = Path.Combine(server, Path.GetRelativePath(content, f));
+                    Directory.CreateDirectory(Path.GetDirectoryName(to));
+                    File.Copy(f, to);
+                }
+                File.WriteAllText(Path.Combine(server, "ios", "animals", "01_animals_03_fox.drameren"), "item 01_animals_03_fox");
+                DataManager.current.serverPath = "file://" + server + "/";
+                Put("build-data/-C1/nameObject/0", "'01_animals_03_fox_id000'");
+            }))
+            {
+                const string fox = "01_animals_03_fox_id1001";
+                Until(p, () => Obj(fox) && !Obj(fox).GetComponent<NoPrefabBox>());
+                Assert.True(File.Exists(Path.Combine(DataManager.current.saveDataPath, "ios", "animals", "01_animals_03_fox.drameren")));
+                Assert.Equal(new[] { fox }, Items());
+                Assert.Null(Obj(fox).GetComponent<NoPrefabBox>());
+                Assert.Equal(new Vector3(2, 0.5f, 0), Obj(fox).transform.localPosition);
+                Assert.Equal(1001, View(fox).viewID);
+            }
+        }
     }
 }
