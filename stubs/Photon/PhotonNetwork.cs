@@ -24,8 +24,8 @@ namespace Photon
 
 public class PunRPC : Attribute { }
 public enum ClientState { PeerCreated, ConnectingToMasterserver, ConnectedToMaster, Joining, Joined, Disconnected }
-public enum ViewSynchronization { Off, ReliableDeltaCompressed, Unreliable, UnreliableOnChange }
-public enum PhotonTargets { All, Others, AllBuffered }
+public enum ViewSynchronization { Off, Unreliable }
+public enum PhotonTargets { Others, AllBuffered }
 public class AuthenticationValues { public string UserId { get; set; } }
 public class TypedLobby { }
 public class RoomOptions { public byte MaxPlayers { get; set; } public int PlayerTtl { get; set; } public bool PublishUserId { get; set; } }
