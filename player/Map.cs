@@ -1,5 +1,5 @@
 // The map's services and commands: the item map and serial servers (started with the player, reached
-// through UNITY_HOSTS unless the user set it), the GPS `location LAT LNG` and the `inventory` records.
+// through UNITY_HOSTS unless it names them), the GPS `location LAT LNG` and the `inventory` records.
 using System;
 using System.Globalization;
 using System.Linq;
@@ -10,16 +10,14 @@ namespace GamePlayer
 {
     static class Map
     {
-        static readonly string userHosts = Environment.GetEnvironmentVariable("UNITY_HOSTS");
-
         [Persistent(1)]
         static void StartServers()
         {
             var hosts = "api.example=" + ItemMapServer.Start() + ",serials.example=" + SerialServer.Start();
-            if (userHosts != null) return;
-            var now = Environment.GetEnvironmentVariable("UNITY_HOSTS");
+            // unless the setting names them itself
+            var now = Environment.GetEnvironmentVariable("UNITY_HOSTS") ?? "";
             foreach (var pair in hosts.Split(','))
-                if (now == null || !now.Contains(pair.Split('=')[0] + "=")) now = now == null ? pair : now + "," + pair;
+                if (!("," + now).Contains("," + pair.Split('=')[0] + "=")) now = now == "" ? pair : now + "," + pair;
             Environment.SetEnvironmentVariable("UNITY_HOSTS", now);
         }
 

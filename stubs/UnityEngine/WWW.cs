@@ -36,7 +36,7 @@ namespace UnityEngine
             {
                 var parts = pair.Split('=');
                 if (parts.Length == 2 && parts[0].Trim() == uri.Host)
-                    return new UriBuilder(uri) { Scheme = "http", Host = parts[1].Split(':')[0], Port = parts[1].Contains(":") ? int.Parse(parts[1].Split(':')[1]) : 80 }.Uri.ToString();
+                    return parts[1].Trim() == "" ? null : new UriBuilder(uri) { Scheme = "http", Host = parts[1].Split(':')[0], Port = parts[1].Contains(":") ? int.Parse(parts[1].Split(':')[1]) : 80 }.Uri.ToString();
             }
             return null;
         }
