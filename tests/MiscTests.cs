@@ -34,6 +34,26 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void TutorialPanelPlaysEachVideoInTurnAndShowsItsOverlayAgain()
+        {
+            using (var p = new Play("MenuProfile"))
+            {
+                p.Run("click Tutorial");
+                Assert.Contains("SFX click  audio click", p.Show("SoundManager"));
+                Assert.EndsWith("/Tutorial/place.mp4 playing\n", p.Show("TutorialPanel/Video"));
+                Assert.Contains("\"Choose an item and tap the world to place it.\"", p.Show("TutorialPanel/Description"));
+                p.Run("wait 2");
+                Assert.EndsWith("/Tutorial/move.mp4 playing\n", p.Show("TutorialPanel/Video"));
+                p.Run("wait 4");
+                Assert.EndsWith("/Tutorial/paint.mp4\n", p.Show("TutorialPanel/Video"));
+                p.Run("click Close");
+                Assert.False(GameObject.Find("TutorialOverlay"));
+                p.Run("click Tutorial");
+                Assert.True(GameObject.Find("TutorialOverlay"));
+            }
+        }
+
+        [Fact]
         public void OfflineBannerAppearsAndItsRetryRemovesItOnceTheConnectionAnswers()
         {
             var free = new TcpListener(IPAddress.Loopback, 0);

@@ -70,6 +70,7 @@ namespace GamePlayer
             Set(page, "CollabRoomCreator", collab);
             Set(page, "CollabFriendPicker", collab.FriendPicker);
             BottomMenu(canvas, page, confirmation);
+            Misc.TutorialPanel(canvas);
         }
 
         static PersonalPageController Profile(Transform parent, Transform canvas, Confirmation confirmation)

@@ -16,7 +16,7 @@ namespace UnityEngine.Video
         public void Prepare()
         {
             isPrepared = false; preparing = !string.IsNullOrEmpty(url);
-            if (!registered) { registered = true; Engine.BusyChecks.Add(() => this && (preparing || isPlaying)); }
+            if (!registered) { registered = true; Engine.BusyChecks.Add(() => this && preparing); }
         }
         public void Play() { if (isPrepared) playedAt = Time.time; }
         public void Stop() { playedAt = -1; preparing = false; isPrepared = false; }
