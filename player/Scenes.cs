@@ -34,7 +34,6 @@ namespace GamePlayer
         [Scene("ExplorePage")] static void ExplorePage() { }
         [Scene("DetailExplorePage")] static void DetailExplorePage() { }
         [Scene("CreationViewer")] static void CreationViewer() { }
-        [Scene("Main")] static void MainScene() { }
         [Scene("Purchase")] static void Purchase() { }
         [Scene("HuntMode")] static void HuntMode() { }
         [Scene("ClaimItem")] static void ClaimItem() { }
