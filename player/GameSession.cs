@@ -57,7 +57,7 @@ namespace GamePlayer
             });
             Engine.RunUntilIdle();
         }
-        public void Stop() { Engine.Quit(); Engine.Reset(); }
+        public void Stop() { if (!Application.isQuitting) Engine.Quit(); Application.isQuitting = false; Engine.Reset(); }
 
         // Carries out one typed command, then runs frames until nothing is pending (at most 10 s of game time).
         public void Run(string line)

@@ -74,6 +74,19 @@ namespace GamePlayer
             return panel;
         }
 
+        // The Android back key: on a menu (no menu toggle) it asks before quitting; in the editor it deselects and
+        // returns to the menu toggle.
+        public static ExitApplicationAndroid BackKey(Transform canvas, Toggle menuToggle)
+        {
+            var exit = Ui<ExitApplicationAndroid>("BackKey", canvas);
+            exit.MenuToggle = menuToggle;
+            if (menuToggle != null) return exit;
+            exit.exitPanel = Ui("ExitPanel", canvas, false);
+            Label("Question", exit.exitPanel.transform, "Press back again to exit.");
+            Button("Cancel", exit.exitPanel.transform, "Cancel").onClick.AddPersistentListener(exit, "CancelExit");
+            return exit;
+        }
+
         // ---- the dev bench --------------------------------------------------------------------------------
         // The prefabs of the bench, which the inspector (`set`) names as it names scene objects.
         static readonly Dictionary<string, GameObject> benchAssets = new Dictionary<string, GameObject>();

@@ -11,7 +11,7 @@ namespace GamePlayer
             var player = new GameSession();
             player.Start(args.Length > 0 ? args[0] : GameSession.FirstScene);
             string line;
-            while ((line = Console.ReadLine()) != null)
+            while (!UnityEngine.Application.isQuitting && (line = Console.ReadLine()) != null)
             {
                 if (line.Trim() == "quit") break;
                 player.Run(line);

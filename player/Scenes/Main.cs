@@ -282,6 +282,7 @@ namespace GamePlayer
             Set(ui, "ARControl", arControl);
             Set(ui, "ActiveObjects", new GameObject[0]);
             Set(ui, "InactiveObjects", new GameObject[0]);
+            Misc.BackKey(canvas, canvas.Find("ObjectPicker").GetComponent<Toggle>());
         }
 
         // pinch X Y FROM TO: two fingers centred at X Y, FROM pixels apart, moving to TO pixels apart.

@@ -71,6 +71,7 @@ namespace GamePlayer
             Set(page, "CollabFriendPicker", collab.FriendPicker);
             BottomMenu(canvas, page, confirmation);
             Misc.TutorialPanel(canvas);
+            Misc.BackKey(canvas, null);
         }
 
         static PersonalPageController Profile(Transform parent, Transform canvas, Confirmation confirmation)

@@ -11,7 +11,7 @@ using System.Text;
 
 namespace UnityEngine
 {
-    public class AssetBundle : Object
+    public partial class AssetBundle : Object
     {
         readonly List<Object> assets = new List<Object>();
 
@@ -42,6 +42,7 @@ namespace UnityEngine
                 case "bundle": manifest.bundles.Add(w[1]); return true;
                 case "item": assets.Add(Item(w[1], w.Length > 2 ? w[2] : "Untagged")); return true;
                 case "button": assets.Add(ButtonPrefab(w[1])); return true;
+                case "prefab": return AddPrefab(w);
                 case "material":
                     if (w.Length < 5) return false;
                     var c = w.Skip(2).Take(3).Select(s => float.Parse(s, CultureInfo.InvariantCulture)).ToArray();
