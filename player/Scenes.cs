@@ -30,13 +30,9 @@ namespace GamePlayer
     static class EmptyScenes
     {
         // Scenes whose objects come with the issues that bring their scripts in.
-        [Scene("UserProfilePage")] static void UserProfilePage() { }
-        [Scene("ExplorePage")] static void ExplorePage() { }
-        [Scene("DetailExplorePage")] static void DetailExplorePage() { }
         [Scene("CreationViewer")] static void CreationViewer() { }
         [Scene("Purchase")] static void Purchase() { }
         [Scene("HuntMode")] static void HuntMode() { }
         [Scene("ClaimItem")] static void ClaimItem() { }
-        [Scene("AdminScene")] static void AdminScene() { }
     }
 }
