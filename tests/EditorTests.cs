@@ -34,7 +34,7 @@ namespace Game.Tests
 
         // The content copied as a first start does, then the editor opened on a room of a signed-in user.
         // offline: a local room of a signed-out user; otherwise the room of a signed-in one.
-        static Play Editor(string room = "-R1", Action before = null, bool offline = true)
+        internal static Play Editor(string room = "-R1", Action before = null, bool offline = true)
         {
             var p = new Play("ContentDownload", before);
             OpenRoom(p, room, offline);
@@ -64,7 +64,7 @@ namespace Game.Tests
         static Transform T(string name) { return GameObject.Find(name).transform; }
         static string Mat(string name) { return T(name).GetComponent<Renderer>().sharedMaterial.name.Replace(" (Instance)", ""); }
         static Vector3 Screen(Vector3 world) { return Camera.main.WorldToScreenPoint(world); }
-        static string Tap(Vector3 world) { var s = Screen(world); return "tap " + F(s.x) + " " + F(s.y); }
+        internal static string Tap(Vector3 world) { var s = Screen(world); return "tap " + F(s.x) + " " + F(s.y); }
         // A drag from the object's screen point by dx, dy pixels.
         static string Drag(string path, float dx, float dy) { var s = Screen(GameSession.Find(path).transform.position); return "drag " + F(s.x) + " " + F(s.y) + " " + F(s.x + dx) + " " + F(s.y + dy); }
         static string F(float f) { return f.ToString("0.##", CultureInfo.InvariantCulture); }

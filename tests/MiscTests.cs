@@ -3,6 +3,7 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using UnityEngine;
+using Object = UnityEngine.Object;
 using Xunit;
 
 namespace Game.Tests
@@ -89,6 +90,29 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void BackKeyAsksBeforeQuittingOnAMenuAndDeselectsInTheEditor()
+        {
+            using (var p = new Play("MenuProfile"))
+            {
+                p.Run("key Escape");
+                Assert.Contains("Question  \"Press back again to exit.\"", p.Show("ExitPanel"));
+                p.Run("click Cancel", "key Escape", "key Escape");
+                Assert.True(GameObject.Find("ExitPanel") && !Application.isQuitting);
+                p.Run("wait 1.1", "key Escape");
+                Assert.True(Application.isQuitting);
+            }
+            using (var p = EditorTests.Editor())
+            {
+                p.Run(EditorTests.Tap(Vector3.zero), "click SelectMode", EditorTests.Tap(new Vector3(0, 0.5f, 0)), "toggle ObjectPicker off");
+                Assert.NotEmpty(Object.FindObjectOfType<TransformObject>().SelectedList);
+                p.Run("key Escape");
+                Assert.Empty(Object.FindObjectOfType<TransformObject>().SelectedList);
+                Assert.Contains("ObjectPicker  on", p.Show("ObjectPicker"));
+                Assert.Null(GameObject.Find("ExitPanel"));
+            }
+        }
+
+        [Fact]
         public void DevScriptsSpawnedOnTheBenchDoTheirWork()
         {
             using (var p = new Play("DevBench"))
@@ -126,6 +150,32 @@ namespace Game.Tests
                 Near(new Vector3(-1f / 6, -3 + 1f / 6, -1f), placed[1].transform.position);
                 Near(new Vector3(0, 0, -1), placed[2].transform.position);
                 Near(new Vector3(0, 0, -2), placed[3].transform.position);
+            }
+        }
+
+        [Fact]
+        public void DevScriptsLoadTheirBundlesAndSeedItemData()
+        {
+            using (var p = new Play())
+            {
+                Directory.CreateDirectory(Path.Combine(p.Data, "data/StreamingAssets/Resources"));
+                p.File("data/StreamingAssets/listItem.txt", "01_basicgeometry_01_cube,02_bricks_bricks-red");
+                p.File("data/StreamingAssets/listPrice.txt", "10,5");
+                p.File("data/StreamingAssets/testgetitem.drameren", "item testgetitem");
+                p.File("data/StreamingAssets/Resources/first.drameren", "button cube-button\nprefab first AssetBundleManager buttonComponent=cube-button");
+                p.File("data/StreamingAssets/Resources/second.drameren", "button sphere-button\nprefab second AssetBundleManager buttonComponent=sphere-button");
+                p.File("data/StreamingAssets/Resources/basicGeometry22.drameren", "material red 1 0 0\nitem cube\nprefab basicGeometry AssetBundleManager material=red component=cube");
+                p.Start("DevBench");
+                var printed = p.Run("spawn InputItemData", "spawn testGetItem", "spawn testasset Bench", "set testasset testasset.data first second", "set Bench active on",
+                    "spawn testShareMaterial", "set testShareMaterial testShareMaterial.mat", "set testShareMaterial testShareMaterial.parrr Creation", "key S", "key S");
+                Assert.Equal("cube", (string)p.Db("ItemData/01_basicgeometry_01_cube/DisplayName"));
+                Assert.Equal("10", (string)p.Db("ItemData/01_basicgeometry_01_cube/Coin"));
+                Assert.Equal(1, (int)p.Db("ItemData/02_bricks_bricks-red/Type"));
+                Assert.Equal("testgetitem", Object.FindObjectOfType<testGetItem>().testPrefab.name);
+                Assert.Contains("cube-button\nsphere-button\ncube-button\nada material", printed);
+                var clones = GameObject.Find("Creation").GetComponentsInChildren<MeshRenderer>();
+                Assert.Equal(2, clones.Length);
+                Assert.Same(clones[0].sharedMaterial, clones[1].sharedMaterial);
             }
         }
     }
