@@ -32,7 +32,5 @@ namespace GamePlayer
         // Scenes whose objects come with the issues that bring their scripts in.
         [Scene("CreationViewer")] static void CreationViewer() { }
         [Scene("Purchase")] static void Purchase() { }
-        [Scene("HuntMode")] static void HuntMode() { }
-        [Scene("ClaimItem")] static void ClaimItem() { }
     }
 }
