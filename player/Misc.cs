@@ -1,6 +1,7 @@
 // Sound, the connection check and analytics (persistent objects), the clips and the offline banner the
-// Resources folders held, the tutorial videos panel, and the dev bench: a scratch scene for the dev scripts
-// with the `set` command, which fills a component's inspector fields as the editor's inspector would.
+// Resources folders held, builders for the tutorial videos panel, SoundPlayer buttons and the back key, and the
+// dev bench: a scratch scene for the dev scripts with the `set` command, which fills a component's inspector
+// fields (or sets an object active) as the editor's inspector would.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -69,7 +70,7 @@ namespace GamePlayer
             }).ToArray();
             panel.CurrentTutorial = Ui<Image>("Current", list).transform;
             panel.Description = Tmp("Description", panel.transform);
-            Button("Close", panel.transform, "Close").onClick.AddPersistentListener(panel, "HidePanel");
+            SoundButton("Close", panel.transform, "Close", "click").onClick.AddPersistentListener(panel, "HidePanel");
             SoundButton("Tutorial", canvas, "Tutorial", "click").onClick.AddPersistentListener(panel, "ShowPanel");
             return panel;
         }
