@@ -59,20 +59,22 @@ namespace Game.Tests
         {
             var free = new TcpListener(IPAddress.Loopback, 0);
             free.Start(); int port = ((IPEndPoint)free.LocalEndpoint).Port; free.Stop();
-            Environment.SetEnvironmentVariable("UNITY_HOSTS", "8.8.8.8=127.0.0.1:" + port);
-            try
+            using (var p = new Play("LoginScene"))
             {
-                using (var p = new Play("LoginScene"))
+                // set after the start, so that the player's own servers keep their hosts
+                var hosts = Environment.GetEnvironmentVariable("UNITY_HOSTS");
+                Environment.SetEnvironmentVariable("UNITY_HOSTS", hosts + ",8.8.8.8=127.0.0.1:" + port);
+                var server = new TcpListener(IPAddress.Loopback, port);
+                try
                 {
                     Assert.Contains("Offline", p.Run("wait 7"));
                     Assert.Contains("Message  \"No internet connection.\"", p.Show("ConnectionOffline"));
-                    var server = new TcpListener(IPAddress.Loopback, port);
                     server.Start();
-                    try { p.Run("click ConnectionOffline/Panel/Box/Retry"); } finally { server.Stop(); }
+                    p.Run("click ConnectionOffline/Panel/Box/Retry");
                     Assert.Null(GameObject.Find("ConnectionOffline"));
                 }
+                finally { server.Stop(); Environment.SetEnvironmentVariable("UNITY_HOSTS", hosts); }
             }
-            finally { Environment.SetEnvironmentVariable("UNITY_HOSTS", null); }
         }
 
         [Fact]
