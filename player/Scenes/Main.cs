@@ -269,6 +269,8 @@ namespace GamePlayer
             Set(ui, "ARControl", arControl);
             Set(ui, "ActiveObjects", new GameObject[0]);
             Set(ui, "InactiveObjects", new GameObject[0]);
+            MainPalettes.Build(canvas, ui, slots, components, materials);
+            MainShareAR.Build(ui);
             Misc.BackKey(canvas, canvas.Find("ObjectPicker").GetComponent<Toggle>());
         }
 
