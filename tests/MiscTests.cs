@@ -3,6 +3,7 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using UnityEngine;
+using Object = UnityEngine.Object;
 using Xunit;
 
 namespace Game.Tests
@@ -34,24 +35,46 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void TutorialPanelPlaysEachVideoInTurnAndShowsItsOverlayAgain()
+        {
+            using (var p = new Play("MenuProfile"))
+            {
+                p.Run("click Tutorial");
+                Assert.Contains("SFX click  audio click", p.Show("SoundManager"));
+                Assert.EndsWith("/Tutorial/place.mp4 playing\n", p.Show("TutorialPanel/Video"));
+                Assert.Contains("\"Choose an item and tap the world to place it.\"", p.Show("TutorialPanel/Description"));
+                p.Run("wait 2");
+                Assert.EndsWith("/Tutorial/move.mp4 playing\n", p.Show("TutorialPanel/Video"));
+                p.Run("wait 4");
+                Assert.EndsWith("/Tutorial/paint.mp4\n", p.Show("TutorialPanel/Video"));
+                p.Run("click Close");
+                Assert.False(GameObject.Find("TutorialOverlay"));
+                p.Run("click Tutorial");
+                Assert.True(GameObject.Find("TutorialOverlay"));
+            }
+        }
+
+        [Fact]
         public void OfflineBannerAppearsAndItsRetryRemovesItOnceTheConnectionAnswers()
         {
             var free = new TcpListener(IPAddress.Loopback, 0);
             free.Start(); int port = ((IPEndPoint)free.LocalEndpoint).Port; free.Stop();
-            Environment.SetEnvironmentVariable("UNITY_HOSTS", "8.8.8.8=127.0.0.1:" + port);
-            try
+            using (var p = new Play("LoginScene"))
             {
-                using (var p = new Play("LoginScene"))
+                // set after the start, so that the player's own servers keep their hosts
+                var hosts = Environment.GetEnvironmentVariable("UNITY_HOSTS");
+                Environment.SetEnvironmentVariable("UNITY_HOSTS", hosts + ",8.8.8.8=127.0.0.1:" + port);
+                var server = new TcpListener(IPAddress.Loopback, port);
+                try
                 {
                     Assert.Contains("Offline", p.Run("wait 7"));
                     Assert.Contains("Message  \"No internet connection.\"", p.Show("ConnectionOffline"));
-                    var server = new TcpListener(IPAddress.Loopback, port);
                     server.Start();
-                    try { p.Run("click ConnectionOffline/Panel/Box/Retry"); } finally { server.Stop(); }
+                    p.Run("click ConnectionOffline/Panel/Box/Retry");
                     Assert.Null(GameObject.Find("ConnectionOffline"));
                 }
+                finally { server.Stop(); Environment.SetEnvironmentVariable("UNITY_HOSTS", hosts); }
             }
-            finally { Environment.SetEnvironmentVariable("UNITY_HOSTS", null); }
         }
 
         [Fact]
@@ -65,6 +88,29 @@ namespace Game.Tests
                 p.Session.Stop();
                 // the first scene is open before Analytics starts listening, as in Unity
                 Assert.Equal("session start\nscreen ExplorePage\nsession stop\n", File.ReadAllText(Path.Combine(p.Data, "persistent", "analytics.txt")));
+            }
+        }
+
+        [Fact]
+        public void BackKeyAsksBeforeQuittingOnAMenuAndDeselectsInTheEditor()
+        {
+            using (var p = new Play("MenuProfile"))
+            {
+                p.Run("key Escape");
+                Assert.Contains("Question  \"Press back again to exit.\"", p.Show("ExitPanel"));
+                p.Run("click Cancel", "key Escape", "key Escape");
+                Assert.True(GameObject.Find("ExitPanel") && !Application.isQuitting);
+                p.Run("wait 1.1", "key Escape");
+                Assert.True(Application.isQuitting);
+            }
+            using (var p = EditorTests.Editor())
+            {
+                p.Run(EditorTests.Tap(Vector3.zero), "click SelectMode", EditorTests.Tap(new Vector3(0, 0.5f, 0)), "toggle ObjectPicker off");
+                Assert.NotEmpty(Object.FindObjectOfType<TransformObject>().SelectedList);
+                p.Run("key Escape");
+                Assert.Empty(Object.FindObjectOfType<TransformObject>().SelectedList);
+                Assert.Contains("ObjectPicker  on", p.Show("ObjectPicker"));
+                Assert.Null(GameObject.Find("ExitPanel"));
             }
         }
 
@@ -106,6 +152,32 @@ namespace Game.Tests
                 Near(new Vector3(-1f / 6, -3 + 1f / 6, -1f), placed[1].transform.position);
                 Near(new Vector3(0, 0, -1), placed[2].transform.position);
                 Near(new Vector3(0, 0, -2), placed[3].transform.position);
+            }
+        }
+
+        [Fact]
+        public void DevScriptsLoadTheirBundlesAndSeedItemData()
+        {
+            using (var p = new Play())
+            {
+                Directory.CreateDirectory(Path.Combine(p.Data, "data/StreamingAssets/Resources"));
+                p.File("data/StreamingAssets/listItem.txt", "01_basicgeometry_01_cube,02_bricks_bricks-red");
+                p.File("data/StreamingAssets/listPrice.txt", "10,5");
+                p.File("data/StreamingAssets/testgetitem.drameren", "item testgetitem");
+                p.File("data/StreamingAssets/Resources/first.drameren", "button cube-button\nprefab first AssetBundleManager buttonComponent=cube-button");
+                p.File("data/StreamingAssets/Resources/second.drameren", "button sphere-button\nprefab second AssetBundleManager buttonComponent=sphere-button");
+                p.File("data/StreamingAssets/Resources/basicGeometry22.drameren", "material red 1 0 0\nitem cube\nprefab basicGeometry AssetBundleManager material=red component=cube");
+                p.Start("DevBench");
+                var printed = p.Run("spawn InputItemData", "spawn testGetItem", "spawn testasset Bench", "set testasset testasset.data first second", "set Bench active on",
+                    "spawn testShareMaterial", "set testShareMaterial testShareMaterial.mat", "set testShareMaterial testShareMaterial.parrr Creation", "key S", "key S");
+                Assert.Equal("cube", (string)p.Db("ItemData/01_basicgeometry_01_cube/DisplayName"));
+                Assert.Equal("10", (string)p.Db("ItemData/01_basicgeometry_01_cube/Coin"));
+                Assert.Equal(1, (int)p.Db("ItemData/02_bricks_bricks-red/Type"));
+                Assert.Equal("testgetitem", Object.FindObjectOfType<testGetItem>().testPrefab.name);
+                Assert.Contains("cube-button\nsphere-button\ncube-button\nada material", printed);
+                var clones = GameObject.Find("Creation").GetComponentsInChildren<MeshRenderer>();
+                Assert.Equal(2, clones.Length);
+                Assert.Same(clones[0].sharedMaterial, clones[1].sharedMaterial);
             }
         }
     }

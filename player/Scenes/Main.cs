@@ -272,6 +272,7 @@ namespace GamePlayer
             MainPalettes.Build(canvas, ui, slots, components, materials);
             MainShareAR.Build(ui);
             MainOnline.Build(canvas, editor, ui);
+            Misc.BackKey(canvas, canvas.Find("ObjectPicker").GetComponent<Toggle>());
         }
 
         // pinch X Y FROM TO: two fingers centred at X Y, FROM pixels apart, moving to TO pixels apart.

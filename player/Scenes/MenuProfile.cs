@@ -70,6 +70,8 @@ namespace GamePlayer
             Set(page, "CollabRoomCreator", collab);
             Set(page, "CollabFriendPicker", collab.FriendPicker);
             BottomMenu(canvas, page, confirmation);
+            Misc.TutorialPanel(canvas);
+            Misc.BackKey(canvas, null);
         }
 
         static PersonalPageController Profile(Transform parent, Transform canvas, Confirmation confirmation)
