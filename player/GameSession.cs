@@ -17,7 +17,7 @@ namespace GamePlayer
 {
     public class GameSession
     {
-        public const string FirstScene = "LoginScene";
+        public const string FirstScene = "ContentDownload";
         static readonly Type[] playerTypes = typeof(GameSession).Assembly.GetTypes();
         static readonly Assembly gameAssembly = typeof(GameStatic).Assembly;
         readonly Dictionary<string, MethodInfo> commands = new Dictionary<string, MethodInfo>();
