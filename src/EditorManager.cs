@@ -925,7 +925,7 @@ public class EditorManager : MonoBehaviour
                     block.GetComponents<FixedJoint>()[length].connectedBody = connectedBodyName[i].GetComponent<Rigidbody>();
                     if (connectedBodyName[i].tag.Contains("mechanical"))
                     {
-                        block.GetComponent<FixedJoint>().breakForce = Mathf.Infinity;
+                        block.GetComponents<FixedJoint>()[length].breakForce = Mathf.Infinity;
                     }
                     length++;
                 }

@@ -94,7 +94,7 @@ public class Flap : BaseMechanical
             Ray UpCast = new Ray(Flaps[i].position, Vector3.up);
             Flaps[i].gameObject.AddComponent<Rigidbody>();
 
-            if (Physics.Raycast(UpCast, out RaycastUp, 1, LayerMask.NameToLayer("basic")))
+            if (Physics.Raycast(UpCast, out RaycastUp, 1, 1 << LayerMask.NameToLayer("basic")))
             {
                 Debug.Log("a");
                 GameObject HitObject = RaycastUp.collider.gameObject;

@@ -50,7 +50,7 @@ public class FlatJoint : BaseMechanical
     {
         RaycastHit hit; hit = new RaycastHit();
         Ray cast = new Ray(transform.position, transform.rotation * Vector3.up);
-        if (Physics.Raycast(cast, out hit, 1f, LayerMask.NameToLayer("basic")))
+        if (Physics.Raycast(cast, out hit, 1f, 1 << LayerMask.NameToLayer("basic")))
         {
             HingeJointTop = gameObject.AddComponent<HingeJoint>();
             HingeJointTop.anchor = Vector3.zero;
@@ -60,7 +60,7 @@ public class FlatJoint : BaseMechanical
         }
 
         cast = new Ray(transform.position, transform.rotation * Vector3.down);
-        if (Physics.Raycast(cast, out hit, 1f, LayerMask.NameToLayer("basic")))
+        if (Physics.Raycast(cast, out hit, 1f, 1 << LayerMask.NameToLayer("basic")))
         {
             HingeJointBot = gameObject.AddComponent<HingeJoint>();
             HingeJointBot.anchor = Vector3.zero;
@@ -70,28 +70,28 @@ public class FlatJoint : BaseMechanical
         }
 
         cast = new Ray(transform.position, transform.rotation * Vector3.forward);
-        if (Physics.Raycast(cast, out hit, 1f, LayerMask.NameToLayer("basic")))
+        if (Physics.Raycast(cast, out hit, 1f, 1 << LayerMask.NameToLayer("basic")))
         {
             FixedForward = gameObject.AddComponent<FixedJoint>();
             FixedForward.connectedBody = hit.collider.gameObject.GetComponent<Rigidbody>();
         }
 
         cast = new Ray(transform.position, transform.rotation * Vector3.back);
-        if (Physics.Raycast(cast, out hit, 1f, LayerMask.NameToLayer("basic")))
+        if (Physics.Raycast(cast, out hit, 1f, 1 << LayerMask.NameToLayer("basic")))
         {
             FixedBack = gameObject.AddComponent<FixedJoint>();
             FixedBack.connectedBody = hit.collider.gameObject.GetComponent<Rigidbody>();
         }
 
         cast = new Ray(transform.position, transform.rotation * Vector3.right);
-        if (Physics.Raycast(cast, out hit, 1f, LayerMask.NameToLayer("basic")))
+        if (Physics.Raycast(cast, out hit, 1f, 1 << LayerMask.NameToLayer("basic")))
         {
             FixedRight = gameObject.AddComponent<FixedJoint>();
             FixedRight.connectedBody = hit.collider.gameObject.GetComponent<Rigidbody>();
         }
 
         cast = new Ray(transform.position, transform.rotation * Vector3.left);
-        if (Physics.Raycast(cast, out hit, 1f, LayerMask.NameToLayer("basic")))
+        if (Physics.Raycast(cast, out hit, 1f, 1 << LayerMask.NameToLayer("basic")))
         {
             FixedLeft = gameObject.AddComponent<FixedJoint>();
             FixedLeft.connectedBody = hit.collider.gameObject.GetComponent<Rigidbody>();

@@ -247,13 +247,7 @@ namespace GamePlayer
             Set(ui, "FriendStatus", Ui("FriendStatus", canvas, false));
             Set(ui, "PhysicsToggler", Rect("PhysicsToggler", canvas));
             Set(ui, "KinematicToggle", Toggle("Kinematic", canvas));
-            Set(ui, "physicToggles", new GameObject[0]);
-            Set(ui, "forcesProperties", new GameObject[0]);
-            ui.wind = Add<Wind>("Wind");
-            ui.water = Add<Water>("Water");
-            Set(ui, "earthShaker", Add<Earthshaker>("Earthshaker"));
-            Set(ui, "switchManager", Add<SwitchManager>("SwitchManager"));
-            Set(ui, "SwitchUIContainer", Ui("Switches", canvas).transform);
+            MainPlay.Build(ui, editor, physics, viewport, canvas);
             Set(ui, "editorManager", editor);
             var fill = Ui<Image>("LoadingFill", canvas);
             Set(ui, "loadingFill", fill);

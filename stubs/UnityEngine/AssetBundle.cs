@@ -1,8 +1,9 @@
-// Replacement for Unity's AssetBundle: a bundle file here is plain text, one asset a line ("kind name [tag]"),
+// Replacement for Unity's AssetBundle: a bundle file here is plain text, one asset a line ("kind name [tag [layer]]"),
 // '#' starting a comment. Loading it makes blank placeholder assets of the shape the scripts read: "item" a prefab
 // with a box collider and a renderer (tagged), "material" a material ("material name r g b"), "button" a UI
 // button prefab with an image (and a child item for basic and architectural pieces), "bundle" a name that the
-// bundle's AssetBundleManifest lists. Loading the same bundle again gives new assets, as after Unload in Unity.
+// bundle's AssetBundleManifest lists; "child" and "comp" lines shape the last item (AssetBundleParts.cs).
+// Loading the same bundle again gives new assets, as after Unload in Unity.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -11,7 +12,7 @@ using System.Text;
 
 namespace UnityEngine
 {
-    public class AssetBundle : Object
+    public partial class AssetBundle : Object
     {
         readonly List<Object> assets = new List<Object>();
 
@@ -40,7 +41,9 @@ namespace UnityEngine
             switch (w[0])
             {
                 case "bundle": manifest.bundles.Add(w[1]); return true;
-                case "item": assets.Add(Item(w[1], w.Length > 2 ? w[2] : "Untagged")); return true;
+                case "item": assets.Add(item = Item(w[1], w.Length > 2 ? w[2] : "Untagged")); if (w.Length > 3) item.layer = LayerMask.NameToLayer(w[3]); return true;
+                case "child": return Child(w);
+                case "comp": return Comp(w);
                 case "button": assets.Add(ButtonPrefab(w[1])); return true;
                 case "material":
                     if (w.Length < 5) return false;

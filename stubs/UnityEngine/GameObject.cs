@@ -65,6 +65,7 @@ namespace UnityEngine
                 rt.CopyFrom(old); AttachTransform(rt);
                 return rt;
             }
+            if (type == typeof(Rigidbody) && GetComponent(type) != null) { Debug.LogWarning("Can't add component 'Rigidbody' to " + name + " because such a component is already added to the game object!"); return null; }
             foreach (RequireComponent req in type.GetCustomAttributes(typeof(RequireComponent), true))
                 if (GetComponent(req.type) == null) AddComponent(req.type);
             var c = (Component)Activator.CreateInstance(type, true);

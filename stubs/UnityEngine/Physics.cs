@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine's physics queries and components: colliders are boxes or spheres in the
 // world (a MeshCollider is its mesh's box, the placeholder meshes being unit cubes); rays and spheres are
-// tested against them exactly. Bodies and joints keep their settings (they move in play mode).
+// tested against them exactly. Bodies and joints keep their settings; PhysicsWorld.cs moves them.
 using System.Collections.Generic;
 using System.Linq;
 
@@ -79,7 +79,7 @@ namespace UnityEngine
     {
         public Vector3 center { get; set; }
         public float radius { get; set; } = 0.5f;
-        float WorldRadius { get { var s = transform.lossyScale; return radius * Mathf.Max(Mathf.Abs(s.x), Mathf.Max(Mathf.Abs(s.y), Mathf.Abs(s.z))); } }
+        internal float WorldRadius { get { var s = transform.lossyScale; return radius * Mathf.Max(Mathf.Abs(s.x), Mathf.Max(Mathf.Abs(s.y), Mathf.Abs(s.z))); } }
         internal override Bounds LocalBox { get { return new Bounds(center, Vector3.one * radius * 2); } }
         internal override bool Cast(Ray ray, float maxDistance, out RaycastHit hit)
         {
@@ -146,16 +146,19 @@ namespace UnityEngine
 
     public class Rigidbody : Component
     {
+        static Rigidbody() { PhysicsWorld.Hook(); }
+        internal Vector3 force;   // for the next fixed step, on a mass of 1
         public bool isKinematic { get; set; }
         public bool useGravity { get; set; } = true;
         public Vector3 velocity { get; set; }
-        public void AddForce(Vector3 force) { velocity += force; }
+        public void AddForce(Vector3 force) { this.force += force; }
+        // Falls off with the distance; upwardsModifier lowers the point the push comes from.
         public void AddExplosionForce(float explosionForce, Vector3 explosionPosition, float explosionRadius, float upwardsModifier)
         {
-            var dir = transform.position - explosionPosition;
-            if (dir.magnitude > explosionRadius) return;
-            float falloff = 1f - dir.magnitude / explosionRadius;
-            AddForce((dir.normalized + Vector3.up * upwardsModifier).normalized * explosionForce * falloff);
+            float distance = (transform.position - explosionPosition).magnitude;
+            if (distance > explosionRadius) return;
+            var dir = (transform.position - explosionPosition + Vector3.up * upwardsModifier).normalized;
+            AddForce(dir * explosionForce * (1f - distance / explosionRadius));
         }
     }
 

@@ -78,4 +78,11 @@ namespace UnityEngine
         }
     }
     public class MeshRenderer : Renderer { }
+
+    // The editor's scene-view drawing: the colour is kept, nothing is drawn.
+    public static class Gizmos
+    {
+        public static Color color { get; set; }
+        public static void DrawWireSphere(Vector3 center, float radius) { }
+    }
 }
