@@ -1,6 +1,6 @@
 using UnityEngine;
 
-// The persistent settings object: where the asset bundles live and the play-state flags.
+// The persistent settings object: where the bundles and the offline rooms (localFiles) live; the play-state flags.
 public class DataManager : MonoBehaviour {
     public static DataManager current;
 
@@ -16,5 +16,6 @@ public class DataManager : MonoBehaviour {
         if (string.IsNullOrEmpty(saveDataPath)) {
             saveDataPath = Application.persistentDataPath + "/Resources/";
         }
+        System.IO.Directory.CreateDirectory(saveDataPath + "localFiles");
     }
 }
