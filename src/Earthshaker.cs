@@ -1,8 +1,8 @@
 using UnityEngine;
 using UnityEngine.UI;
 
-// The earthquake of play mode, on earthHolder (which carries the creation): while PhysicsManager's earth toggle has it
-// enabled it shakes its object around where it stood, as far as quakeSlider says, and puts it back when disabled.
+// The earthquake of play mode, on earthHolder: while PhysicsManager's earth toggle has it enabled it shakes its object
+// around where it stood, as far as quakeSlider says, and puts it back when disabled.
 public class Earthshaker : MonoBehaviour
 {
     public Slider quakeSlider;

@@ -160,7 +160,7 @@ namespace Game.Tests
                 Engine.RunFor(1);
                 Assert.True(Block(1).position.z < -1, "blown south");
                 Assert.NotEqual(Vector3.zero, GameObject.Find("Earth").transform.position);
-                Assert.Equal(GameObject.Find("Earth").transform.position + new Vector3(0, 0.5f, 0), Block(0).position);
+                Assert.Equal(new Vector3(0, 0.5f, 0), Block(0).position);
                 p.Run("click Stop");
                 Assert.Equal(Vector3.zero, GameObject.Find("Earth").transform.position);
                 Assert.Contains("WindToggle  off", p.Show("Forces"));

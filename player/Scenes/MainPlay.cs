@@ -1,6 +1,5 @@
-// Play mode in the editor (Main): the Play and Stop buttons, the earth that carries the creation (and shakes), the water,
-// the wind (on the physics manager, with the sphere it blows in), the force toggles and sliders, and the switches of the
-// mechanical parts.
+// Play mode in the editor (Main): the Play and Stop buttons, the earth (which shakes), the water, the wind (on the
+// physics manager, with the sphere it blows in), the force toggles and sliders, and the switches of the mechanical parts.
 using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
@@ -32,7 +31,6 @@ namespace GamePlayer
             Button("Stop", toggler, "Stop").onClick.AddPersistentListener(viewport, "TurnOffPhysics");
 
             var earth = Go("Earth");
-            editor.transform.SetParent(earth.transform, false);
             var shaker = earth.AddComponent<Earthshaker>();
             shaker.enabled = false;
             var water = Go("Water", null, false);

@@ -120,6 +120,7 @@ namespace UnityEngine
     {
         public const int DefaultRaycastLayers = ~(1 << 2);
         public static Vector3 gravity { get; set; } = new Vector3(0, -9.81f, 0);
+        static Physics() { Engine.ResetActions.Add(() => gravity = new Vector3(0, -9.81f, 0)); }
 
         static IEnumerable<Collider> Colliders()
         {
