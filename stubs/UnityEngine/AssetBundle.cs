@@ -45,6 +45,7 @@ namespace UnityEngine
                 case "child": return Child(w);
                 case "comp": return Comp(w);
                 case "button": assets.Add(ButtonPrefab(w[1])); return true;
+                case "prefab": return AddPrefab(w);
                 case "material":
                     if (w.Length < 5) return false;
                     var c = w.Skip(2).Take(3).Select(s => float.Parse(s, CultureInfo.InvariantCulture)).ToArray();
