@@ -22,8 +22,6 @@ namespace GamePlayer
         {
             var data = Add<DataManager>("DataManager");
             data.saveDataPath = Application.persistentDataPath + "/Resources/";
-            // the installed app's folder for the rooms kept on the device
-            Directory.CreateDirectory(data.saveDataPath + "localFiles");
             data.serverPath = ContentServer();
             Add<Backend>("Backend");
         }
