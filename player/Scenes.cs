@@ -30,6 +30,5 @@ namespace GamePlayer
     static class EmptyScenes
     {
         // Scenes whose objects come with the issues that bring their scripts in.
-        [Scene("Purchase")] static void Purchase() { }
     }
 }

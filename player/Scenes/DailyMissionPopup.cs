@@ -29,6 +29,7 @@ namespace GamePlayer
                 Label("Claimed", claim.transform, "Claimed");
             }
             menu.CollectAllBtn = Button("CollectAll", t, "Collect all");
+            Button("Shop", t, "Shop").onClick.AddPersistentListener(menu, "OpenStore");
             Button("Close", t, "Close").onClick.AddListener(menu.CloseDailyMissionMenu);
         }
     }

@@ -66,12 +66,16 @@ namespace GamePlayer
             Tmp("Coin", panel); Tmp("Diamond", panel); Tmp("Name", panel);
             var price = Tmp("Price", panel).transform;
             Ui<Image>("CoinIcon", price); Ui<Image>("DiamondIcon", price);
-            Button("Buy", panel, "Buy");
+            var shop = store.gameObject.AddComponent<StoreManager>();
+            Wire("Buy", panel, shop, "BuyItem");
             Wire("Cancel", panel, slots.panelStore, "SetActive", false);
             Tmp("Amount", panel, "Amount");
             var amount = Ui<TMP_Dropdown>("AmountChoice", panel);
             foreach (var n in new[] { "1", "2", "3", "4", "5" }) amount.options.Add(new Dropdown.OptionData(n));
-            Tmp("Message", Ui("Notice", store, false).transform);
+            amount.onValueChanged.AddPersistentListener(shop, "UpdateTotalItem", amount);
+            var notice = Ui("Notice", store, false);
+            Tmp("Message", notice.transform);
+            Wire("OK", notice.transform, notice, "SetActive", false).onClick.AddPersistentListener(slots.panelStore, "SetActive", false);
         }
 
         // pick R G B: the user picks this colour (0 to 1 each) on the colour picker.
