@@ -17,7 +17,7 @@ namespace GamePlayer
 {
     public class GameSession
     {
-        public const string FirstScene = "LoginScene";
+        public const string FirstScene = "ContentDownload";
         static readonly Type[] playerTypes = typeof(GameSession).Assembly.GetTypes();
         static readonly Assembly gameAssembly = typeof(GameStatic).Assembly;
         readonly Dictionary<string, MethodInfo> commands = new Dictionary<string, MethodInfo>();
@@ -74,7 +74,7 @@ namespace GamePlayer
             });
             Engine.RunUntilIdle();
         }
-        public void Stop() { Engine.Quit(); Engine.Reset(); }
+        public void Stop() { if (!Application.isQuitting) Engine.Quit(); Application.isQuitting = false; Engine.Reset(); }
 
         // Carries out one typed command, then runs frames until nothing is pending (at most 10 s of game time).
         public void Run(string line)

@@ -271,6 +271,8 @@ namespace GamePlayer
             Set(ui, "InactiveObjects", new GameObject[0]);
             MainPalettes.Build(canvas, ui, slots, components, materials);
             MainShareAR.Build(ui);
+            MainOnline.Build(canvas, editor, ui);
+            Misc.BackKey(canvas, canvas.Find("ObjectPicker").GetComponent<Toggle>());
         }
 
         // pinch X Y FROM TO: two fingers centred at X Y, FROM pixels apart, moving to TO pixels apart.
