@@ -2,7 +2,6 @@
 // stand-in, coin packs bought with diamonds), the item and material pages that PurchasingItemManager fills with
 // ItemShop tiles, the buy popup with its amount, the confirmation, notice and loading panels. Also the persistent
 // IAPManager and the ItemShop tile.
-using System;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Events;
