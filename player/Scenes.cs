@@ -26,9 +26,4 @@ namespace GamePlayer
         public readonly string Name;
         public CommandAttribute(string name) { Name = name; }
     }
-
-    static class EmptyScenes
-    {
-        // Scenes whose objects come with the issues that bring their scripts in.
-    }
 }
