@@ -17,7 +17,7 @@ namespace Game.Tests
         {
             using (var p = new Play("LoginScene"))
             {
-                foreach (var name in new[] { "Backend", "DataManager", "DailyMissionManager" })
+                foreach (var name in new[] { "Backend", "DataManager", "SoundManager", "IAPManager", "PhotonConnectionManager", "UserInventoryManager", "DailyMissionManager", "CheckConnection", "Analytics" })
                     Assert.Contains("\n  " + name, p.Show());
                 Assert.Equal("LoginScene", SceneManager.GetActiveScene().name);
                 Assert.StartsWith(Application.persistentDataPath, DataManager.current.saveDataPath);
