@@ -52,10 +52,7 @@ namespace UnityEngine
             }
         }
 
-        public Vector4 GetColumn(int index) { return new Vector4(this[0, index], this[1, index], this[2, index], this[3, index]); }
         public Vector4 GetRow(int index) { return new Vector4(this[index, 0], this[index, 1], this[index, 2], this[index, 3]); }
-        public void SetColumn(int index, Vector4 column) { this[0, index] = column.x; this[1, index] = column.y; this[2, index] = column.z; this[3, index] = column.w; }
-        public void SetRow(int index, Vector4 row) { this[index, 0] = row.x; this[index, 1] = row.y; this[index, 2] = row.z; this[index, 3] = row.w; }
 
         // Translation * Rotation * Scale.
         public static Matrix4x4 TRS(Vector3 pos, Quaternion q, Vector3 s)
@@ -65,9 +62,6 @@ namespace UnityEngine
                 new Vector4(c2.x, c2.y, c2.z, 0f), new Vector4(pos.x, pos.y, pos.z, 1f));
         }
 
-        public static Matrix4x4 Translate(Vector3 v) { return TRS(v, Quaternion.identity, Vector3.one); }
-        public static Matrix4x4 Rotate(Quaternion q) { return TRS(Vector3.zero, q, Vector3.one); }
-        public static Matrix4x4 Scale(Vector3 v) { return TRS(Vector3.zero, Quaternion.identity, v); }
 
         public static Matrix4x4 operator *(Matrix4x4 a, Matrix4x4 b)
         {
@@ -112,27 +106,6 @@ namespace UnityEngine
                 m20 * v.x + m21 * v.y + m22 * v.z);
         }
 
-        public float determinant
-        {
-            get
-            {
-                double[,] a = ToArray();
-                double det = 1;
-                for (int c = 0; c < 4; c++)
-                {
-                    int p = Pivot(a, c);
-                    if (a[p, c] == 0) return 0f;
-                    if (p != c) { Swap(a, p, c); det = -det; }
-                    det *= a[c, c];
-                    for (int r = c + 1; r < 4; r++)
-                    {
-                        double f = a[r, c] / a[c, c];
-                        for (int k = c; k < 4; k++) a[r, k] -= f * a[c, k];
-                    }
-                }
-                return (float)det;
-            }
-        }
 
         // Inverse by Gauss-Jordan elimination in double; a singular matrix gives Matrix4x4.zero.
         public Matrix4x4 inverse
