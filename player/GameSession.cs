@@ -197,7 +197,7 @@ namespace GamePlayer
         {
             var type = gameAssembly.GetTypes().FirstOrDefault(t => t.Name == typeName && typeof(Component).IsAssignableFrom(t));
             if (type == null) throw new ArgumentException("No component " + typeName);
-            var go = new GameObject(typeName);
+            var go = parent is RectTransform ? new GameObject(typeName, typeof(RectTransform)) : new GameObject(typeName);
             if (parent != null) go.transform.SetParent(parent, false);
             go.AddComponent(type);
         }

@@ -156,6 +156,47 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void MarkerShowsItsLabelToThePlayerBoxesLeavingTheBoundsAreSentAwayAndTheCompassFollowsTheCamera()
+        {
+            using (var p = new Play("DevBench"))
+            {
+                GameObject label = null, player = null, block = null;
+                Engine.RunOnMain(() =>
+                {
+                    var poi = new GameObject("Marker");
+                    poi.AddComponent<BoxCollider>().isTrigger = true;
+                    label = new GameObject("Label");
+                    label.transform.SetParent(poi.transform);
+                    poi.AddComponent<POIObject>().Child = label;
+                    player = new GameObject("Walker") { tag = "Player" };
+                    player.AddComponent<BoxCollider>();
+                    player.AddComponent<Rigidbody>().isKinematic = true;
+                    player.transform.position = new Vector3(5, 0, 0);
+                    var bounds = new GameObject("BoundingBox");
+                    bounds.transform.position = new Vector3(0, 10, 0);
+                    bounds.AddComponent<BoxCollider>().isTrigger = true;
+                    block = new GameObject("Block2");
+                    block.transform.position = new Vector3(0, 10, 0);
+                    block.AddComponent<BoxCollider>();
+                    block.AddComponent<Rigidbody>().isKinematic = true;
+                    block.AddComponent<BoundingBox>();
+                });
+                p.Run("spawn Compass Canvas", "wait 0.1");
+                Assert.False(label.activeSelf);
+                Engine.RunOnMain(() => player.transform.position = Vector3.zero);
+                p.Run("wait 0.1");
+                Assert.True(label.activeSelf);
+                Engine.RunOnMain(() => { player.transform.position = new Vector3(5, 0, 0); block.transform.position = new Vector3(0, 12, 0); });
+                p.Run("wait 0.1");
+                Assert.False(label.activeSelf);
+                Assert.Equal(60f, block.transform.position.y, 3);
+                Engine.RunOnMain(() => Camera.main.transform.rotation = Quaternion.Euler(0, 90, 0));
+                p.Run("wait 0.1");
+                Assert.Equal(90f, GameObject.Find("Compass").transform.eulerAngles.z, 1);
+            }
+        }
+
+        [Fact]
         public void DevScriptsLoadTheirBundlesAndSeedItemData()
         {
             using (var p = new Play())
