@@ -1,4 +1,5 @@
 // Small builders the scene methods share: objects, UI objects and the UI components with their labels.
+using System.Reflection;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -36,6 +37,18 @@ namespace GamePlayer
             var b = Ui<Button>(name, parent);
             b.gameObject.AddComponent<Image>();
             if (label != null) Label("Text", b.transform, label);
+            return b;
+        }
+        // Sets an inspector field that the script keeps private, as the scene file would.
+        public static void Set(object target, string field, object value)
+        {
+            target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(target, value);
+        }
+        // A button wired in the inspector to target.method(argument).
+        public static Button Wire(string name, Transform parent, Object target, string method, object argument = null)
+        {
+            var b = Button(name, parent, name);
+            b.onClick.AddPersistentListener(target, method, argument);
             return b;
         }
         public static InputField Field(string name, Transform parent)

@@ -41,11 +41,6 @@ namespace GamePlayer
         }
 
         // Sets an inspector field, private ones ([SerializeField]) too.
-        static void Set(object target, string field, object value)
-        {
-            var f = target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-            f.SetValue(target, value);
-        }
         static RectTransform Rect(string name, Transform parent) { return (RectTransform)Ui(name, parent).transform; }
         static Toggle Toggle(string name, Transform parent, Action<bool> onChange = null)
         {
@@ -53,12 +48,6 @@ namespace GamePlayer
             Label("Label", t.transform, name);
             if (onChange != null) t.onValueChanged.AddListener(v => onChange(v));
             return t;
-        }
-        static Button Call(string name, Transform parent, UnityEngine.Object target, string method, object argument = null)
-        {
-            var b = Button(name, parent, name);
-            b.onClick.AddPersistentListener(target, method, argument);
-            return b;
         }
         static GameObject Handle(string name, Transform gizmo, Vector3 euler)
         {
@@ -160,25 +149,25 @@ namespace GamePlayer
             transformUI.RotateToggle = Toggle("Rotate", t, transformUI.Rotating);
             transformUI.ScaleToggle = Toggle("Scale", t, transformUI.Scaling);
             transformUI.FlipToggle = Toggle("Flip", t, transformUI.ShowFlipAxis);
-            transformUI.FlipAxisXButton = (RectTransform)Call("FlipX", t, transformUI, "FlipObjects", "x").transform;
-            transformUI.FlipAxisYButton = (RectTransform)Call("FlipY", t, transformUI, "FlipObjects", "y").transform;
-            transformUI.FlipAxisZButton = (RectTransform)Call("FlipZ", t, transformUI, "FlipObjects", "z").transform;
-            Call("Duplicate", t, transformUI, "CopyObjects");
-            Call("Delete", t, transformUI, "ShowDeleteSelectionConfirmation");
-            Call("Done", t, transformUI, "HideButtons");
-            transformUI.SelectAllButton = (RectTransform)Call("SelectAll", canvas, transformUI, "SelectAll").transform;
+            transformUI.FlipAxisXButton = (RectTransform)Wire("FlipX", t, transformUI, "FlipObjects", "x").transform;
+            transformUI.FlipAxisYButton = (RectTransform)Wire("FlipY", t, transformUI, "FlipObjects", "y").transform;
+            transformUI.FlipAxisZButton = (RectTransform)Wire("FlipZ", t, transformUI, "FlipObjects", "z").transform;
+            Wire("Duplicate", t, transformUI, "CopyObjects");
+            Wire("Delete", t, transformUI, "ShowDeleteSelectionConfirmation");
+            Wire("Done", t, transformUI, "HideButtons");
+            transformUI.SelectAllButton = (RectTransform)Wire("SelectAll", canvas, transformUI, "SelectAll").transform;
             transformUI.RectSelectionButton = (RectTransform)Toggle("RectSelect", canvas, transformUI.ActivateRectSelection).transform;
             var rect = Add<RectangularSelection>("RectangularSelection");
             rect.transformObject = transformUI;
             transformUI.rectangularSelection = rect;
             var tools = Ui("Tools", canvas).transform;
-            transformUI.UndoButton = Call("Undo", tools, editor, "UndoFunction");
-            transformUI.RedoButton = Call("Redo", tools, editor, "RedoFunction");
-            Call("Save", tools, editor, "SaveGame", "");
-            Call("SaveAndExit", tools, editor, "SaveAndExitGame");
-            Call("ResetTransform", tools, transformUI, "ResetTransform");
-            Call("CreateMode", tools, creation, "CreationModeSelector", "create");
-            Call("SelectMode", tools, creation, "CreationModeSelector", "select");
+            transformUI.UndoButton = Wire("Undo", tools, editor, "UndoFunction");
+            transformUI.RedoButton = Wire("Redo", tools, editor, "RedoFunction");
+            Wire("Save", tools, editor, "SaveGame", "");
+            Wire("SaveAndExit", tools, editor, "SaveAndExitGame");
+            Wire("ResetTransform", tools, transformUI, "ResetTransform");
+            Wire("CreateMode", tools, creation, "CreationModeSelector", "create");
+            Wire("SelectMode", tools, creation, "CreationModeSelector", "select");
             var snap = Toggle("Snap", tools);
             var proportion = Toggle("Proportion", tools, scale.SetAxisOptions);
 

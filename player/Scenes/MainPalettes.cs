@@ -13,16 +13,6 @@ namespace GamePlayer
 {
     static class MainPalettes
     {
-        static Button Wire(string name, Transform parent, UnityEngine.Object target, string method, object argument = null)
-        {
-            var b = Button(name, parent, name);
-            b.onClick.AddPersistentListener(target, method, argument);
-            return b;
-        }
-        static void Set(object target, string field, object value)
-        {
-            target.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(target, value);
-        }
 
         public static void Build(Transform canvas, UIManager ui, favoriteSlotManager slots, ComponentsManager items, MaterialManager materials)
         {

@@ -11,7 +11,6 @@ namespace GamePlayer
     static class MainPlay
     {
         static FieldInfo Field(object target, string name) { return target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic); }
-        static void Set(object target, string field, object value) { Field(target, field).SetValue(target, value); }
         static Slider Slider(string name, Transform parent, float max, float value)
         {
             var s = Ui<Slider>(name, parent); s.maxValue = max; s.value = value; return s;

@@ -14,13 +14,6 @@ namespace GamePlayer
     {
         const BindingFlags Fields = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
         static T Get<T>(object o, string field) { return (T)o.GetType().GetField(field, Fields).GetValue(o); }
-        static void Set(object o, string field, object value) { o.GetType().GetField(field, Fields).SetValue(o, value); }
-        static Button Call(string name, Transform parent, Object target, string method, object argument = null)
-        {
-            var b = Button(name, parent, name);
-            b.onClick.AddPersistentListener(target, method, argument);
-            return b;
-        }
 
         internal static void Build(UIManager ui)
         {
@@ -51,13 +44,13 @@ namespace GamePlayer
             start.interactable = false;
             start.onClick.AddPersistentListener(tutorial, "SetActive", false);
             start.onClick.AddPersistentListener(arControl, "ShowScanner", false);
-            var reset = Call("Reset", arCanvas, arControl, "RepositionAR");
+            var reset = Wire("Reset", arCanvas, arControl, "RepositionAR");
             reset.gameObject.SetActive(false);
             var size = Ui<Toggle>("RealSize", arCanvas);
             Label("Label", size.transform, "Real size");
             size.onValueChanged.AddPersistentListener(arm, "changeSize", size);
-            Call("SwitchCamera", arCanvas, arm, "switchCamera");
-            Call("3D", arCanvas, arm, "Switch3DMode");
+            Wire("SwitchCamera", arCanvas, arm, "switchCamera");
+            Wire("3D", arCanvas, arm, "Switch3DMode");
             Set(ui, "tutorAndroid", tutorial);
             Set(ui, "ResetButton", reset.gameObject);
             Set(ui, "QualityMeter", Ui<Image>("Quality", tutorial.transform));
@@ -76,7 +69,7 @@ namespace GamePlayer
             walk.arm = arm;
             arm.playerVR = player.transform;
             var vrControls = Ui("VRControls", null, false);
-            Call("3D", vrControls.transform, arm, "Switch3DMode");
+            Wire("3D", vrControls.transform, arm, "Switch3DMode");
             Set(ui, "objectVRMode", new[] { player, vrControls, Go("Cardboard", null, false), Go("Reticle", null, false), Go("VRTutorial", null, false) });
             Set(ui, "Camera3D", new[] { GameObject.Find("UICamera").GetComponent<Camera>(), Get<Camera[]>(ui, "Camera3D")[0] });
 
@@ -92,8 +85,8 @@ namespace GamePlayer
 
             // the 3D mode's own UI
             var modes = Ui("Modes", canvas).transform;
-            Call("AR", modes, arm, "SwitchARMode");
-            Call("VR", modes, arm, "switchVRMode");
+            Wire("AR", modes, arm, "SwitchARMode");
+            Wire("VR", modes, arm, "switchVRMode");
             if (vm.dropdown == null) vm.dropdown = Ui<Dropdown>("Landscape", modes);
             Set(ui, "object3DMode", new[] { modes.gameObject });
             Share(ui, canvas);
@@ -112,7 +105,7 @@ namespace GamePlayer
             Ui<Image>("Frame", border);
             Button("Cancel", border, "Cancel").onClick.AddPersistentListener(toggle, "set_isOn", false);
             Label("CoverHint", border, "Set your artwork cover");
-            Call("Capture", border, share, "CaptureCreation");
+            Wire("Capture", border, share, "CaptureCreation");
             Set(share, "CaptureBorder", border.gameObject);
             Set(share, "CaptureTitle", Tmp("CaptureTitle", s));
             var preview = Ui<CanvasGroup>("Preview", s);
@@ -121,8 +114,8 @@ namespace GamePlayer
             var capture = Ui<RawImage>("Captured", preview.transform);
             capture.gameObject.SetActive(false);
             Set(share, "CaptureTarget", capture);
-            Call("UseCover", preview.transform, share, "ShowShareWindow");
-            Call("Retake", preview.transform, share, "CaptureCreation");
+            Wire("UseCover", preview.transform, share, "ShowShareWindow");
+            Wire("Retake", preview.transform, share, "CaptureCreation");
 
             var window = (RectTransform)Ui("ShareWindow", s, false).transform;
             window.anchoredPosition = new Vector2(0, -2000);
@@ -135,8 +128,8 @@ namespace GamePlayer
             privacy.options.Add(new Dropdown.OptionData("Public"));
             Set(share, "Privacy", privacy);
             Set(share, "Tags", Field("Tags", window));
-            Call("Publish", window, share, "Publish");
-            Call("Close", window, share, "CloseShareWindow");
+            Wire("Publish", window, share, "Publish");
+            Wire("Close", window, share, "CloseShareWindow");
             Set(share, "RecordButtons", tools.gameObject);
             Set(share, "shareNotif", Get<GameObject>(ui, "notifPanel"));
             Set(share, "shareTogle", toggle);

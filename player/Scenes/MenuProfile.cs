@@ -42,10 +42,6 @@ namespace GamePlayer
             Engine.BusyChecks.Add(holding);
         }
 
-        static void Set(object o, string field, object value)
-        {
-            o.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(o, value);
-        }
         internal static Sprite Blank(string name) { var s = new Texture2D(4, 4).ConvertTexture2DToSprite(); s.name = name; return s; }
 
         [Scene("MenuProfile", "MainMenu")]

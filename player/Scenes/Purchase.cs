@@ -37,16 +37,6 @@ namespace GamePlayer
             });
         }
 
-        static Button Wire(string name, Transform parent, UnityEngine.Object target, string method, object argument = null)
-        {
-            var b = Button(name, parent, name);
-            b.onClick.AddPersistentListener(target, method, argument);
-            return b;
-        }
-        static void Set(object o, string field, object value)
-        {
-            o.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(o, value);
-        }
 
         [Scene("Purchase")]
         static void Purchase()
