@@ -213,11 +213,14 @@ namespace GamePlayer
                 ShowTree(go, 0, sb);
             }
             else
+            {
                 foreach (var s in Engine.LoadedScenes.Concat(new[] { Engine.persistent }))
                 {
                     sb.AppendLine("[" + s.name + "]");
                     foreach (var root in s.roots.ToArray()) ShowTree(root, 1, sb);
                 }
+                sb.AppendLine("ambient " + RenderSettings.ambientSkyColor);
+            }
             return sb.ToString();
         }
         static void ShowTree(GameObject go, int depth, StringBuilder sb)

@@ -1,7 +1,7 @@
 // Sound, the connection check and analytics (persistent objects), the clips and the offline banner the
 // Resources folders held, builders for the tutorial videos panel, SoundPlayer buttons and the back key, and the
-// dev bench: a scratch scene for the dev scripts with the `set` command, which fills a component's inspector
-// fields (or sets an object active) as the editor's inspector would.
+// dev bench: a scratch scene for the dev scripts with the `add` and `set` commands, which put a script on an object
+// and fill its inspector fields (or move an object or set it active) as the editor's inspector would.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -114,14 +114,44 @@ namespace GamePlayer
             foreach (var name in new[] { "Cube", "Sphere", "Marker" })
                 benchAssets[name] = Engine.Asset(() => Go(name));
             benchAssets["Cube"].AddComponent<BoxCollider>();
+            // what POIObject and BoundingBox act on: triggers and the kinematic bodies moved in and out of them
+            Go("Label", Trigger("Signpost", Vector3.zero).transform);
+            Body("Walker", new Vector3(5, 0, 0)).tag = "Player";
+            Trigger("BoundingBox", new Vector3(0, 10, 0));
+            Body("Crate", new Vector3(0, 10, 0));
+        }
+        static GameObject Trigger(string name, Vector3 at)
+        {
+            var go = Go(name);
+            go.transform.position = at;
+            go.AddComponent<BoxCollider>().isTrigger = true;
+            return go;
+        }
+        static GameObject Body(string name, Vector3 at)
+        {
+            var go = Go(name);
+            go.transform.position = at;
+            go.AddComponent<BoxCollider>();
+            go.AddComponent<Rigidbody>().isKinematic = true;
+            return go;
         }
 
-        // set PATH active on|off            set PATH Component.field VALUE...
+        // add PATH Component: puts a script on an existing object
+        [Command("add")]
+        static void AddScript(string[] words)
+        {
+            var type = typeof(GameStatic).Assembly.GetType(words[1]);
+            if (type == null || !typeof(Component).IsAssignableFrom(type)) throw new ArgumentException("No component " + words[1]);
+            GameSession.Find(words[0]).AddComponent(type);
+        }
+
+        // set PATH active on|off            set PATH position X Y Z            set PATH Component.field VALUE...
         [Command("set")]
         static void Set(string[] words)
         {
             var go = GameSession.Find(words[0]);
             if (words[1] == "active") { go.SetActive(words[2] == "on"); return; }
+            if (words[1] == "position") { go.transform.localPosition = (Vector3)Value(typeof(Vector3), words.Skip(2).ToArray()); return; }
             var parts = words[1].Split('.');
             var component = go.GetComponents<Component>().FirstOrDefault(c => c.GetType().Name == parts[0]);
             var field = component?.GetType().GetField(parts[1]);

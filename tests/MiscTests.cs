@@ -131,7 +131,7 @@ namespace Game.Tests
                     "set pinchzoomrotate pinchzoomrotate.ObjectCreate Cube Sphere", "set pinchzoomrotate pinchzoomrotate.ParentObject Viewer",
                     "set pinchzoomrotate pinchzoomrotate.objEdit Viewer", "set pinchzoomrotate pinchzoomrotate.axis y",
                     "set Bench active on", "call pinchzoomrotate pinchzoomrotate.NextObject", "drag 500 900 530 900");
-                Assert.Equal(new Color(0.2f, 0.3f, 0.4f, 1), RenderSettings.ambientSkyColor);
+                Assert.Contains("ambient RGBA(0.200, 0.300, 0.400, 1.000)", p.Show());
                 Assert.True(GameObject.Find("PanelB") && !GameObject.Find("PanelA"));
                 Assert.Contains("Title  \"Sphere\"", p.Show());
                 Assert.Contains("Viewer\n    Sphere(Clone)", p.Show());
@@ -156,40 +156,16 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void MarkerShowsItsLabelToThePlayerBoxesLeavingTheBoundsAreSentAwayAndTheCompassFollowsTheCamera()
+        public void SignpostShowsItsLabelToTheWalkerACrateLeavingTheBoundsIsSentAwayAndTheCompassFollowsTheCamera()
         {
             using (var p = new Play("DevBench"))
             {
-                GameObject label = null, player = null, block = null;
-                Engine.RunOnMain(() =>
-                {
-                    var poi = new GameObject("Marker");
-                    poi.AddComponent<BoxCollider>().isTrigger = true;
-                    label = new GameObject("Label");
-                    label.transform.SetParent(poi.transform);
-                    poi.AddComponent<POIObject>().Child = label;
-                    player = new GameObject("Walker") { tag = "Player" };
-                    player.AddComponent<BoxCollider>();
-                    player.AddComponent<Rigidbody>().isKinematic = true;
-                    player.transform.position = new Vector3(5, 0, 0);
-                    var bounds = new GameObject("BoundingBox");
-                    bounds.transform.position = new Vector3(0, 10, 0);
-                    bounds.AddComponent<BoxCollider>().isTrigger = true;
-                    block = new GameObject("Block2");
-                    block.transform.position = new Vector3(0, 10, 0);
-                    block.AddComponent<BoxCollider>();
-                    block.AddComponent<Rigidbody>().isKinematic = true;
-                    block.AddComponent<BoundingBox>();
-                });
-                p.Run("spawn Compass Canvas", "wait 0.1");
-                Assert.False(label.activeSelf);
-                Engine.RunOnMain(() => player.transform.position = Vector3.zero);
-                p.Run("wait 0.1");
-                Assert.True(label.activeSelf);
-                Engine.RunOnMain(() => { player.transform.position = new Vector3(5, 0, 0); block.transform.position = new Vector3(0, 12, 0); });
-                p.Run("wait 0.1");
-                Assert.False(label.activeSelf);
-                Assert.Equal(60f, block.transform.position.y, 3);
+                p.Run("add Signpost POIObject", "set Signpost POIObject.Child Label", "spawn Compass Canvas",
+                    "set Walker position 0 0 0", "set Walker position 5 0 0");
+                Assert.DoesNotContain("Label", p.Show("Signpost"));
+                p.Run("set Walker position 0 0 0");
+                Assert.Contains("Label", p.Show("Signpost"));
+                Assert.Contains("world (0, 60, 0)", p.Run("add Crate BoundingBox", "set Crate position 0 12 0", "where Crate"));
                 Engine.RunOnMain(() => Camera.main.transform.rotation = Quaternion.Euler(0, 90, 0));
                 p.Run("wait 0.1");
                 Assert.Equal(90f, GameObject.Find("Compass").transform.eulerAngles.z, 1);
