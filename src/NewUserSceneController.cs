@@ -42,7 +42,11 @@ public class NewUserSceneController : MonoBehaviour
 	{
 		Init();
 
-		if (PlayerPrefs.HasKey("AppOpened"))
+		if (PlayerPrefs.HasKey("AppOpened") && Backend.Instance._UserDataModule.IsEmailSignedIn)
+		{
+			FinishLogin(true);
+		}
+		else if (PlayerPrefs.HasKey("AppOpened"))
 		{
 			GoToPage(1);
 		}

@@ -1,4 +1,5 @@
 using System.Linq;
+using GamePlayer;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -96,18 +97,24 @@ namespace Game.Tests
                 Assert.Equal(Backend.Instance.CurrentUser.UserId, uid);
                 Assert.Equal("fb1", (string)p.Db("UserProfile/" + uid + "/FacebookID"));
                 Assert.Equal("Bo", (string)p.Db("UserProfile/" + uid + "/Name"));
+                Assert.DoesNotContain("access token", p.Restart(GameSession.FirstScene));
+                Assert.NotNull(Backend.Instance._UserDataModule.CurrentUserInfo.ProfilePicture);
             }
         }
 
         [Fact]
-        public void ALaterStartRestoresTheSignedInUser()
+        public void ALaterStartBringsTheSignedInUserBackToTheMenu()
         {
-            using (var p = new Play("LoginScene"))
+            using (var p = new Play(GameSession.FirstScene))
             {
+                p.Run("type Username annie", "click UsernamePage/Continue");
                 p.Run(SignUp("ann@example.com", "secret1", "Ann"));
-                p.Restart("LoginScene");
-                Assert.Equal("Ann", Backend.Instance._UserDataModule.CurrentUserInfo.Name);
-                Assert.True(Backend.Instance._UserDataModule.IsEmailSignedIn);
+                p.Run("click FriendPage/Continue", "click Finish");
+                var uid = Backend.Instance.CurrentUser.UserId;
+                p.Restart(GameSession.FirstScene);
+                Assert.Equal("MenuProfile", SceneManager.GetActiveScene().name);
+                Assert.Contains("\"@annie\"", p.Show("Profile/Username"));
+                Assert.Equal(uid, (string)p.Db("usernames/annie"));
             }
         }
 

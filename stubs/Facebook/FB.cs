@@ -1,4 +1,4 @@
-// Stand-in for the Facebook SDK (sign-in and Graph API): answers from the setting FACEBOOK_USER, a JSON file {"id","name","email","friends":[{"id","name"}]}; without it login is cancelled. Callbacks come on a later frame.
+// Stand-in for the Facebook SDK (sign-in and Graph API): answers from the setting FACEBOOK_USER, a JSON file {"id","name","email","friends":[{"id","name"}]}; without it login is cancelled. The login is kept on the device (persistentDataPath/facebook/login.json) from login to LogOut and restored by Init. Callbacks come on a later frame.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -58,8 +58,10 @@ namespace Facebook.Unity
         static Dictionary<string, object> user; // the logged-in user as read from FACEBOOK_USER
         static readonly Dictionary<string, Dictionary<string, object>> tokens = new Dictionary<string, Dictionary<string, object>>();
 
-        // A new start of the player: not initialised, logged out.
-        static FB() { UnityEngine.Engine.ResetActions.Add(() => { IsInitialized = false; LogOut(); }); }
+        // A new start of the player: not initialised; the login kept on the device comes back at Init, as the SDK's access token does.
+        static FB() { UnityEngine.Engine.ResetActions.Add(() => { IsInitialized = false; user = null; AccessToken.CurrentAccessToken = null; }); }
+
+        static string LoginFile { get { return Path.Combine(UnityEngine.Application.persistentDataPath, "facebook", "login.json"); } }
 
         public static bool IsInitialized { get; private set; }
         public static bool IsLoggedIn { get { return user != null; } }
@@ -69,6 +71,8 @@ namespace Facebook.Unity
             Firebase.Later.Post(() =>
             {
                 IsInitialized = true;
+                var kept = File.Exists(LoginFile) ? JsonText.Parse(File.ReadAllText(LoginFile)) as Dictionary<string, object> : null;
+                if (kept != null) LogIn(kept["token"].ToString(), (Dictionary<string, object>)kept["user"]);
                 if (onInitComplete != null) onInitComplete();
             });
         }
@@ -97,9 +101,9 @@ namespace Facebook.Unity
                     else
                     {
                         string token = "EAA" + Guid.NewGuid().ToString("N");
-                        lock (tokens) tokens[token] = u;
-                        user = u;
-                        AccessToken.CurrentAccessToken = new AccessToken(token, u["id"].ToString());
+                        LogIn(token, u);
+                        Directory.CreateDirectory(Path.GetDirectoryName(LoginFile));
+                        File.WriteAllText(LoginFile, JsonText.Write(new Dictionary<string, object> { { "token", token }, { "user", u } }));
                         r = new Result(new Dictionary<string, object> { { "access_token", token }, { "user_id", u["id"].ToString() },
                             { "granted_permissions", granted }, { "declined_permissions", new List<object>() } }) { AccessToken = AccessToken.CurrentAccessToken };
                     }
@@ -108,10 +112,18 @@ namespace Facebook.Unity
             });
         }
 
+        static void LogIn(string token, Dictionary<string, object> u)
+        {
+            lock (tokens) tokens[token] = u;
+            user = u;
+            AccessToken.CurrentAccessToken = new AccessToken(token, u["id"].ToString());
+        }
+
         public static void LogOut()
         {
             user = null;
             AccessToken.CurrentAccessToken = null;
+            if (File.Exists(LoginFile)) File.Delete(LoginFile);
         }
 
         // The Facebook user a token was given to (what Firebase Auth asks Facebook when signing in with it).
