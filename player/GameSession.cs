@@ -128,10 +128,14 @@ namespace GamePlayer
         static float Number(string s) { return float.Parse(s, CultureInfo.InvariantCulture); }
 
         // PATH: a GameObject name or an a/b/c path among the loaded scenes; active objects first.
+        // PATH#N: the Nth of them (from 1, in scene order).
         public static GameObject Find(string path)
         {
-            var all = Engine.AllSceneObjects().Where(g => path.Contains("/") ? PathMatches(g, path) : g.name == path).ToList();
-            var go = all.FirstOrDefault(g => g.activeInHierarchy) ?? all.FirstOrDefault();
+            int n, hash = path.LastIndexOf('#');
+            if (hash < 1 || !int.TryParse(path.Substring(hash + 1), out n)) { n = 1; hash = path.Length; }
+            var name = path.Substring(0, hash);
+            var go = Engine.AllSceneObjects().Where(g => name.Contains("/") ? PathMatches(g, name) : g.name == name)
+                .OrderBy(g => !g.activeInHierarchy).ElementAtOrDefault(n - 1);
             if (go == null) throw new ArgumentException("No object " + path);
             return go;
         }

@@ -32,6 +32,7 @@ public class AdminSceneController : MonoBehaviour
     // Start is called before the first frame update
     void Start()
     {
+        GameStatic.IsOffline = Backend.Instance.CurrentUser == null;
         module = Backend.Instance._ExploreDataModule;
         module.OnGetSearchResult += OnGetSearchResult;
         module.OnProjectRetrieved += OnGetProjectDetail;

@@ -506,13 +506,13 @@ public class ExploreDataModule : DataModule
 
 	public void GetFollower(string userID)
 	{
-		FollowerIDs.Clear();
 		dataReference.Child("followers").Child(userID).GetValueAsync()
 			.ContinueWith(delegate(Task<DataSnapshot> task)
 			{
 				if (!task.IsFaulted && task.IsCompleted)
 				{
 					DataSnapshot result = task.Result;
+					FollowerIDs.Clear();
 					foreach (DataSnapshot child in result.Children)
 					{
 						FollowerIDs.Add(child.Key.ToString());
@@ -527,13 +527,13 @@ public class ExploreDataModule : DataModule
 
 	public void GetFollowing(string userID)
 	{
-		FollowingIDs.Clear();
 		dataReference.Child("following").Child(userID).GetValueAsync()
 			.ContinueWith(delegate(Task<DataSnapshot> task)
 			{
 				if (!task.IsFaulted && task.IsCompleted)
 				{
 					DataSnapshot result = task.Result;
+					FollowingIDs.Clear();
 					foreach (DataSnapshot child in result.Children)
 					{
 						FollowingIDs.Add(child.Key.ToString());

@@ -92,7 +92,6 @@ public class ExploreDetailPage : MonoBehaviour
     {
         if (DetailRoomObject != null && DetailRoomObject.Data.ID == ID)
         {
-            Backend.Instance._ExploreDataModule.OnGetProjectCommentCount -= SetCommentCount;
             CommentCount.text = DramerenUtility.ShortenedNumeric(count);
         }
     }

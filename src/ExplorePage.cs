@@ -225,7 +225,7 @@ public class ExplorePage : MonoBehaviour {
     {
         if (Backend.Instance.CurrentUser != null)
         {
-            Backend.Instance._ExploreDataModule.LikeProject(exploreRoomObject.Data.ID);
+            exploreRoomObject.LikeProject();
         }
         else
         {

@@ -133,6 +133,8 @@ namespace Game.Tests
             using (var p = Explore("ExplorePage"))
             {
                 p.Run(OpenAnnsPage);
+                p.Run("click Followers");
+                Assert.Equal(1, p.Show("FollowLists/List").Split("Person(Clone)").Length - 1);
                 p.Run("click Profile/Follow");
                 Assert.True((bool)p.Db("following/u2/u1"));
                 Assert.True((bool)p.Db("followers/u1/u2"));
@@ -175,11 +177,29 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void SecondTileOpensItsProjectEachCommentCountsAndAReturnVisitShowsEveryCount()
+        {
+            using (var p = Explore("ExplorePage"))
+            {
+                p.Run("click Tile(Clone)#2", "type CommentField One", "click Post", "type CommentField Two", "click Post");
+                Assert.Contains("Description  \"A small boat\"", p.Show("Detail"));
+                Assert.Contains("\"2\"", p.Show("Detail/CommentCount"));
+                p.Run("click Back");
+                var tiles = p.Show("Featured");
+                Assert.Contains("LikeCount  \"0\"\n    CommentCount  \"1\"", tiles);
+                Assert.Contains("LikeCount  \"1\"\n    CommentCount  \"2\"", tiles);
+            }
+        }
+
+        [Fact]
         public void SignedOutUsersAreAskedToSignInToOpenOrComment()
         {
             using (var p = Explore("ExplorePage", null))
             {
-                p.Run("click Tile(Clone)");
+                p.Run("click Tile(Clone)/Like");
+                Assert.Contains("Sign in required.", p.Show("Confirmation"));
+                Assert.Null(p.Db("explore-project-likes/r1"));
+                p.Run("click OK", "click Tile(Clone)");
                 Assert.Contains("Sign in required.", p.Show("Confirmation"));
                 Assert.Equal("ExplorePage", SceneManager.GetActiveScene().name);
                 p.Run(OpenAnnsPage);
@@ -220,6 +240,7 @@ namespace Game.Tests
                 p.Run("click Projects/Project(Clone)");
                 Assert.Equal("CreationViewer", SceneManager.GetActiveScene().name);
                 Assert.Equal("r1", Backend.Instance._GameDataModule.CurrentRoomID);
+                Assert.False(DataManager.current.isOffline);
             }
         }
 

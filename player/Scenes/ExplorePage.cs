@@ -15,7 +15,7 @@ namespace GamePlayer
             var page = Ui<ExplorePage>("Explore", canvas);
             page.LoadingPanelMain = Ui("Loading", page.transform, false);
             page.ExploreParent = Ui("Featured", page.transform).transform;
-            page.SmallExplorePrefab = Tile("Tile", page.ExploreParent, page, "LoadDetailPage").gameObject;
+            page.SmallExplorePrefab = Tile("Tile", page.ExploreParent, page, "LoadDetailPage", "LikePost").gameObject;
             page.SearchBar = Field("SearchBar", page.transform);
             Button("Search", page.transform, "Search").onClick.AddPersistentListener(page, "SearchUser");
             page.SearchResultPanel = Ui("SearchResults", page.transform);
@@ -34,8 +34,8 @@ namespace GamePlayer
         }
 
         // A project tile (prefab): picture, creator's name, description, like button and count, comment count;
-        // pressing the tile calls open(tile) on target.
-        internal static ExploreRoomObject Tile(string name, Transform parent, Object target, string open)
+        // pressing the tile calls open(tile) on target; its Like calls like(tile) on target, or the tile's own LikeProject.
+        internal static ExploreRoomObject Tile(string name, Transform parent, Object target, string open, string like = null)
         {
             var tile = Ui(name, parent, false).AddComponent<ExploreRoomObject>();
             tile.gameObject.AddComponent<Button>().onClick.AddPersistentListener(target, open, tile);
@@ -43,9 +43,9 @@ namespace GamePlayer
             tile.CreatorPicture = Ui<Image>("Creator", tile.transform);
             tile.HostName = Label("Name", tile.transform);
             tile.Description = Label("Description", tile.transform);
-            var like = Button("Like", tile.transform);
-            like.onClick.AddPersistentListener(tile, "LikeProject");
-            tile.LikeImage = like.GetComponent<Image>();
+            var likeButton = Button("Like", tile.transform);
+            likeButton.onClick.AddPersistentListener(like != null ? target : tile, like ?? "LikeProject", tile);
+            tile.LikeImage = likeButton.GetComponent<Image>();
             tile.LikeCount = Tmp("LikeCount", tile.transform);
             tile.CommentCount = Tmp("CommentCount", tile.transform);
             return tile;

@@ -88,7 +88,7 @@ namespace UnityEngine
             Time.Advance();
             Input.NextFrame();
             BeforeFrame?.Invoke();
-            RunStarts(); // as in Unity, scripts made last frame start before the queued continuations run
+            RunStarts(); // as in Unity, scripts made last frame (and those they make) start before the queued continuations run
             Scheduler.RunQueued();
             ForEachLive("FixedUpdate");
             FixedStep?.Invoke();
@@ -154,15 +154,18 @@ namespace UnityEngine
             foreach (var b in behaviours.ToArray())
                 if (b.started && !b.destroyed && b.isActiveAndEnabled && Method(b.GetType(), name) != null) Call(b, name);
         }
+        // Scripts made while others start (in Start) start in the same call.
         static void RunStarts()
         {
+            bool again = false;
             foreach (var b in behaviours.ToArray())
                 if (b.awoken && !b.started && !b.destroyed && b.isActiveAndEnabled)
                 {
-                    b.started = true;
+                    b.started = again = true;
                     var r = Call(b, "Start") as IEnumerator;
                     if (r != null && b is MonoBehaviour mb) StartCoroutine(mb, r);
                 }
+            if (again) RunStarts();
         }
 
         internal static SceneData SceneForNewObjects() { return building > 0 ? buildTarget : SceneManager.active; }
