@@ -100,7 +100,7 @@ public class EditorManager : MonoBehaviour
         dataRecorder.rotationObject.Add(objectData.transform.localEulerAngles);
         dataRecorder.sizeObject.Add(objectData.transform.localScale);
         dataRecorder.mode.Add(modeData);
-        if (objectData.CompareTag("basic"))
+        if (objectData.CompareTag("basic") || objectData.CompareTag("architectural"))
         {
             if (objectData.GetComponent<Renderer>().sharedMaterial != null)
             {
@@ -609,7 +609,7 @@ public class EditorManager : MonoBehaviour
                         dataValue.positionObject.Add(creationHolder.transform.GetChild(ii).GetChild(jj).localPosition);
                         dataValue.rotationObject.Add(creationHolder.transform.GetChild(ii).GetChild(jj).localEulerAngles);
                         dataValue.sizeObject.Add(creationHolder.transform.GetChild(ii).GetChild(jj).localScale);
-                        if (creationHolder.transform.GetChild(ii).GetChild(jj).CompareTag("basic"))
+                        if (creationHolder.transform.GetChild(ii).GetChild(jj).CompareTag("basic") || creationHolder.transform.GetChild(ii).GetChild(jj).CompareTag("architectural"))
                         {
                             dataValue.materialNameObject.Add(creationHolder.transform.GetChild(ii).GetChild(jj).GetComponent<Renderer>().material.name.Replace(" (Instance)", string.Empty));
                         }
@@ -632,7 +632,7 @@ public class EditorManager : MonoBehaviour
                     dataValue.positionObject.Add(creationHolder.transform.GetChild(ii).localPosition);
                     dataValue.rotationObject.Add(creationHolder.transform.GetChild(ii).localEulerAngles);
                     dataValue.sizeObject.Add(creationHolder.transform.GetChild(ii).localScale);
-                    if (creationHolder.transform.GetChild(ii).CompareTag("basic"))
+                    if (creationHolder.transform.GetChild(ii).CompareTag("basic") || creationHolder.transform.GetChild(ii).CompareTag("architectural"))
                     {
                         dataValue.materialNameObject.Add(creationHolder.transform.GetChild(ii).GetComponent<Renderer>().material.name.Replace(" (Instance)", string.Empty));
                     }
@@ -680,7 +680,7 @@ public class EditorManager : MonoBehaviour
             File.WriteAllText(DataManager.current.saveDataPath + "/localFiles/" + Backend.Instance._GameDataModule.CurrentRoomID.Replace(":", "=") + ".txt", thisDataValue);
             ScreenShot();
         }
-        else if (!DataManager.current.isSingle && saveFilename != string.Empty && !DataManager.current.isOffline)
+        else if (!DataManager.current.isSingle && saveFilename != string.Empty && saveFilename != "initialReset" && !DataManager.current.isOffline)
         {
             Backend.Instance._GameDataModule.OnGameSavedEvent += GameSave;
             Backend.Instance._GameDataModule.SaveRoomBuildData(saveFilename, dataValue);

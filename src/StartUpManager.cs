@@ -39,6 +39,7 @@ public class StartUpManager : MonoBehaviour
         {
             yield return null;
         }
+        UserInventoryManager.current.UpdateAllLimitCreation();
         editorManager.SaveGame("initialReset");
         loadingPanel.SetActive(false);
     }

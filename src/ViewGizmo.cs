@@ -71,7 +71,7 @@ public class ViewGizmo : MonoBehaviour
         mainCamera.transform.GetChild(0).eulerAngles = Vector3.zero;
         transform.localEulerAngles = mainCamera.transform.GetChild(0).localEulerAngles;
 
-        if (Application.platform == RuntimePlatform.WindowsEditor)
+        if (Application.platform == RuntimePlatform.OSXEditor || Application.platform == RuntimePlatform.WindowsEditor)
         {
             Ray ray = UICamera.ScreenPointToRay(Input.mousePosition);
             RaycastHit hit;

@@ -195,11 +195,12 @@ namespace Game.Tests
                 p.Run(Drag("MoveGizmo/x", 200, 0), "toggle Move off", "toggle Scale on");
                 Assert.Equal(new Vector3(2, 1, 0), T(Cube).position);
                 p.Run(Drag("ScaleGizmo/x", 150, 0), "toggle Scale off", "toggle Rotate on");
-                p.Run(Drag("RotateGizmo/y", 0, 300), "toggle Rotate off", "click FlipZ", "click Done");
+                var turn = Drag("RotateGizmo/y", 0, 300);
+                p.Run(turn, turn, "toggle Rotate off", "click FlipZ", "click Done");
                 var t = T(Cube);
                 Assert.Equal("CreationHolder", t.parent.name);
                 Assert.Equal(new Vector3(2, 1, 0), t.localPosition);
-                Assert.Equal(45f, t.localEulerAngles.y, 3);
+                Assert.Equal(135f, t.localEulerAngles.y, 3);
                 Assert.Equal("(3.0, 1.0, 1.0)", new Vector3(Mathf.Abs(t.localScale.x), t.localScale.y, Mathf.Abs(t.localScale.z)).ToString());
                 Assert.True(t.localScale.x * t.localScale.z < 0, "flipped");
             }
@@ -273,6 +274,19 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void APaintedWallKeepsItsPaintThroughRedoAndSaveAndReopen()
+        {
+            using (var p = Editor("-S2"))
+            {
+                p.Run("click FavoriteSlots/01_architectural_01_wall", Tap(Vector3.zero), "click SelectMode", Tap(new Vector3(0, 0.5f, 0)), "click MaterialCategories/bricks",
+                    "click MaterialContainer/02_bricks_bricks-red", "click Done", "click CreateMode", Tap(new Vector3(3, 0, 0)), "click Undo", "click Redo", "click Save");
+                OpenRoom(p, "-S2", true);
+                Assert.Equal("02_bricks_bricks-red", Mat("01_architectural_01_wall_id000"));
+                Assert.Equal("02_bricks_bricks-red", Mat("01_architectural_01_wall_id001"));
+            }
+        }
+
+        [Fact]
         public void ViewGizmoSetsTopAndFrontAndGesturesOrbitPanAndZoom()
         {
             using (var p = Editor())
@@ -290,7 +304,8 @@ namespace Game.Tests
                 Assert.True(Vector3.Dot(cam.position - pan, cam.forward) > 1f, "zoomed in");
                 for (int i = 0; i < 20; i++) p.Run("drag2 940 960 140 960");
                 Assert.Equal(50f, Mathf.Max(Mathf.Abs(cam.localPosition.x), Mathf.Abs(cam.localPosition.z)), 3);
-                p.Run("call ViewGizmo ViewGizmo.SetView viewGizmoY");
+                var top = GameObject.Find("UICamera").GetComponent<Camera>().WorldToScreenPoint(T("viewGizmoY").position);
+                p.Run("click SelectMode", "tap " + F(top.x) + " " + F(top.y));
                 Assert.Equal("(0.0, 7.0, 0.0) (90.0, 0.0, 0.0)", cam.position + " " + cam.eulerAngles);
                 Assert.True(Camera.main.orthographic);
                 Assert.Contains("\"Top\"", p.Show("ViewMode"));

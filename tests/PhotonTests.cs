@@ -56,6 +56,7 @@ namespace Game.Tests
                 Assert.Equal(new[] { "01_basicgeometry_01_cube_id1001" }, Items());
                 Assert.Equal(1, View("01_basicgeometry_01_cube_id1001").ownerId);
                 Assert.Equal("02_bricks_bricks-red", Mat("01_basicgeometry_01_cube_id1001"));
+                Assert.Null(p.Db("build-data/initialReset"));
                 Assert.Empty(Engine.Errors);
             }
         }

@@ -147,5 +147,19 @@ namespace Game.Tests
                 Assert.NotNull(GameObject.Find(Dog + "_id000"));
             }
         }
+
+        [Fact]
+        public void AnEmptyRoomsBadgeShowsWhatTheMenuBoughtAndTheEditorsShopButtonOpensTheShop()
+        {
+            using (var p = Ann(100, 5, "{'" + Dog + "':5}", true))
+            {
+                p.Run("click Shop", "click List/" + Dog, "select AmountChoice 1", "click PurchasePopup/Panel/Buy", "click Back");
+                using (new Network()) { p.Run("click -A1"); Settle(p); }
+                Assert.Equal("7", Text("FavoriteSlots/" + Dog + "/Limit(Clone)/Background/Count"));
+                p.Run("click Tools/Shop");
+                Assert.Equal("Main", SceneManager.GetActiveScene().name);
+                Assert.Equal("dog 30 7", Tiles("ItemsPage")[1]);
+            }
+        }
     }
 }

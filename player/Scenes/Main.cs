@@ -61,9 +61,9 @@ namespace GamePlayer
         static T Gizmo<T>(string name) where T : Component
         {
             var g = Go(name);
-            Handle("x", g.transform, new Vector3(0, 0, -90));
-            Handle("y", g.transform, Vector3.zero);
-            Handle("z", g.transform, new Vector3(90, 0, 0));
+            Handle("x", g.transform, new Vector3(0, 0, -90)).transform.localPosition = new Vector3(2, 0, 0);
+            Handle("y", g.transform, Vector3.zero).transform.localPosition = new Vector3(0, 2, 0);
+            Handle("z", g.transform, new Vector3(90, 0, 0)).transform.localPosition = new Vector3(0, 0, 2);
             return g.AddComponent<T>();
         }
         [Scene("Main")]
@@ -79,6 +79,7 @@ namespace GamePlayer
             cam.transform.eulerAngles = new Vector3(45, 0, 0);
             Go("ViewOrientation", cam.transform);
             var uiCam = Add<Camera>("UICamera");
+            uiCam.transform.position = new Vector3(0, 0, -2000); // its view gizmo (top right) lies beyond the editor's taps
             var follow = Go("FollowCamera", null, false);
             follow.AddComponent<Camera>();
             follow.AddComponent<CameraFollow>().offset = new Vector3(0, 4, -6);
@@ -112,9 +113,16 @@ namespace GamePlayer
             var viewGizmo = Ui<ViewGizmo>("ViewGizmo", canvas);
             viewGizmo.mainCamera = cam;
             viewGizmo.ViewModeText = Tmp("ViewMode", canvas, "Perspective");
+            viewGizmo.transform.position = uiCam.transform.position + new Vector3(3, 7, 20);
             var axis = new Transform[6];
             string[] cones = { "viewGizmoX", "viewGizmoXOpposite", "viewGizmoY", "viewGizmoYOpposite", "viewGizmoZ", "viewGizmoZOpposite" };
-            for (int i = 0; i < 6; i++) { axis[i] = Go(cones[i], viewGizmo.transform).transform; axis[i].gameObject.AddComponent<MeshRenderer>().sharedMaterial = plain; }
+            Vector3[] ends = { Vector3.right, Vector3.left, Vector3.up, Vector3.down, Vector3.forward, Vector3.back };
+            for (int i = 0; i < 6; i++)
+            {
+                axis[i] = Go(cones[i], viewGizmo.transform).transform; axis[i].gameObject.AddComponent<MeshRenderer>().sharedMaterial = plain;
+                axis[i].localPosition = ends[i] * 1.5f; axis[i].gameObject.layer = 5; axis[i].gameObject.AddComponent<BoxCollider>().size = Vector3.one * 0.6f;
+            }
+            Set(viewGizmo, "TargetMask", (LayerMask)(1 << 5));
             Set(viewGizmo, "Axis", axis);
             Set(viewGizmo, "UICamera", uiCam);
             Set(viewGizmo, "HighlightMaterial", new Material(Shader.Find("Standard")) { name = "GizmoHighlight" });
@@ -165,6 +173,7 @@ namespace GamePlayer
             transformUI.RedoButton = Wire("Redo", tools, editor, "RedoFunction");
             Wire("Save", tools, editor, "SaveGame", "");
             Wire("SaveAndExit", tools, editor, "SaveAndExitGame");
+            Wire("Shop", tools, editor, "openStore");
             Wire("ResetTransform", tools, transformUI, "ResetTransform");
             Wire("CreateMode", tools, creation, "CreationModeSelector", "create");
             Wire("SelectMode", tools, creation, "CreationModeSelector", "select");
