@@ -197,10 +197,16 @@ namespace GamePlayer
             if (typeof(Component).IsAssignableFrom(t)) return Find(s).GetComponent(t);
             return System.Convert.ChangeType(s, t, CultureInfo.InvariantCulture);
         }
-        static void Spawn(string typeName, Transform parent)
+        // One of the game's scripts by its class name.
+        internal static System.Type Script(string typeName)
         {
             var type = gameAssembly.GetTypes().FirstOrDefault(t => t.Name == typeName && typeof(Component).IsAssignableFrom(t));
             if (type == null) throw new ArgumentException("No component " + typeName);
+            return type;
+        }
+        static void Spawn(string typeName, Transform parent)
+        {
+            var type = Script(typeName);
             var go = parent is RectTransform ? new GameObject(typeName, typeof(RectTransform)) : new GameObject(typeName);
             if (parent != null) go.transform.SetParent(parent, false);
             go.AddComponent(type);

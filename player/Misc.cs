@@ -115,24 +115,18 @@ namespace GamePlayer
                 benchAssets[name] = Engine.Asset(() => Go(name));
             benchAssets["Cube"].AddComponent<BoxCollider>();
             // what POIObject and BoundingBox act on: triggers and the kinematic bodies moved in and out of them
-            Go("Label", Trigger("Signpost", Vector3.zero).transform);
-            Body("Walker", new Vector3(5, 0, 0)).tag = "Player";
-            Trigger("BoundingBox", new Vector3(0, 10, 0));
-            Body("Crate", new Vector3(0, 10, 0));
+            Go("Label", Box("Signpost", Vector3.zero, true).transform);
+            Box("Walker", new Vector3(5, 0, 0), false).tag = "Player";
+            Box("BoundingBox", new Vector3(0, 10, 0), true);
+            Box("Crate", new Vector3(0, 10, 0), false);
         }
-        static GameObject Trigger(string name, Vector3 at)
+        // A box trigger, or a body: a box collider with a kinematic Rigidbody.
+        static GameObject Box(string name, Vector3 at, bool trigger)
         {
             var go = Go(name);
             go.transform.position = at;
-            go.AddComponent<BoxCollider>().isTrigger = true;
-            return go;
-        }
-        static GameObject Body(string name, Vector3 at)
-        {
-            var go = Go(name);
-            go.transform.position = at;
-            go.AddComponent<BoxCollider>();
-            go.AddComponent<Rigidbody>().isKinematic = true;
+            go.AddComponent<BoxCollider>().isTrigger = trigger;
+            if (!trigger) go.AddComponent<Rigidbody>().isKinematic = true;
             return go;
         }
 
@@ -140,9 +134,7 @@ namespace GamePlayer
         [Command("add")]
         static void AddScript(string[] words)
         {
-            var type = typeof(GameStatic).Assembly.GetType(words[1]);
-            if (type == null || !typeof(Component).IsAssignableFrom(type)) throw new ArgumentException("No component " + words[1]);
-            GameSession.Find(words[0]).AddComponent(type);
+            GameSession.Find(words[0]).AddComponent(GameSession.Script(words[1]));
         }
 
         // set PATH active on|off            set PATH position X Y Z            set PATH Component.field VALUE...
