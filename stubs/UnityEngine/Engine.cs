@@ -36,6 +36,12 @@ namespace UnityEngine
             }
         }
         public static readonly MainThreadScheduler Scheduler = new MainThreadScheduler();
+        // Unity's UnitySynchronizationContext: work posted to it from any thread runs on the main thread in a later frame.
+        sealed class MainThreadContext : SynchronizationContext
+        {
+            public override void Post(SendOrPostCallback d, object state) { new Task(() => d(state)).Start(Scheduler); }
+        }
+        static readonly MainThreadContext context = new MainThreadContext();
         static int mainThreadId = Thread.CurrentThread.ManagedThreadId;
         public static readonly List<string> Errors = new List<string>();
         // Other stand-ins report work in flight here (network, tweens, ...); frames run while any says busy.
@@ -47,6 +53,7 @@ namespace UnityEngine
         public static void RunOnMain(Action action)
         {
             mainThreadId = Thread.CurrentThread.ManagedThreadId;
+            SynchronizationContext.SetSynchronizationContext(context);
             var task = new Task(() => Guard(action, "command"));
             task.RunSynchronously(Scheduler);
         }
