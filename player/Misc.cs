@@ -106,8 +106,8 @@ namespace GamePlayer
             Go("Block", Go("Creation").transform).AddComponent<BoxCollider>();
             var shape = Go("Shape");
             shape.transform.position = new Vector3(0, -3, 0);
-            var mesh = new Mesh { name = "cube", triangles = cubeTriangles };
-            mesh.vertices = Enumerable.Range(0, 8).Select(i => new Vector3((i & 1) - 0.5f, ((i >> 1) & 1) - 0.5f, ((i >> 2) & 1) - 0.5f)).ToArray();
+            var mesh = new Mesh { name = "cube", vertices = Enumerable.Range(0, 8).Select(i => new Vector3((i & 1) - 0.5f, ((i >> 1) & 1) - 0.5f, ((i >> 2) & 1) - 0.5f)).ToArray() };
+            mesh.triangles = cubeTriangles;
             shape.AddComponent<MeshCollider>().sharedMesh = mesh;
             shape.AddComponent<ColliderSnapData>().snapDataPosition = new Vector3[0];
             benchAssets.Clear();
@@ -155,8 +155,10 @@ namespace GamePlayer
             Func<int, float> n = i => float.Parse(words[i], CultureInfo.InvariantCulture);
             if (type.IsArray)
             {
-                var array = Array.CreateInstance(type.GetElementType(), words.Length);
-                for (int i = 0; i < words.Length; i++) array.SetValue(Value(type.GetElementType(), new[] { words[i] }), i);
+                // an element takes as many words as its value: three for a vector, four (RGBA) for a colour
+                int size = type.GetElementType() == typeof(Vector3) ? 3 : type.GetElementType() == typeof(Color) ? 4 : 1;
+                var array = Array.CreateInstance(type.GetElementType(), words.Length / size);
+                for (int i = 0; i < array.Length; i++) array.SetValue(Value(type.GetElementType(), words.Skip(i * size).Take(size).ToArray()), i);
                 return array;
             }
             if (type == typeof(Vector3)) return new Vector3(n(0), n(1), n(2));

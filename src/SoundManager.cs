@@ -139,7 +139,7 @@ public class SoundManager : MonoBehaviour
     {
         for (int listIndex = 0; listIndex < _SFXAudioSources.Count; ++listIndex)
         {
-            if (_SFXAudioSources[listIndex].Audio != null && _SFXAudioSources[listIndex].Audio.clip.name == clipname)
+            if (_SFXAudioSources[listIndex].Audio != null && _SFXAudioSources[listIndex].Audio.clip != null && _SFXAudioSources[listIndex].Audio.clip.name == clipname)
             {
                 _SFXAudioSources[listIndex].Audio.Stop();
             }

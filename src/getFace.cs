@@ -47,13 +47,13 @@ public class getFace : MonoBehaviour
 						Vector3 p2 = vert [tris [i * 3 + 2]];
 						Vector3 mid = (p0 + p1 + p2) / 3;
 						GameObject tempCloned;
-						if (GameObject.Find("obj" + i) == null)
+						if (MyRayHit.transform.Find("obj" + i) == null)
 						{
 							tempCloned = Instantiate(gm, MyRayHit.point, Quaternion.LookRotation(Vector3.zero), parent);
 						}
 						else
 						{
-							tempCloned = GameObject.Find("obj" + i);
+							tempCloned = MyRayHit.transform.Find("obj" + i).gameObject;
 						}
 						if (i == MyRayHit.triangleIndex)
 						{
@@ -85,7 +85,7 @@ public class getFace : MonoBehaviour
 					GameObject reconGm = new GameObject();
 					for (int i = 0; i < MyRayHit.transform.GetComponent<ColliderSnapData>().snapDataPosition.Length; i++)
 					{
-						GameObject tempClone = Instantiate(gm, MyRayHit.point, Quaternion.LookRotation(Vector3.zero), parent);
+						GameObject tempClone = MyRayHit.transform.Find("obj" + i) != null ? MyRayHit.transform.Find("obj" + i).gameObject : Instantiate(gm, MyRayHit.point, Quaternion.LookRotation(Vector3.zero), parent);
 						tempClone.name = "obj" + i;
 						tempClone.transform.SetParent(parent);
 						tempClone.transform.position = MyRayHit.transform.TransformPoint(MyRayHit.transform.GetComponent<ColliderSnapData>().snapDataPosition [i]);
@@ -122,7 +122,7 @@ public class getFace : MonoBehaviour
 		{
 			parent.Rotate(0, 0, -1);
 		}
-		if (Input.GetKey(KeyCode.U))
+		if (Input.GetKey(KeyCode.U) && objEdit != null)
 		{
 			print("update data rotation");
 			for (int i = 0; i < objEdit.childCount; i++)

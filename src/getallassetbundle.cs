@@ -56,6 +56,7 @@ public class getallassetbundle : MonoBehaviour
                         }
                         File.WriteAllBytes(DataManager.current.saveDataPath + pathPlatform + "/" + assetall[i], www.bytes);
                     }
+                    www.Dispose();
                 }
                 if (!File.Exists(DataManager.current.saveDataPath + pathPlatform + "/" + assetall[i] + ".manifest"))
                 {
@@ -69,6 +70,7 @@ public class getallassetbundle : MonoBehaviour
                         }
                         File.WriteAllBytes(DataManager.current.saveDataPath + pathPlatform + "/" + assetall[i] + ".manifest", www.bytes);
                     }
+                    www.Dispose();
                 }
             }
         }

@@ -57,7 +57,8 @@ public class testShareMaterial : MonoBehaviour
 			yield return null;
 		WWW www = WWW.LoadFromCacheOrDownload(assetBundlePath + "basicGeometry22" + ".drameren", 1);
 		yield return www;
-		if (string.IsNullOrEmpty(www.error))
+		bool loaded = string.IsNullOrEmpty(www.error);
+		if (loaded)
 		{
 			AssetBundle bundle = www.assetBundle;
 			AssetBundleRequest request = bundle.LoadAssetAsync("basicGeometry", typeof(GameObject));
@@ -71,6 +72,10 @@ public class testShareMaterial : MonoBehaviour
 			bundle.Unload(false);
 		}
 		www.Dispose();
+		if (!loaded)
+		{
+			yield break;
+		}
 		ii = ii + 1;
 		updateMaterialUsed(objData, mat [0]);
 	}

@@ -17,7 +17,7 @@ public class testasset : MonoBehaviour
 	// Update is called once per frame
 	void Update()
 	{
-		if (Input.GetKeyDown(KeyCode.S))
+		if (Input.GetKeyDown(KeyCode.S) && !loading)
 		{
 			if (posdata == 0)
 			{

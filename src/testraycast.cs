@@ -237,6 +237,7 @@ public class testraycast : MonoBehaviour
 				instanceItem.transform.SetParent(parentt);
 				if (sideLength != 0)
 				{
+					objMove.transform.position = CreationPos - MyRayHit.normal * tempScale;
 					if (isDetectTriangle)
 					{
 						instanceItem.transform.LookAt(objMove.transform, instanceItem.transform.right);
@@ -249,6 +250,7 @@ public class testraycast : MonoBehaviour
 					print(MyRayHit.normal);
 
 				}
+				Destroy(objMove);
 			}
 		}
 		else if (Input.GetMouseButtonUp(1))

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using UnityEngine;
@@ -152,6 +153,28 @@ namespace Game.Tests
                 Near(new Vector3(-1f / 6, -3 + 1f / 6, -1f), placed[1].transform.position);
                 Near(new Vector3(0, 0, -1), placed[2].transform.position);
                 Near(new Vector3(0, 0, -2), placed[3].transform.position);
+            }
+        }
+
+        [Fact]
+        public void BenchKeysBeforeAnyDataAreHarmlessAndOneSideItemsFaceWhereTheyArePut()
+        {
+            using (var p = new Play("DevBench"))
+            {
+                // U before any mesh is edited; S when the bundle is not there
+                Assert.DoesNotContain("Exception", p.Run("spawn getFace", "key U", "set getFace active off",
+                    "spawn testShareMaterial", "set testShareMaterial testShareMaterial.mat", "key S"));
+                // snap data set by hand (a vector array), an item snapped onto a face, then one put on it unsnapped
+                string faces = string.Concat(Enumerable.Repeat(" 0 0 -0.5", 12));
+                p.Run("set Shape ColliderSnapData.snapDataPosition" + faces, "set Shape ColliderSnapData.snapDataRotation" + faces.Replace("-0.5", "0"),
+                    "add Walker ColliderSnapData", "set Walker ColliderSnapData.oneSideSnap true", "set Walker ColliderSnapData.sideLength 1",
+                    "spawn testraycast", "set testraycast testraycast.perfab Walker", "set testraycast testraycast.parentt Creation",
+                    "tap 540 400", "set testraycast testraycast.snap false", "tap 540 400");
+                Assert.Empty(Engine.Errors);
+                var placed = GameObject.Find("Creation").GetComponentsInChildren<Rigidbody>();
+                Near(new Vector3(0, -3, -1), placed[0].transform.position);
+                Assert.Equal(-2f, placed[1].transform.position.z, 4);
+                foreach (var item in placed) Near(Vector3.forward, item.transform.forward);
             }
         }
 

@@ -45,6 +45,8 @@ namespace UnityEngine
     {
         public static int width { get { return 1080; } }
         public static int height { get { return 1920; } }
+        // a 5.5-inch phone's screen
+        public static float dpi { get { return 401f; } }
         public static Resolution currentResolution { get { return new Resolution { width = width, height = height }; } }
     }
 
