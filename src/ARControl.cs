@@ -47,6 +47,10 @@ public class ARControl : MonoBehaviour {
 	// Update is called once per frame
 	void Update ()
     {
+        // no target holds the world until one is scanned: nothing to turn or scale
+        if (!ARKitSupport && DramerenWorld.parent == null)
+            return;
+
         if (Input.touchCount == 1 && !doubleTouch && !rectangularSelection.IsSelecting 
             && !transformObject.MoveGizmo.IsMovingObject && !transformObject.ScaleGizmo.IsScaling
             && !transformObject.RotateGizmo.IsRotatingObject)

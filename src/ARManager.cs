@@ -72,14 +72,14 @@ public class ARManager : MonoBehaviour {
             {
                 if(realSize)
                 {
-                    realSize = false;
+                    realSize = true;
                     grap.y = -3.2373002f;
                     Physics.gravity = grap;
                     assemblerWorld.parent.localScale = new Vector3(3.33f, 3.33f, 3.33f);
                 }
                 else
                 {
-                    realSize = true;
+                    realSize = false;
                     grap.y = -0.98100007f;
                     Physics.gravity = grap;
                     assemblerWorld.parent.localScale = new Vector3(1, 1, 1);
@@ -89,14 +89,14 @@ public class ARManager : MonoBehaviour {
             {
                 if (realSize)
                 {
-                    realSize = false;
+                    realSize = true;
                     grap.y = -3.2373002f;
                     Physics.gravity = grap;
                     assemblerWorld.localScale = new Vector3(3.33f, 3.33f, 3.33f);
                 }
                 else
                 {
-                    realSize = true;
+                    realSize = false;
                     grap.y = -0.98100007f;
                     Physics.gravity = grap;
                     assemblerWorld.localScale = new Vector3(1, 1, 1);

@@ -143,7 +143,7 @@ public class Claim4DSerial : MonoBehaviour
 
     public void DeselectClaim(Image gm)
     {
-        if (slotUsed >= 1)
+        if (slotUsed >= 1 && gm.name != "Empty")
         {
             gm.name  = "Empty";
             gm.sprite = emptySlot;

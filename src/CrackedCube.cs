@@ -21,7 +21,7 @@ public class CrackedCube : MonoBehaviour
 		originalPosition = this.transform.localPosition;
 		CurrentModifier = rigidbodies.Length;
 
-		Modifier = rigidbodies.Length / 10;
+		Modifier = Mathf.Max(1, rigidbodies.Length / 10);
 	}
 
 	// Update is called once per frame

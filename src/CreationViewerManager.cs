@@ -115,6 +115,7 @@ public class CreationViewerManager : MonoBehaviour
         else
         {
             pathServer = "file://" + DataManager.current.saveDataPath + pathPlatform + "/";
+            www.Dispose();
             www = new WWW(pathServer + pathPlatform);
             yield return www;
             if (string.IsNullOrEmpty(www.error))
@@ -155,6 +156,7 @@ public class CreationViewerManager : MonoBehaviour
                             }
                             System.IO.File.WriteAllBytes(DataManager.current.saveDataPath + pathPlatform + "/" + assetall[i], www.bytes);
                         }
+                        www.Dispose();
                     }
                     if (!System.IO.File.Exists(DataManager.current.saveDataPath + pathPlatform + "/" + assetall[i] + ".manifest"))
                     {
@@ -168,6 +170,7 @@ public class CreationViewerManager : MonoBehaviour
                             }
                             System.IO.File.WriteAllBytes(DataManager.current.saveDataPath + pathPlatform + "/" + assetall[i] + ".manifest", www.bytes);
                         }
+                        www.Dispose();
                     }
                 }
             }

@@ -164,6 +164,9 @@ public class InputItemData : MonoBehaviour
         Dictionary<string, object> childUpdate = new Dictionary<string, object>();
         for(int i=0; i<listItemData.Count; i++)
         {
+            // an empty entry (the leading comma PrintAllItem writes) or a name without its number and category
+            if (listItemData[i].Split('_').Length < 3)
+                continue;
             int types = 0;
             string displayName=" ";
             if (listItemData[i].Split('_').Length<4)

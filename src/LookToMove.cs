@@ -37,6 +37,8 @@ public class LookToMove : MonoBehaviour
         {
             _moveForward = false;
         }
+        // looking up: from backwardMinimumAngle (315, 45 degrees up) to backwardMaximumAngle (270, straight up)
+        _moveBackward = VRCamera.eulerAngles.x <= backwardMinimumAngle && VRCamera.eulerAngles.x > backwardMaximumAngle;
 
         if (_moveForward)
         {

@@ -53,6 +53,7 @@ public class pinchzoomrotate : MonoBehaviour
 
             //cari perbedaan jarak antara jarak sebelumnya dan sekarang
             float tapLimitedTime = prevMagnitude - currentMagnitude;
+            singleTouch = false;
 
             // scale object sesuai perbedaan jarak di atas
             objEdit.localScale -= new Vector3(tapLimitedTime / Screen.width * 10, tapLimitedTime / Screen.width * 10, tapLimitedTime / Screen.width * 10);

@@ -54,6 +54,22 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void OnADeviceWithCommaDecimalsTheServerIsToldTheRightPosition()
+        {
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                using (var p = Hunt())
+                {
+                    p.Run(Origin);
+                    Assert.InRange(Item("Elephant").Location.DistanceFromPoint(O), 10, 45);
+                }
+            }
+            finally { CultureInfo.CurrentCulture = culture; }
+        }
+
+        [Fact]
         public void TapsCrackThenOpenTheCubeAndTheRollAddsTheItemToTheBackpack()
         {
             using (var p = Hunt(seed: "1"))

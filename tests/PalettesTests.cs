@@ -190,6 +190,11 @@ namespace Game.Tests
                     p.Db("ItemData/01_animals_01_cat").ToJsonString());
                 Assert.Equal("bricks red", (string)p.Db("ItemData/" + Red + "/DisplayName"));
                 Assert.Equal(1, (int)p.Db("ItemData/" + Red + "/Type"));
+                // the list as PrintAllItem writes it, with a leading comma
+                File.WriteAllText(Path.Combine(dir, "listItem.txt"), ",01_animals_02_dog");
+                File.WriteAllText(Path.Combine(dir, "listPrice.txt"), ",30");
+                Assert.Contains("berhasil update harga", p.Run("spawn InputItemData"));
+                Assert.Equal("30", (string)p.Db("ItemData/01_animals_02_dog/Coin"));
                 FirebaseAuth.DefaultInstance.CreateUserWithEmailAndPasswordAsync("ann@example.com", "secret123").Wait();
                 p.Run("call UserInventoryManager UserInventoryManager.Initialize");
                 Assert.Equal(new[] { 40, 25, 0 }, new[] { UserInventoryManager.current.checkPriceCoin("01_animals_01_cat"), UserInventoryManager.current.checkPriceCoin(Red), UserInventoryManager.current.checkPriceDiamond(Red) });

@@ -107,6 +107,7 @@ namespace Game.Tests
             using (var p = Device("Main"))
             {
                 p.Run("click AR");
+                Assert.DoesNotContain("Exception", p.Run("tap 540 960"));
                 Assert.False(Shown(Cube));
                 Assert.Contains("Start  disabled", p.Show("ScanTutorial"));
                 p.Run("call UserDefinedTargetBuilder UDTEventHandler.BuildNewTarget");

@@ -156,7 +156,7 @@ namespace Geolocation
 				Claimed = true;
 
 				int claim = Random.Range(0, 101); 
-				if (claim < ItemToRetrieve.Probability) 
+				if (ItemToRetrieve != null && claim < ItemToRetrieve.Probability) 
 				{
 					Debug.Log("dapet");
 					ItemToRetrieve.ClaimedTime = System.DateTime.Now;

@@ -66,15 +66,9 @@ namespace Geolocation
 			PrevPosition = coordinates;
 			CurrentPosition = coordinates;
 
-			ObjManager.locManager.onLocationChanged.RemoveListener(delegate (Coordinates Coordinates)
-			{
-				OnLocationChanged(Coordinates);
-			});
+			ObjManager.locManager.onLocationChanged.RemoveListener(OnLocationChanged);
 
-			ObjManager.locManager.onLocationChanged.AddListener(delegate (Coordinates Coordinates)
-			{
-				OnLocationChanged(Coordinates);
-			});
+			ObjManager.locManager.onLocationChanged.AddListener(OnLocationChanged);
 		}
 
 		private void OnLocationChanged(Coordinates coordinates)

@@ -5,6 +5,7 @@ using GoShared;
 using UnityEngine.Networking;
 using MiniJSON;
 using System.Linq;
+using System.Globalization;
 using UnityEngine.SceneManagement;
 
 namespace Geolocation {
@@ -90,9 +91,9 @@ namespace Geolocation {
         private IEnumerator FetchObjects() {
             WWWForm form = new WWWForm();
             form.AddField("key", "YOUR_API_KEY");
-            form.AddField("lat", locManager.currentLocation.latitude.ToString());
-            form.AddField("lng", locManager.currentLocation.longitude.ToString());
-            form.AddField("radius", Radius.ToString());
+            form.AddField("lat", locManager.currentLocation.latitude.ToString(CultureInfo.InvariantCulture));
+            form.AddField("lng", locManager.currentLocation.longitude.ToString(CultureInfo.InvariantCulture));
+            form.AddField("radius", Radius.ToString(CultureInfo.InvariantCulture));
             using (UnityWebRequest www = UnityWebRequest.Post("http://api.example/api/1.0/illuminate/nearby", form)) {
 
                 yield return www.Send();
@@ -173,8 +174,8 @@ namespace Geolocation {
         private IEnumerator InitRoutine() {
 			WWWForm form = new WWWForm ();
 			form.AddField ("key", "YOUR_API_KEY");
-			form.AddField ("lat", locManager.currentLocation.latitude.ToString ());
-			form.AddField ("lng", locManager.currentLocation.longitude.ToString ());
+			form.AddField ("lat", locManager.currentLocation.latitude.ToString (CultureInfo.InvariantCulture));
+			form.AddField ("lng", locManager.currentLocation.longitude.ToString (CultureInfo.InvariantCulture));
 			using (UnityWebRequest www = UnityWebRequest.Post ("http://api.example/api/1.0/illuminate/initialize", form)) {
 
                 yield return www.Send();
