@@ -128,7 +128,7 @@ public class AdminSceneController : MonoBehaviour
 
     private void ThumbnailRetrieved(string projectID, Sprite sprite)
     {
-        int targetIdx = 0;
+        int targetIdx = -1;
         for (int i = 0; i < ProjectData.Count; i++)
         {
             if (ProjectData[i].ID == projectID)
@@ -136,6 +136,10 @@ public class AdminSceneController : MonoBehaviour
                 targetIdx = i;
                 break;
             }
+        }
+        if (targetIdx < 0)
+        {
+            return;
         }
         Projects[targetIdx].Thumbnail.sprite = sprite;
     }

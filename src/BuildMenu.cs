@@ -135,6 +135,7 @@ public class BuildMenu : MonoBehaviour {
         int b = 0;
 
         if (IsDebug) {
+            Rooms = new List<RoomDB>();
             for (int i = 0; i <= RoomCount / 3; i++) {
                 for (int j = 0; j < ColumnPos.Length; j++) {
                     if (objCount < RoomCount) {
@@ -209,7 +210,7 @@ public class BuildMenu : MonoBehaviour {
             a++;
         }
 
-        if (Rooms.Count == 0) {
+        if (objCount == 0) {
             b = 0;
             a = 0;
         }
@@ -219,6 +220,20 @@ public class BuildMenu : MonoBehaviour {
 
         for (int i = 0; i < Rooms.Count; i++) {
             Backend.Instance._RoomDataModule.GetRoomDetails(Rooms[i].ID);
+        }
+        if (OtherRoomObjects.Count > 0) {
+            PlaceOtherTiles();
+        }
+    }
+
+    // The invited and local tiles take the places after the hosted ones, the add button the place after them.
+    void PlaceOtherTiles() {
+        int place = RoomObjects.Count;
+        foreach (RectTransform rt in OtherRoomObjects.Select(r => r.GetComponent<RectTransform>()).Concat(new[] { AddButton.GetComponent<RectTransform>() })) {
+            int row = place / ColumnPos.Length;
+            rt.anchoredPosition = new Vector2(ColumnPos[place % ColumnPos.Length] + Offset.x, RoomRT.anchoredPosition.y + RoomRT.sizeDelta.y * -row + Offset.y * row);
+            Content.sizeDelta = new Vector2(Content.sizeDelta.x, (RoomRT.sizeDelta.y + Offset.y) * (row + 2));
+            place++;
         }
     }
 
@@ -262,6 +277,7 @@ public class BuildMenu : MonoBehaviour {
             obj.SetActive(true);
             tile = obj.GetComponent<RoomObject>();
             OtherRoomObjects.Add(tile);
+            PlaceOtherTiles();
         }
         SetTile(tile, room);
         return tile;

@@ -121,7 +121,7 @@ public class ExploreDetailPage : MonoBehaviour
     private void OnGetProjectComments(string projectID, List<ExploreComment> comments)
     {
         Loading.SetActive(false);
-        if (projectID == DetailRoomObject.Data.ID)
+        if (DetailRoomObject != null && projectID == DetailRoomObject.Data.ID)
         {
             for (int i = 0; i < CommentObjects.Count; i++)
             {

@@ -93,6 +93,8 @@ public class ExploreProjectManager : MonoBehaviour
         Backend.Instance._ExploreDataModule.OnGetFollowStatus -= SetFollowStatus;
         Backend.Instance._ExploreDataModule.OnGetFollowerCount -= SetFollowerCount;
         Backend.Instance._ExploreDataModule.OnGetFollowingCount -= SetFollowingCount;
+        Backend.Instance._UserDataModule.OnGetExploreProfile -= OnGetExploreProfile;
+        Backend.Instance._RoomDataModule.OnGetPublishedProject -= OnGetPublishedProject;
     }
 
     // Update is called once per frame
@@ -127,7 +129,7 @@ public class ExploreProjectManager : MonoBehaviour
         ProfileUsername.text = DramerenUtility.CheckRTL(Backend.Instance._UserDataModule.CurrentUserInfo.Username);
         ProfileBio.text = DramerenUtility.CheckRTL(Backend.Instance._UserDataModule.CurrentUserInfo.Bio);
 
-        if (string.IsNullOrEmpty(Username.text))
+        if (string.IsNullOrEmpty(Backend.Instance._UserDataModule.CurrentUserInfo.Username))
         {
         }
         else
@@ -183,7 +185,9 @@ public class ExploreProjectManager : MonoBehaviour
         }
         else
         {
+            Backend.Instance._UserDataModule.OnGetExploreProfile -= OnGetExploreProfile;
             Backend.Instance._UserDataModule.OnGetExploreProfile += OnGetExploreProfile;
+            Backend.Instance._RoomDataModule.OnGetPublishedProject -= OnGetPublishedProject;
             Backend.Instance._RoomDataModule.OnGetPublishedProject += OnGetPublishedProject;
             Backend.Instance._UserDataModule.GetExploreProfile(userID);
             Backend.Instance._RoomDataModule.LoadExploreProject(userID);

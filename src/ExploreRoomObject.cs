@@ -57,6 +57,7 @@ public class ExploreRoomObject : MonoBehaviour
 		Backend.Instance._UserDataModule.OnGetProfilePicture += SetProfilePicture;
 		Backend.Instance._UserDataModule.OnGetName += SetName;
 		Backend.Instance._ExploreDataModule.OnGetProjectLikeCount += OnGetLikeCount;
+		Backend.Instance._ExploreDataModule.OnGetProjectLikeEvent -= SetLikeButton;
 		Backend.Instance._ExploreDataModule.OnGetProjectLikeEvent += SetLikeButton;
 		Backend.Instance._ExploreDataModule.OnThumbnailRetrieved += OnThumbnailRetrieved;
 		Backend.Instance._RoomDataModule.OnGetRoomDataEvent += OnRoomDetailEvent;
@@ -125,6 +126,7 @@ public class ExploreRoomObject : MonoBehaviour
 		{
 			Backend.Instance._ExploreDataModule.SetLikeButton(Data.ID);
 		}
+		Backend.Instance._ExploreDataModule.OnGetProjectCommentCount -= SetCommentCount;
 		Backend.Instance._ExploreDataModule.OnGetProjectCommentCount += SetCommentCount;
 		Backend.Instance._ExploreDataModule.GetLikeCount(Data.ID);
 		Backend.Instance._ExploreDataModule.GetCommentCount(Data.ID);
@@ -219,7 +221,9 @@ public class ExploreRoomObject : MonoBehaviour
 
 	public void Publish()
 	{
+		Backend.Instance._ExploreDataModule.OnGetProjectLikeEvent -= SetLikeButton;
 		Backend.Instance._ExploreDataModule.OnGetProjectLikeEvent += SetLikeButton;
+		Backend.Instance._ExploreDataModule.OnGetProjectCommentCount -= SetCommentCount;
 		Backend.Instance._ExploreDataModule.OnGetProjectCommentCount += SetCommentCount;
 	}
 
@@ -230,7 +234,7 @@ public class ExploreRoomObject : MonoBehaviour
 			return;
 		}
 		Backend.Instance._UserDataModule.OnGetProfilePicture -= SetProfilePicture;
-		if (CreatorPicture.sprite != null)
+		if (CreatorPicture != null)
 		{
 			CreatorPicture.sprite = sprite;
 		}

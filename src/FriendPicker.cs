@@ -37,6 +37,7 @@ public class FriendPicker : MonoBehaviour {
         Backend.Instance.onGetFacebookFriend += PopulateFriends;
 		SelectedCollaborator = new List<UserInfo>();
 		FriendObjects = new List<GameObject>();
+		FrdListObjRT = FriendObject.GetComponent<RectTransform>();
 		SelectedFriendObjects = new List<GameObject>();
 		SelectedFriendObjRT = SelectedFriendObject.GetComponent<RectTransform>();
 		SearchFriendObjects = new List<GameObject>();
@@ -136,11 +137,11 @@ public class FriendPicker : MonoBehaviour {
 		FacebookFriends = Backend.Instance._UserDataModule.FacebookFriends;
 		if (FacebookFriends == null)
 			return;
-		for (int i = 0; i < FacebookFriends.Count; i++)
+		for (int i = 0; i < FriendObjects.Count; i++)
         {
 			FriendObject FriendObj = FriendObjects[i].GetComponent<FriendObject>();
 			if(FriendObj != null)
-				FriendObj.SetPicture(FacebookFriends[i].ProfilePicture);
+				FriendObj.SetPicture(FriendObj.Info.ProfilePicture);
 		}
 	}
 
@@ -280,9 +281,17 @@ public class FriendPicker : MonoBehaviour {
 	public void ClearSelection()
 	{
 		if (SelectedFriendObjects != null)
+		{
+			SelectedFriendObjects.ForEach(Destroy);
 			SelectedFriendObjects.Clear();
+		}
 		if (SelectedCollaborator != null)
+		{
+			// frees the collaborator slots and shows the friends again
+			foreach (UserInfo info in SelectedCollaborator.ToArray())
+				DeselectCollaborator(info);
 			SelectedCollaborator.Clear();
+		}
 		SearchName.text = string.Empty;
 	}
 

@@ -87,6 +87,7 @@ public class NewUserSceneController : MonoBehaviour
 		Backend.Instance._ExploreDataModule.OnProjectRetrieved -= ProjectRetreived;
 		Backend.Instance._ExploreDataModule.OnThumbnailRetrieved -= ProjectURLRetrieved;
 		Backend.Instance._UserDataModule.OnGetFollowerProfile -= ProfileInfoRetrieved;
+		Backend.Instance.onGetFacebookFriend -= PopulateFriends;
 
 		ImagePicker.Completed -= OnImagePicked;
 	}
@@ -122,9 +123,10 @@ public class NewUserSceneController : MonoBehaviour
 		{
 			if (CurrentPage - 1 >= 0)
 			{
+				int previousPage = CurrentPage - 1;
 				PageGroups[CurrentPage - 1].DOFade(0, 0.5f).OnComplete(() =>
 				{
-					PageGroups[CurrentPage - 1].gameObject.SetActive(false);
+					PageGroups[previousPage].gameObject.SetActive(false);
 				});
 
 				PageGroups[CurrentPage - 1].interactable = false;
@@ -182,9 +184,10 @@ public class NewUserSceneController : MonoBehaviour
 		{
 			if (CurrentPage + 1 < PageGroups.Length)
 			{
+				int nextPage = CurrentPage + 1;
 				PageGroups[CurrentPage + 1].DOFade(0, 0.5f).OnComplete(() =>
 				{
-					PageGroups[CurrentPage + 1].gameObject.SetActive(false);
+					PageGroups[nextPage].gameObject.SetActive(false);
 				});
 
 				PageGroups[CurrentPage + 1].interactable = false;
@@ -285,7 +288,7 @@ public class NewUserSceneController : MonoBehaviour
 		WWW www = new WWW(url);
 		yield return www;
 
-		if (www.texture != null)
+		if (string.IsNullOrEmpty(www.error) && www.texture != null)
 		{
 			SelectedImage = www.texture;
 			TextureScale.Bilinear(SelectedImage, 128, 128);

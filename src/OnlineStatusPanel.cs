@@ -28,6 +28,11 @@ public class OnlineStatusPanel : MonoBehaviour
         Backend.Instance._UserDataModule.OnGetFollowerProfile += GetPicture;
     }
 
+    private void OnDestroy()
+    {
+        Backend.Instance._UserDataModule.OnGetFollowerProfile -= GetPicture;
+    }
+
     public void ShowStatusPanel()
     {
         onlineStatusPanel.SetActive(false);

@@ -294,7 +294,7 @@ public class PersonalPageController : MonoBehaviour
             HideEditProfileWindow();
 
             DisplayName.text = EditName.text;
-            Username.text = EditUsername.text;
+            Username.text = "@" + EditUsername.text;
             Bio.text = EditBio.text;
         }
         else
@@ -310,7 +310,7 @@ public class PersonalPageController : MonoBehaviour
         WWW www = new WWW(url);
         yield return www;
 
-        if (www.texture != null)
+        if (string.IsNullOrEmpty(www.error) && www.texture != null)
         {
             Texture2D texture = www.texture;
             TextureScale.Bilinear(texture, 128, 128);

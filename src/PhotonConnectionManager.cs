@@ -34,6 +34,7 @@ public class PhotonConnectionManager : Photon.PunBehaviour
     public string nickName = "DemoNick";
 
     public bool isDebugMultiplayer;
+    bool reconnectOnDisconnect;
 
     void OnEnable()
     {
@@ -177,13 +178,24 @@ public class PhotonConnectionManager : Photon.PunBehaviour
 
         if (PhotonNetwork.connected)
         {
+            // the connect waits until the disconnect is done (OnDisconnectedFromPhoton)
+            reconnectOnDisconnect = true;
             PhotonNetwork.Disconnect();
+            return;
         }
 
 
         PhotonNetwork.ConnectUsingSettings("0.5");
             PhotonHandler.StopFallbackSendAckThread();
         
+    }
+    public override void OnDisconnectedFromPhoton()
+    {
+        if (reconnectOnDisconnect)
+        {
+            reconnectOnDisconnect = false;
+            ConnectPhoton();
+        }
     }
     public override void OnConnectedToPhoton()
     {

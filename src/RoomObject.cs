@@ -171,8 +171,8 @@ public class RoomObject : MonoBehaviour, IPointerDownHandler, IPointerUpHandler 
             timeNumber = difference.Minutes;
             MessageTime.text = timeNumber + " minute";
         }
-        else if (difference.Seconds >= 0) {
-            timeNumber = difference.Seconds;
+        else {
+            timeNumber = Math.Max(difference.Seconds, 0);
             MessageTime.text = timeNumber + " second";
         }
 

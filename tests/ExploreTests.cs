@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
+using GamePlayer;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -12,9 +13,9 @@ namespace Game.Tests
 {
     public class ExploreTests
     {
-        // Ann (u1) has two published projects and a draft and follows Cat (u3); Cat has one project and follows Ann.
+        // Ann (u1) has two published projects and a draft and follows Cat (u3); Cat has a photo and one project and follows Ann.
         const string Records = @"{'.auth':{'u1':{'email':'ann@example.com','password':'ANN'},'u2':{'email':'bob@example.com'}},
- 'UserProfile':{'u1':{'Name':'Ann','Username':'annie','Bio':'I build castles'},'u2':{'Name':'Bob','Username':'bobby'},'u3':{'Name':'Cat','Username':'anna'}},
+ 'UserProfile':{'u1':{'Name':'Ann','Username':'annie','Bio':'I build castles'},'u2':{'Name':'Bob','Username':'bobby'},'u3':{'Name':'Cat','Username':'anna','ProfilePictureURL':'PIC'}},
  'usernames':{'annie':'u1','bobby':'u2','anna':'u3'},
  'DBrooms':{'r1':{'ID':'r1','Name':'Castle','HostID':'u1','Published':true,'Description':'A castle with towers','thumbnail':'PIC'},
   'r2':{'ID':'r2','Name':'Bridge','HostID':'u1','Published':true,'Description':'A long bridge','thumbnail':'PIC'},
@@ -233,10 +234,17 @@ namespace Game.Tests
                 p.Run("type SearchBar ann", "click Search", "click Users/User(Clone)");
                 Assert.Contains("Projects by : \"anna\"", p.Show("Admin/Title"));
                 Assert.Contains("Description  \"Boat\"", p.Show("Projects"));
+                Assert.Contains("Creator  image", p.Show("Projects"));
                 p.Run("click Back", "click Back", "select Filter 1", "type SearchBar r1", "click Search");
                 var projects = p.Show("Projects");
                 Assert.Contains("Name  \"@annie\"\n    Description  \"Castle\"", projects);
                 Assert.DoesNotContain("Boat", projects);
+                // a late picture of a project not in the list (an earlier search's) leaves the list's pictures alone
+                var other = p.File("other.png", "");
+                File.WriteAllBytes(other, new Texture2D(8, 8).EncodeToPNG());
+                Engine.RunOnMain(() => Backend.Instance._ExploreDataModule.LoadThumbnail("r3", "file://" + other));
+                p.Run("wait 0.1");
+                Assert.Equal(4, GameSession.Find("Projects/Project(Clone)").GetComponent<ExploreRoomObject>().Thumbnail.sprite.texture.width);
                 p.Run("click Projects/Project(Clone)");
                 Assert.Equal("CreationViewer", SceneManager.GetActiveScene().name);
                 Assert.Equal("r1", Backend.Instance._GameDataModule.CurrentRoomID);

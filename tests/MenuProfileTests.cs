@@ -105,6 +105,9 @@ namespace Game.Tests
                 Assert.DoesNotContain("Not mine", list);
                 Assert.Equal(64, UnityEngine.Object.FindObjectOfType<BuildMenu>().roomTextures["-A1"].width);
                 Assert.Equal(64, GameSession.Find("-A1").GetComponent<RoomObject>().RoomImage.sprite.texture.width);
+                // the invited tile has a place of its own, after the hosted one and before the add button
+                var places = new[] { "-A1", "-B1", "AddRoom" }.Select(n => ((RectTransform)GameSession.Find(n).transform).anchoredPosition);
+                Assert.Equal(3, places.Distinct().Count());
             }
         }
 
@@ -120,7 +123,7 @@ namespace Game.Tests
             }))
             {
                 string fb = Path.Combine(p.Data, "fb.json");
-                File.WriteAllText(fb, "{\"id\":\"fb-ann\",\"name\":\"Ann\",\"email\":\"ann@example.com\",\"friends\":[{\"id\":\"fb-bea\",\"name\":\"Bea\"}]}");
+                File.WriteAllText(fb, "{\"id\":\"fb-ann\",\"name\":\"Ann\",\"email\":\"ann@example.com\",\"friends\":[{\"id\":\"fb-zed\",\"name\":\"Zed\"},{\"id\":\"fb-yan\",\"name\":\"Yan\"},{\"id\":\"fb-bea\",\"name\":\"Bea\"}]}");
                 Environment.SetEnvironmentVariable("FACEBOOK_USER", fb);
                 p.Start("MenuProfile");
                 SignIn(b => b.SignInWithFacebook(Console.WriteLine));
@@ -134,7 +137,9 @@ namespace Game.Tests
                 var team = p.Db("DBrooms").AsObject().Select(r => r.Value).Single(r => (string)r["Name"] == "Team");
                 Assert.Equal("{\"0\":\"" + bea + "\"}", team["FriendsID"].ToJsonString());
 
+                // two friends without an account (the second gets no tile of its own) do not upset the sign-out
                 p.Run("click Logout");
+                Assert.Contains("SignedOut", p.Show("Profile"));
                 SignIn(b => b.SignInWithEmail("bea@example.com", "secret123", Console.WriteLine));
                 p.Run("click Home");
                 list = p.Show("RoomList");

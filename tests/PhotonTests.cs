@@ -150,6 +150,13 @@ namespace Game.Tests
                     Assert.Equal(new[] { "01_basicgeometry_01_cube_id2001" }, Items());
                     Assert.Equal("Bea", panel.FriendsName[0].text);
                     Assert.Contains("\"Disconnect\"", p.Show("FriendStatus/Connect"));
+                    // connecting again while connected waits for the disconnect, then rejoins
+                    p.Run("call PhotonConnectionManager PhotonConnectionManager.ConnectPhoton");
+                    Assert.Equal("-C1", PhotonNetwork.room?.Name);
+                    // out of the editor the panel no longer hears of profiles
+                    p.Run("click SaveAndExit");
+                    Until(p, () => SceneManager.GetActiveScene().name == "MenuProfile");
+                    Assert.DoesNotContain(Backend.Instance._UserDataModule.OnGetFollowerProfile?.GetInvocationList() ?? new Delegate[0], d => d.Target is OnlineStatusPanel);
                 }
             }
             finally { Environment.SetEnvironmentVariable("PHOTON_PLAYERS", null); }

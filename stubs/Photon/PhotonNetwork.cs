@@ -1,7 +1,8 @@
 // Stand-in for Photon PUN classic (the game server): connect, join or create a room by name, leave, disconnect,
 // rejoin; one local player, and in each room joined the other players that the setting PHOTON_PLAYERS names
-// (`userId=NickName,...`), present but not played here. The callbacks reach every PunBehaviour a frame later;
-// an RPC runs its [PunRPC] method at once when the local player is among its targets.
+// (`userId=NickName,...`), present but not played here. The callbacks reach every PunBehaviour a frame later
+// (a disconnect too is done then: OnDisconnectedFromPhoton); an RPC runs its [PunRPC] method at once when the
+// local player is among its targets.
 using System;
 using System.Linq;
 using System.Threading;
@@ -19,11 +20,12 @@ namespace Photon
         public virtual void OnConnectedToPhoton() { }
         public virtual void OnConnectedToMaster() { }
         public virtual void OnJoinedRoom() { }
+        public virtual void OnDisconnectedFromPhoton() { }
     }
 }
 
 public class PunRPC : Attribute { }
-public enum ClientState { PeerCreated, ConnectingToMasterserver, ConnectedToMaster, Joining, Joined, Disconnected }
+public enum ClientState { PeerCreated, ConnectingToMasterserver, ConnectedToMaster, Joining, Joined, Disconnected, Disconnecting }
 public enum ViewSynchronization { Off, Unreliable }
 public enum PhotonTargets { Others, AllBuffered }
 public class AuthenticationValues { public string UserId { get; set; } }
@@ -47,7 +49,7 @@ public static class PhotonNetwork
     static PhotonPlayer[] others = new PhotonPlayer[0];
     static string lastRoom;
     static int session;
-    static PhotonNetwork() { Engine.ResetActions.Add(() => { Disconnect(); lastRoom = null; AuthValues = null; playerName = null; connectionStateDetailed = ClientState.PeerCreated; }); }
+    static PhotonNetwork() { Engine.ResetActions.Add(() => { Disconnect(); session++; lastRoom = null; AuthValues = null; playerName = null; connectionStateDetailed = ClientState.PeerCreated; }); }
 
     public static AuthenticationValues AuthValues { get; set; }
     public static string playerName { get; set; }
@@ -73,9 +75,11 @@ public static class PhotonNetwork
     public static void Disconnect()
     {
         session++;
-        connectionStateDetailed = ClientState.Disconnected;
+        bool wasConnected = connectionStateDetailed != ClientState.PeerCreated && connectionStateDetailed != ClientState.Disconnected;
+        connectionStateDetailed = wasConnected ? ClientState.Disconnecting : ClientState.Disconnected;
         room = null;
         local.ID = -1;
+        if (wasConnected) Later(() => { connectionStateDetailed = ClientState.Disconnected; Send(b => b.OnDisconnectedFromPhoton()); });
     }
     public static bool JoinOrCreateRoom(string roomName, RoomOptions roomOptions, TypedLobby typedLobby) { return Join(roomName); }
     public static bool CreateRoom(string roomName, RoomOptions roomOptions, TypedLobby typedLobby) { return Join(roomName); }
