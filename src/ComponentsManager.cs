@@ -308,7 +308,7 @@ public class ComponentsManager : MonoBehaviour,ISelectHandler
         if (objName.Contains("basic") || objName.Contains("architectural"))
         {
             materialManager.materialSelected = obj.GetComponent<Renderer>().sharedMaterial;
-            materialManager.materialSelected.name.Replace("(Instance)",string.Empty);
+            materialManager.materialSelected.name = materialManager.materialSelected.name.Replace(" (Instance)",string.Empty);
         }
         if (!loadingComponent)
         {

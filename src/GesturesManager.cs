@@ -22,6 +22,7 @@ public class GesturesManager : MonoBehaviour
     Vector2[] panBounds = {
         new Vector2(-50,50),
         new Vector2(-50,50),
+        new Vector2(1,50),
     };
     Vector3 posHit = Vector3.zero;
     private Transform CreationHolder;

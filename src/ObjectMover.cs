@@ -165,7 +165,7 @@ public class ObjectMover : MonoBehaviour
                 SetButtonPosition();
             }
 
-            if (Input.GetTouch(0).phase == TouchPhase.Ended)
+            if (Input.GetTouch(0).phase == TouchPhase.Ended || Input.GetTouch(0).phase == TouchPhase.Canceled)
             {
                 startDrag = false;
                 currentAxis = DragAxis.None;

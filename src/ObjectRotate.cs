@@ -162,7 +162,7 @@ public class ObjectRotate : MonoBehaviour {
                 }
             }
 
-            if (Input.GetTouch(0).phase == TouchPhase.Ended)
+            if (Input.GetTouch(0).phase == TouchPhase.Ended || Input.GetTouch(0).phase == TouchPhase.Canceled)
             {
                 startDrag = false;
                 currentAxis = DragAxis.None;
@@ -212,9 +212,9 @@ public class ObjectRotate : MonoBehaviour {
         float sizeModifier = 2f;
         float perSizeIncreasePercentage = 0.203f;
 
-        x.transform.localPosition = new Vector3(posModifier + (perSizeIncreasePercentage * latestRelativeScale.x), 0, 0);
-        y.transform.localPosition = new Vector3(0, posModifier + (perSizeIncreasePercentage * latestRelativeScale.y), 0);
-        z.transform.localPosition = new Vector3(0, 0, posModifier + (perSizeIncreasePercentage * latestRelativeScale.z));
+        x.transform.localPosition = InitialPosX = new Vector3(posModifier + (perSizeIncreasePercentage * latestRelativeScale.x), 0, 0);
+        y.transform.localPosition = InitialPosY = new Vector3(0, posModifier + (perSizeIncreasePercentage * latestRelativeScale.y), 0);
+        z.transform.localPosition = InitialPosZ = new Vector3(0, 0, posModifier + (perSizeIncreasePercentage * latestRelativeScale.z));
 
         x.transform.localScale = new Vector3(x.transform.localScale.x, sizeModifier + (perSizeIncreasePercentage * latestRelativeScale.x), x.transform.localScale.z);
         y.transform.localScale = new Vector3(y.transform.localScale.x, sizeModifier + (perSizeIncreasePercentage * latestRelativeScale.y), y.transform.localScale.z);

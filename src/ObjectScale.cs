@@ -188,7 +188,7 @@ public class ObjectScale : MonoBehaviour
                 }
             }
 
-            if (Input.GetTouch(0).phase == TouchPhase.Ended)
+            if (Input.GetTouch(0).phase == TouchPhase.Ended || Input.GetTouch(0).phase == TouchPhase.Canceled)
             {
                 IsScaling = false;
                 startDrag = false;
@@ -340,9 +340,14 @@ public class ObjectScale : MonoBehaviour
             }
             else if (CurrentAxis == ScaleAxis.Y)
             {
-                posY += move.y / 2;
+                posY += move.y;
                 ps = (float)System.Math.Round(posY * 2, MidpointRounding.AwayFromZero) / 2;
             }
+        }
+        else if (CurrentAxis == ScaleAxis.ALL || CurrentAxis == ScaleAxis.Y)
+        {
+            posY += CurrentAxis == ScaleAxis.ALL ? move.x : move.y;
+            ps = posY;
         }
 
         if (CurrentAxis == ObjectScale.ScaleAxis.ALL)
@@ -361,7 +366,7 @@ public class ObjectScale : MonoBehaviour
         else if (CurrentAxis == ObjectScale.ScaleAxis.Y)
         {
             SelectedObject.transform.localScale = new Vector3(SelectedObject.transform.localScale.x, pe.y, SelectedObject.transform.localScale.z);
-            SelectedObject.transform.localPosition = new Vector3(SelectedObject.transform.position.x, ps, SelectedObject.transform.position.z);
+            SelectedObject.transform.position = new Vector3(SelectedObject.transform.position.x, ps, SelectedObject.transform.position.z);
             y.transform.localPosition += new Vector3(0f, move.y / 2, 0f);
             y.transform.localScale += new Vector3(0f, move.y / 2, 0f);
         }
@@ -423,9 +428,14 @@ public class ObjectScale : MonoBehaviour
             }
             else if (CurrentAxis == ScaleAxis.Y)
             {
-                posY += move.y / 2;
+                posY += move.y;
                 ps = (float)System.Math.Round(posY * 2, MidpointRounding.AwayFromZero) / 2;
             }
+        }
+        else if (CurrentAxis == ScaleAxis.ALL || CurrentAxis == ScaleAxis.Y)
+        {
+            posY += CurrentAxis == ScaleAxis.ALL ? move.x : move.y;
+            ps = posY;
         }
 
         if (CurrentAxis == ObjectScale.ScaleAxis.ALL)
@@ -444,7 +454,7 @@ public class ObjectScale : MonoBehaviour
         else if (CurrentAxis == ObjectScale.ScaleAxis.Y)
         {
             SelectedObject.transform.localScale = new Vector3(SelectedObject.transform.localScale.x, pe.y, SelectedObject.transform.localScale.z);
-            SelectedObject.transform.localPosition = new Vector3(SelectedObject.transform.position.x, ps, SelectedObject.transform.position.z);
+            SelectedObject.transform.position = new Vector3(SelectedObject.transform.position.x, ps, SelectedObject.transform.position.z);
             y.transform.localPosition += new Vector3(0f, move.y / 2, 0f);
             y.transform.localScale += new Vector3(0f, move.y / 2, 0f);
         }

@@ -173,6 +173,11 @@ public class TransformObject : MonoBehaviour {
 					    }
 				    }
 			    }
+			    else
+			    {
+				    MeshRenderer objectMat = SelectedList[0].GetComponent<MeshRenderer>();
+				    objectMat.materials = System.Array.FindAll(objectMat.materials, m => !m.name.Contains("Outline"));
+			    }
 			    
 			    SelectedList[0].transform.SetParent(CreationHolder);
 
@@ -507,7 +512,7 @@ public class TransformObject : MonoBehaviour {
 			ObjTransform.transform.localEulerAngles = Vector3.zero;
 			SelectedList.Add(obj);
 
-			if (obj.GetComponent<PhotonView>().isMine)
+			if (obj.GetComponent<PhotonView>() != null && obj.GetComponent<PhotonView>().isMine)
 			{
 				Debug.Log("ismine");
 			}
@@ -880,14 +885,14 @@ public class TransformObject : MonoBehaviour {
 
 	Vector3 MidPoint()
 	{
-		Vector3 pos = ObjTransform.transform.position;
+		Vector3 pos = Vector3.zero;
 
 		for (int i = 0; i < SelectedList.Count; i++)
 		{
 			pos += SelectedList[i].transform.position;
 		}
 
-		return pos / (float) (1 + SelectedList.Count);
+		return pos / (float) SelectedList.Count;
 	}
 
 	#endregion
@@ -1020,7 +1025,7 @@ public class TransformObject : MonoBehaviour {
 
 			if (SelectedList != null)
 			{
-				for (int i = 0; i < SelectedList.Count; i++)
+				for (int i = ObjTransform != null ? 1 : 0; i < SelectedList.Count; i++)
 				{
 					if (SelectedList[i].name.Contains("basic") || SelectedList[i].name.Contains("architectural"))
 					{
@@ -1156,37 +1161,42 @@ public class TransformObject : MonoBehaviour {
 					GameObject tempObj = creationManager.DuplicateObject(objEx[i]);
 					if (tempObj != null)
 					{
+						tempObj.transform.position += Vector3.left;
 						ShowButtons(tempObj, false);
 					}
+					objEx[i] = tempObj;
 				}
 
-				ObjTransform.transform.position += Vector3.left * (ObjTransform.transform.localScale.x);
+				objEx.RemoveAll(copy => copy == null);
 
 				RecordUndoRedo record = new RecordUndoRedo();
 
-				for (int i = 0; i < SelectedList.Count; i++)
+				for (int i = 0; i < objEx.Count; i++)
 				{
-					record.objectName.Add(SelectedList[i].transform.name);
+					record.objectName.Add(objEx[i].transform.name);
 					record.positionObject.Add(
-						CreationHolder.InverseTransformPoint(SelectedList[i].transform.position));
+						CreationHolder.InverseTransformPoint(objEx[i].transform.position));
 					record.rotationObject.Add(
-						CreationHolder.InverseTransformPoint(SelectedList[i].transform.eulerAngles));
+						CreationHolder.InverseTransformPoint(objEx[i].transform.eulerAngles));
 					record.sizeObject.Add(CreationHolder.InverseTransformPoint(
-						SelectedList[i].transform.lossyScale));
+						objEx[i].transform.lossyScale));
 					record.mode.Add(5);
 					string matName = "null";
 					
-					if (SelectedList[i].name.Contains("basic"))
+					if (objEx[i].name.Contains("basic"))
 					{
-						matName = SelectedList[i].GetComponent<Renderer>().sharedMaterial.name.Replace(" (Instance)", string.Empty);
+						matName = objEx[i].GetComponent<Renderer>().sharedMaterial.name.Replace(" (Instance)", string.Empty);
 					}
 
 					record.materialNameObject.Add(matName);
 				}
 
 				EditorManager.current.recordMultipleActivity(JsonUtility.ToJson(record));
-				setupTransform(0);
-				MoveToggle.isOn = true;
+				if (ObjTransform != null)
+				{
+					setupTransform(0);
+					MoveToggle.isOn = true;
+				}
 			}
 
 			print("duplicate");

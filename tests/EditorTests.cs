@@ -304,6 +304,8 @@ namespace Game.Tests
                 Assert.True(Vector3.Dot(cam.position - pan, cam.forward) > 1f, "zoomed in");
                 for (int i = 0; i < 20; i++) p.Run("drag2 940 960 140 960");
                 Assert.Equal(50f, Mathf.Max(Mathf.Abs(cam.localPosition.x), Mathf.Abs(cam.localPosition.z)), 3);
+                for (int i = 0; i < 5; i++) p.Run("drag2 540 160 540 1760"); // panned down, the camera stops above the ground
+                Assert.Equal(1f, cam.localPosition.y, 3);
                 var top = GameObject.Find("UICamera").GetComponent<Camera>().WorldToScreenPoint(T("viewGizmoY").position);
                 p.Run("click SelectMode", "tap " + F(top.x) + " " + F(top.y));
                 Assert.Equal("(0.0, 7.0, 0.0) (90.0, 0.0, 0.0)", cam.position + " " + cam.eulerAngles);

@@ -120,6 +120,24 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void DuplicatingAnotherPlayersBlockOutOfTheRoomPutsTheSelectedCopyBesideItWithAnUndoStep()
+        {
+            using (new Network())
+            using (var p = CollabRoom())
+            {
+                Put("build-data/-C1_tmp", "{'nameObject':['01_basicgeometry_01_cube_id2001'],'positionObject':[{'x':2,'y':0.5,'z':0}],'rotationObject':[{'x':0,'y':0,'z':0}],"
+                    + "'sizeObject':[{'x':1,'y':1,'z':1}],'materialNameObject':['02_bricks_bricks-red'],'viewID':[2001],'SaveTime':'2020-01-01 10:00:00'}");
+                p.Run("call PhotonCreator PhotonCreator.LoadDataFromMaster -C1_tmp");
+                Until(p, () => Obj("01_basicgeometry_01_cube_id2001"));
+                // out of the room the block stays another player's, so its copy is selected only after the ownership wait
+                p.Run("click Connect", "click SelectMode", Tap(new Vector3(2, 0.5f, 0)), "wait 1", "click Duplicate", "wait 1");
+                Assert.Equal(new Vector3(1, 0.5f, 0), Obj(Cube).transform.position);
+                Assert.Equal("tempTransform", Obj(Cube).transform.parent.name);
+                Assert.Single(EditorManager.current.undoRedoData);
+            }
+        }
+
+        [Fact]
         public void TheOnlinePanelListsThePlayersWithPicturesAndReconnectRejoinsTheRoom()
         {
             try

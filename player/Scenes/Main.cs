@@ -131,7 +131,6 @@ namespace GamePlayer
             var gestures = Add<GesturesManager>("GesturesManager");
             Set(gestures, "cam", cam);
             Set(gestures, "LandLayer", (LayerMask)1);
-            Set(gestures, "panBounds", new[] { new Vector2(-50, 50), new Vector2(-50, 50), new Vector2(1, 50) });
             var components = Add<ComponentsManager>("ComponentsManager");
             var materials = Add<MaterialManager>("MaterialManager");
             var startUp = Add<StartUpManager>("StartUpManager");
@@ -151,6 +150,7 @@ namespace GamePlayer
             var t = transformUI.transform;
             transformUI.CreationHolder = holder.transform;
             transformUI.MoveGizmo = move; transformUI.RotateGizmo = rotate; transformUI.ScaleGizmo = scale;
+            transformUI.HighlightMaterial = new Material(Shader.Find("Standard")) { name = "Outline" }; // the selection highlight of the AR mode
             transformUI.ButtonTransform = (RectTransform)t;
             transformUI.ShowButtonPosition = new Vector2(0, 0); transformUI.HideButtonPosition = new Vector2(0, -300);
             transformUI.MoveToggle = Toggle("Move", t, transformUI.Moving);
