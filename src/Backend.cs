@@ -1,6 +1,7 @@
 using Facebook.Unity;
 using Firebase.Auth;
 using System.Collections.Generic;
+using System.Threading.Tasks;
 using UnityEngine;
 
 // The persistent service object: owns the data modules, the signed-in user and the sign-in flows,
@@ -55,7 +56,7 @@ public class Backend : MonoBehaviour {
             _UserDataModule.AddUserEmailProfile(user.UserId, email, name);
             _UserDataModule.GetUserProfile(user.UserId);
             _ExploreDataModule.NotificationListener();
-        });
+        }, TaskScheduler.FromCurrentSynchronizationContext());
     }
 
     public void SignInWithEmail(string email, string password, System.Action<string> onFailed) {
@@ -67,7 +68,7 @@ public class Backend : MonoBehaviour {
             PlayerPrefs.SetString("FirebaseID", task.Result.UserId);
             _UserDataModule.GetUserProfile(task.Result.UserId);
             _ExploreDataModule.NotificationListener();
-        });
+        }, TaskScheduler.FromCurrentSynchronizationContext());
     }
 
     public void SignInWithFacebook(System.Action<string> onFailed) {
@@ -87,7 +88,7 @@ public class Backend : MonoBehaviour {
                 PlayerPrefs.SetString("FacebookID", token.UserId);
                 _UserDataModule.InsertFacebookUser(token.UserId, task.Result.UserId);
                 _ExploreDataModule.NotificationListener();
-            });
+            }, TaskScheduler.FromCurrentSynchronizationContext());
         });
     }
 

@@ -1,5 +1,6 @@
 using Firebase.Database;
 using System.Collections.Generic;
+using System.Threading.Tasks;
 using UnityEngine;
 
 // The daily sign-in reward: the first check of a day adds RewardCoin coins to UserProfile/{uid}, which keeps the day in DailyReward.
@@ -13,7 +14,10 @@ public class DailyRewardManager : MonoBehaviour {
         string today = System.DateTime.Now.ToString("yyyy-MM-dd");
         Backend.Instance._UserDataModule.dataReference.Child("UserProfile").Child(Backend.Instance.CurrentUser.UserId).RunTransaction(data => {
             Dictionary<string, object> profile = data.Value as Dictionary<string, object>;
-            if (profile == null || (profile.ContainsKey("DailyReward") && profile["DailyReward"].ToString() == today)) {
+            if (profile == null) {
+                return TransactionResult.Success(data);
+            }
+            if (profile.ContainsKey("DailyReward") && profile["DailyReward"].ToString() == today) {
                 return TransactionResult.Abort();
             }
             profile["Coin"] = (profile.ContainsKey("Coin") ? System.Convert.ToInt64(profile["Coin"]) : 0) + RewardCoin;
@@ -24,6 +28,6 @@ public class DailyRewardManager : MonoBehaviour {
             if (!task.IsFaulted && UserInventoryManager.current != null) {
                 UserInventoryManager.current.Initialize();
             }
-        });
+        }, TaskScheduler.FromCurrentSynchronizationContext());
     }
 }

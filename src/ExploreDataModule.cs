@@ -120,7 +120,7 @@ public class ExploreDataModule : DataModule
 				}
 				GetRoomDetail();
 			}
-		});
+		}, TaskScheduler.FromCurrentSynchronizationContext());
 	}
 
 	public void GetFeaturedProjects(int limit)
@@ -144,11 +144,12 @@ public class ExploreDataModule : DataModule
 				}
 				GetRoomDetail();
 			}
-		});
+		}, TaskScheduler.FromCurrentSynchronizationContext());
 	}
 
 	private void GetRoomDetailNoLikeStatus()
 	{
+		int pending = ExploreProjects.Count;
 		for (int i = 0; i < ExploreProjects.Count; i++)
 		{
 			int currentIndex = i;
@@ -182,17 +183,18 @@ public class ExploreDataModule : DataModule
 						{
 							exploreProject.Description = dataSnapshot.Child("Description").Value.ToString();
 						}
-						if (currentIndex == ExploreProjects.Count - 1 && OnProjectRetrieved != null)
-						{
-							OnProjectRetrieved(ExploreProjects);
-						}
 					}
-				});
+					if (--pending == 0 && OnProjectRetrieved != null)
+					{
+						OnProjectRetrieved(ExploreProjects);
+					}
+				}, TaskScheduler.FromCurrentSynchronizationContext());
 		}
 	}
 
 	private void GetRoomDetail()
 	{
+		int pending = ExploreProjects.Count;
 		for (int i = 0; i < ExploreProjects.Count; i++)
 		{
 			int currentIndex = i;
@@ -230,13 +232,13 @@ public class ExploreDataModule : DataModule
 						{
 							exploreProject.Thumbnail = dataSnapshot.Child("PublishedThumbnail").Value.ToString();
 						}
-						if (currentIndex == ExploreProjects.Count - 1 && OnProjectRetrieved != null)
-						{
-							OnProjectRetrieved(ExploreProjects);
-							SetLikeButton();
-						}
 					}
-				});
+					if (--pending == 0 && OnProjectRetrieved != null)
+					{
+						OnProjectRetrieved(ExploreProjects);
+						SetLikeButton();
+					}
+				}, TaskScheduler.FromCurrentSynchronizationContext());
 		}
 	}
 
@@ -261,7 +263,7 @@ public class ExploreDataModule : DataModule
 							OnGetProjectLikeEvent.Invoke(ExploreProjects[currentIndex].ID, liked2);
 						}
 					}
-				});
+				}, TaskScheduler.FromCurrentSynchronizationContext());
 		}
 	}
 
@@ -283,7 +285,7 @@ public class ExploreDataModule : DataModule
 						OnGetProjectLikeEvent.Invoke(projectID, liked2);
 					}
 				}
-			});
+			}, TaskScheduler.FromCurrentSynchronizationContext());
 	}
 
 	public void LoadThumbnail(string projectID, string url)
@@ -331,7 +333,7 @@ public class ExploreDataModule : DataModule
 				{
 					OnGetProjectLikeCount(projectID, task.Result.ChildrenCount);
 				}
-			});
+			}, TaskScheduler.FromCurrentSynchronizationContext());
 	}
 
 	public void GetCommentCount(string projectID)
@@ -350,7 +352,7 @@ public class ExploreDataModule : DataModule
 				{
 					OnGetProjectCommentCount(projectID, task.Result.ChildrenCount);
 				}
-			});
+			}, TaskScheduler.FromCurrentSynchronizationContext());
 	}
 
 	public void LikeProject(string projectID)
@@ -372,7 +374,7 @@ public class ExploreDataModule : DataModule
 					}
 					GetLikeCount(projectID);
 				}
-			});
+			}, TaskScheduler.FromCurrentSynchronizationContext());
 	}
 
 	private void AppendNewLikeProject(string projectID)
@@ -386,7 +388,7 @@ public class ExploreDataModule : DataModule
 				{
 					OnGetProjectLikeEvent.Invoke(projectID, true);
 				}
-			});
+			}, TaskScheduler.FromCurrentSynchronizationContext());
 	}
 
 	private void UnlikeProject(string projectID)
@@ -399,7 +401,7 @@ public class ExploreDataModule : DataModule
 				{
 					OnGetProjectLikeEvent.Invoke(projectID, false);
 				}
-			});
+			}, TaskScheduler.FromCurrentSynchronizationContext());
 	}
 
 	public void SetFollowStatus(string userID)
@@ -428,7 +430,7 @@ public class ExploreDataModule : DataModule
 						OnGetFollowStatus(userID, followed);
 					}
 				}
-			});
+			}, TaskScheduler.FromCurrentSynchronizationContext());
 	}
 
 	public void FollowOnly(string userID)
@@ -442,7 +444,7 @@ public class ExploreDataModule : DataModule
 					AppendFollowing(userID);
 					AddNotification(userID, "follow");
 				}
-			});
+			}, TaskScheduler.FromCurrentSynchronizationContext());
 	}
 
 	public void FollowOther(string userID)
@@ -463,7 +465,7 @@ public class ExploreDataModule : DataModule
 						Unfollow(userID);
 					}
 				}
-			});
+			}, TaskScheduler.FromCurrentSynchronizationContext());
 	}
 
 	private void AppendFollowing(string userID)
@@ -483,7 +485,7 @@ public class ExploreDataModule : DataModule
 				{
 					OnGetFollowStatus(userID, true);
 				}
-			});
+			}, TaskScheduler.FromCurrentSynchronizationContext());
 	}
 
 	private void Unfollow(string userID)
@@ -501,7 +503,7 @@ public class ExploreDataModule : DataModule
 				{
 					OnGetFollowStatus(userID, false);
 				}
-			});
+			}, TaskScheduler.FromCurrentSynchronizationContext());
 	}
 
 	public void GetFollower(string userID)
@@ -522,7 +524,7 @@ public class ExploreDataModule : DataModule
 						OnGetFollowerCount((int)result.ChildrenCount);
 					}
 				}
-			});
+			}, TaskScheduler.FromCurrentSynchronizationContext());
 	}
 
 	public void GetFollowing(string userID)
@@ -543,7 +545,7 @@ public class ExploreDataModule : DataModule
 						OnGetFollowingCount((int)result.ChildrenCount);
 					}
 				}
-			});
+			}, TaskScheduler.FromCurrentSynchronizationContext());
 	}
 
 	public void RetrieveComments(string projectID)
@@ -564,12 +566,13 @@ public class ExploreDataModule : DataModule
 					}
 					Backend.Instance.StartCoroutine(GetName(projectID, list));
 				}
-			});
+			}, TaskScheduler.FromCurrentSynchronizationContext());
 	}
 
 	private IEnumerator GetName(string projectID, List<ExploreComment> comments)
 	{
 		bool finished = false;
+		int done = 0;
 		if (comments.Count <= 0)
 		{
 			if (OnGetProjectComments != null)
@@ -597,11 +600,11 @@ public class ExploreDataModule : DataModule
 						}
 						comments[index].Name = text;
 					}
-					if (index == comments.Count - 1)
+					if (++done == comments.Count)
 					{
 						finished = true;
 					}
-				});
+				}, TaskScheduler.FromCurrentSynchronizationContext());
 		}
 		while (!finished)
 		{
@@ -630,7 +633,7 @@ public class ExploreDataModule : DataModule
 			{
 				GetCommentCount(projectID);
 				RetrieveComments(projectID);
-			});
+			}, TaskScheduler.FromCurrentSynchronizationContext());
 	}
 
 	public void EditComment(string commentID, string projectID, string message)
@@ -663,7 +666,7 @@ public class ExploreDataModule : DataModule
 				{
 					OnGetPublishStatus(projectID, true);
 				}
-			});
+			}, TaskScheduler.FromCurrentSynchronizationContext());
 	}
 
 	public void InitExplorePage()
@@ -711,7 +714,7 @@ public class ExploreDataModule : DataModule
 						OnGetSearchResult(dictionary);
 					}
 				}
-			});
+			}, TaskScheduler.FromCurrentSynchronizationContext());
 	}
 
 	public void SearchProjectID(string search)
@@ -759,7 +762,7 @@ public class ExploreDataModule : DataModule
 						OnProjectRetrieved(ExploreProjects);
 					}
 				}
-			});
+			}, TaskScheduler.FromCurrentSynchronizationContext());
 	}
 
 	public void AddNotification(string targetUserID, string message)
@@ -868,7 +871,7 @@ public class ExploreDataModule : DataModule
 					notif.Message = empty2 + notif.Message;
 					Backend.Instance.StartCoroutine(LoadProfilePicture(empty, notif));
 				}
-			});
+			}, TaskScheduler.FromCurrentSynchronizationContext());
 	}
 
 	private IEnumerator LoadProfilePicture(string url, Notification notif)
@@ -954,7 +957,7 @@ public class ExploreDataModule : DataModule
 						OnProjectRetrieved(ExploreProjects);
 					}
 				}
-			});
+			}, TaskScheduler.FromCurrentSynchronizationContext());
 	}
 
 	public void RetrieveFeaturedProjects(string startingIndex)
@@ -973,14 +976,14 @@ public class ExploreDataModule : DataModule
 					DataSnapshot result = task.Result;
 					foreach (DataSnapshot child in result.Children)
 					{
-						json.data.Add(new JsonData(child.Child("project-id").Value.ToString(), child.Child("screenshot-url").Value.ToString()));
+						json.data.Add(new JsonData(child.Child("project-id").Value.ToString(), child.HasChild("screenshot-url") ? child.Child("screenshot-url").Value.ToString() : string.Empty));
 					}
 					if (OnExploreProjectsRetrieved != null)
 					{
 						OnExploreProjectsRetrieved(json);
 					}
 				}
-			});
+			}, TaskScheduler.FromCurrentSynchronizationContext());
 	}
 
 	public void RetrieveFreshPublished(string startingIndex)
@@ -1025,7 +1028,7 @@ public class ExploreDataModule : DataModule
 						}
 						SaveCacheData();
 					}
-				});
+				}, TaskScheduler.FromCurrentSynchronizationContext());
 			return;
 		}
 		dataReference.Child("published-projects").OrderByChild("publishTime")
@@ -1065,7 +1068,7 @@ public class ExploreDataModule : DataModule
 					}
 					SaveCacheData();
 				}
-			});
+			}, TaskScheduler.FromCurrentSynchronizationContext());
 	}
 
 	public void RetrieveFreshPublishedTemporary(string startingIndex)
@@ -1112,7 +1115,7 @@ public class ExploreDataModule : DataModule
 							OnExploreProjectsRetrieved(json);
 						}
 					}
-				});
+				}, TaskScheduler.FromCurrentSynchronizationContext());
 			return;
 		}
 		dataReference.Child("DBrooms").OrderByChild("CreatedTime").EndAt(startingIndex)
@@ -1154,7 +1157,7 @@ public class ExploreDataModule : DataModule
 						OnExploreProjectsRetrieved(json);
 					}
 				}
-			});
+			}, TaskScheduler.FromCurrentSynchronizationContext());
 	}
 
 	public delegate void ExploreEvent(List<ExploreProject> exploreProject);

@@ -113,7 +113,7 @@ public class GameDataModule : DataModule
                     Debug.Log("gagal cuy");
                     if (OnLoadBuildData != null)
                     {
-                        OnLoadBuildData(null);
+                        OnLoadBuildData(found ? localData : null);
                     }
                 }
                 else if (task.IsCompleted)
@@ -136,10 +136,10 @@ public class GameDataModule : DataModule
                                 localData.SaveTime = DateTime.MinValue.ToString();
                             }
 
-                            if (DateTime.Compare(DateTime.Parse(localData.SaveTime), DateTime.Parse(CurrentGameData.SaveTime)) > 0)
+                            if (DateTime.Compare(DateTime.Parse(localData.SaveTime), string.IsNullOrEmpty(CurrentGameData.SaveTime) ? DateTime.MinValue : DateTime.Parse(CurrentGameData.SaveTime)) > 0)
                             {
                                 CurrentGameData = localData;
-                                SaveRoomBuildData(CurrentRoomID, CurrentGameData);
+                                SaveRoomBuildData(roomID, CurrentGameData);
                             }
                         }
 
@@ -153,7 +153,7 @@ public class GameDataModule : DataModule
                         if (found)
                         {
                             CurrentGameData = localData;
-                            SaveRoomBuildData(CurrentRoomID, CurrentGameData);
+                            SaveRoomBuildData(roomID, CurrentGameData);
                             if (OnLoadBuildData != null)
                             {
                                 OnLoadBuildData(CurrentGameData);
@@ -165,7 +165,7 @@ public class GameDataModule : DataModule
                         }
                     }
                 }
-            });
+            }, TaskScheduler.FromCurrentSynchronizationContext());
         }
         else if (found)
         {
@@ -207,7 +207,7 @@ public class GameDataModule : DataModule
                     OnGameSavedEvent();
                 }
             }
-        });
+        }, TaskScheduler.FromCurrentSynchronizationContext());
     }
 
     public void SaveRoomBuildData(GameSaveManager gameData)
@@ -257,7 +257,7 @@ public class GameDataModule : DataModule
                     Debug.Log("done");
                 }
             }
-        });
+        }, TaskScheduler.FromCurrentSynchronizationContext());
     }
 
     public void SaveThumbnail(byte[] file, string name)
@@ -276,7 +276,7 @@ public class GameDataModule : DataModule
                 StorageMetadata metadata = task.Result;
                 SaveThumbnailLink(name, "thumbnail", metadata.DownloadUrl.ToString());
             }
-        });
+        }, TaskScheduler.FromCurrentSynchronizationContext());
     }
 
     void SaveThumbnailLink(string roomID, string child, string url)
@@ -305,7 +305,7 @@ public class GameDataModule : DataModule
                     OnGameSavedEvent();
                 }
             }
-        });
+        }, TaskScheduler.FromCurrentSynchronizationContext());
     }
 
     public void LoadThumbnail(string roomID, string url)
@@ -351,7 +351,7 @@ public class GameDataModule : DataModule
                 else if (float.Parse(Application.version) < float.Parse(task.Result.ToString()))
                 {
                 }
-            });
+            }, TaskScheduler.FromCurrentSynchronizationContext());
 
 
     }

@@ -2,6 +2,7 @@ using Firebase.Database;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
 using UnityEngine;
 
 // The rooms (projects) of the users: DBrooms/{ID}.
@@ -38,7 +39,7 @@ public class RoomDataModule : DataModule {
             if (OnRoomDataEvent != null) {
                 OnRoomDataEvent();
             }
-        });
+        }, TaskScheduler.FromCurrentSynchronizationContext());
     }
 
     // The rooms the user collaborates in without hosting them.
@@ -51,7 +52,7 @@ public class RoomDataModule : DataModule {
             if (OnInvitedRoomDataEvent != null) {
                 OnInvitedRoomDataEvent();
             }
-        });
+        }, TaskScheduler.FromCurrentSynchronizationContext());
     }
 
     public void GetRoomDetails(string roomID) {
@@ -77,7 +78,7 @@ public class RoomDataModule : DataModule {
             if (OnGetRoomDataEvent != null) {
                 OnGetRoomDataEvent(room);
             }
-        });
+        }, TaskScheduler.FromCurrentSynchronizationContext());
     }
 
     public void InsertPersonalRoom(RoomDB room) {
@@ -93,7 +94,7 @@ public class RoomDataModule : DataModule {
         room.ID = roomReference.Key;
         roomReference.SetRawJsonValueAsync(JsonUtility.ToJson(room)).ContinueWith(task => {
             FetchRoomHostedByUser(room.HostID);
-        });
+        }, TaskScheduler.FromCurrentSynchronizationContext());
     }
 
     // The user's published rooms, each with its thumbnail (blank where there is none).
@@ -104,7 +105,7 @@ public class RoomDataModule : DataModule {
             }
             List<RoomDB> rooms = task.Result.Children.Select(Read).Where(r => r.Published).ToList();
             Backend.Instance.StartCoroutine(LoadThumbnails(rooms));
-        });
+        }, TaskScheduler.FromCurrentSynchronizationContext());
     }
 
     IEnumerator LoadThumbnails(List<RoomDB> rooms) {

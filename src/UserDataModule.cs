@@ -6,6 +6,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
 using UnityEngine;
 using GoShared;
 using Firebase.Storage;
@@ -51,6 +52,7 @@ public class UserDataModule : DataModule {
     public ExploreProfile OnGetFriendProfile;
 
     private int friendIndex;
+    private int friendLookups;
 
     private bool status;
     private string message;
@@ -156,7 +158,7 @@ public class UserDataModule : DataModule {
             if (OnProfileUpdated != null) {
                 OnProfileUpdated(statusUpdate, msg);
             }
-        });
+        }, TaskScheduler.FromCurrentSynchronizationContext());
     }
 
     public void GetUserProfile(string firebaseID) {
@@ -208,7 +210,7 @@ public class UserDataModule : DataModule {
 
                 IsEmailSignedIn = true;
             }
-        });
+        }, TaskScheduler.FromCurrentSynchronizationContext());
     }
 
     public void CheckUsername(string username) {
@@ -237,7 +239,7 @@ public class UserDataModule : DataModule {
                     }
                 }
             }
-        });
+        }, TaskScheduler.FromCurrentSynchronizationContext());
     }
 
     public void SetUsername(string username, string bio, string name) {
@@ -275,12 +277,13 @@ public class UserDataModule : DataModule {
             if (!task.IsFaulted && task.IsCompleted) {
                 if (bio == string.Empty && name == string.Empty) {
                     UpdateUserProfile(username);
+                    // Create Event here
+                    if (OnProfileUpdated != null) {
+                        OnProfileUpdated(true, string.Empty);
+                    }
                 } else {
+                    // reports when the profile is written
                     UpdateUserProfile(username, bio, name);
-                }
-                // Create Event here
-                if (OnProfileUpdated != null) {
-                    OnProfileUpdated(true, string.Empty);
                 }
 
             } else if (task.IsFaulted) {
@@ -289,7 +292,7 @@ public class UserDataModule : DataModule {
                     OnProfileUpdated(false, "Username is not available.");
                 }
             }
-        });
+        }, TaskScheduler.FromCurrentSynchronizationContext());
     }
 
     public void UpdateUserProfileEmail(string firebaseID, string email) {
@@ -357,6 +360,7 @@ public class UserDataModule : DataModule {
         if (string.IsNullOrEmpty(result.Error) && !result.Cancelled) {
             // Re-start list
             FacebookFriends = new List<UserInfo>();
+            friendLookups = 0;
 
             // Convert from default data structure (hard to access)
             Dictionary<string, object> rootData = Json.Deserialize(result.RawResult) as Dictionary<string, object>;
@@ -397,14 +401,19 @@ public class UserDataModule : DataModule {
                 }
             }
 
-            if (index == FacebookFriends.Count -1) { // Last index
+            if (++friendLookups == FacebookFriends.Count) { // Every friend looked up
 
                 GetFriendProfile();
             }
-        });
+        }, TaskScheduler.FromCurrentSynchronizationContext());
     }
 
     void GetFriendProfile() {
+        // The profiles still to come
+        int pending = FacebookFriends.Count(f => !string.IsNullOrEmpty(f.FirebaseID));
+        if (pending == 0 && Backend.Instance.onGetFacebookFriend != null) {
+            Backend.Instance.onGetFacebookFriend();
+        }
         for (int i = 0; i < FacebookFriends.Count; i++) {
             int index = i;
             if (!string.IsNullOrEmpty(FacebookFriends[index].FirebaseID)) {
@@ -428,7 +437,7 @@ public class UserDataModule : DataModule {
                     }
 
                     // All results are available
-                    if (index == FacebookFriends.Count - 1) {
+                    if (--pending == 0) {
 
                         if (Backend.Instance.onGetFacebookFriend != null) {
                             Backend.Instance.onGetFacebookFriend();
@@ -440,7 +449,7 @@ public class UserDataModule : DataModule {
                         OnGetFacebookFriendProfile(FacebookFriends[index]);
                     }
 
-                });
+                }, TaskScheduler.FromCurrentSynchronizationContext());
             }
         }
     }
@@ -659,7 +668,7 @@ public class UserDataModule : DataModule {
                     OnRetrieveInventory();
                 }
             }
-        });
+        }, TaskScheduler.FromCurrentSynchronizationContext());
 
     }
 
@@ -744,7 +753,7 @@ public class UserDataModule : DataModule {
             if (OnRetrieveCreation != null) {
                 OnRetrieveCreation(result);
             }
-        });
+        }, TaskScheduler.FromCurrentSynchronizationContext());
     }
 
     public void GetProfilePhoto(string userID) {
@@ -760,7 +769,7 @@ public class UserDataModule : DataModule {
                     GetFacebookPhoto(userID);
                 }
             }
-        });
+        }, TaskScheduler.FromCurrentSynchronizationContext());
     }
 
     IEnumerator LoadImage(string userID, string url) {
@@ -799,7 +808,7 @@ public class UserDataModule : DataModule {
                     }
                 }
             }
-        });
+        }, TaskScheduler.FromCurrentSynchronizationContext());
     }
 
     public void GetName(string userID) {
@@ -819,7 +828,7 @@ public class UserDataModule : DataModule {
                     OnGetName(userID, foundName);
                 }
             }
-        });
+        }, TaskScheduler.FromCurrentSynchronizationContext());
     }
 
     public void GetFollowerProfile(string userID) {
@@ -857,7 +866,7 @@ public class UserDataModule : DataModule {
 
                 Backend.Instance.StartCoroutine(LoadFollowerProfile(userInfo, urlPhoto));
             }
-        });
+        }, TaskScheduler.FromCurrentSynchronizationContext());
     }
 
     private IEnumerator LoadFollowerProfile(UserInfo user, string url) {
@@ -923,7 +932,7 @@ public class UserDataModule : DataModule {
 
                 Backend.Instance.StartCoroutine(LoadExploreProfile(userInfo, urlPhoto));
             }
-        });
+        }, TaskScheduler.FromCurrentSynchronizationContext());
     }
 
     private IEnumerator LoadExploreProfile(UserInfo user, string url) {
@@ -968,7 +977,7 @@ public class UserDataModule : DataModule {
                 // save result link to user profile
                 SaveProfilePictureLink(userID, metadata.DownloadUrl.ToString());
             }
-        });
+        }, TaskScheduler.FromCurrentSynchronizationContext());
     }
 
     // this profile picture save, link will be stored in user profile with key ProfilePictureURL
@@ -983,6 +992,6 @@ public class UserDataModule : DataModule {
                     OnProfilePictureUpdated();
                 }
             }
-        });
+        }, TaskScheduler.FromCurrentSynchronizationContext());
     }
 }

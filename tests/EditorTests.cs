@@ -140,6 +140,8 @@ namespace Game.Tests
                 }
                 using (var p = Editor("-R3", () => Copies("-R3", 1, "2021-07-01 10:00:00", 3, "2021-06-01 10:00:00"), false))
                     Assert.Equal(1f, T(Cube).localPosition.x);
+                using (var p = Editor("-R5", () => Copies("-R5", 1, "", 3, "2021-06-01 10:00:00"), false))
+                    Assert.Equal(3f, T(Cube).localPosition.x);
             }
             using (var p = Editor("-R4", null, false))
             {

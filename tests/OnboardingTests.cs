@@ -12,11 +12,11 @@ namespace Game.Tests
             "\"usernames\":{\"danny\":\"u2\",\"evey\":\"u3\"},\"facebook-users\":{\"fb2\":\"u2\"}," +
             "\"DBrooms\":{\"r1\":{\"ID\":\"r1\",\"Name\":\"Castle\",\"HostID\":\"u3\"}},\"explore-featured\":{\"f1\":{\"project-id\":\"r1\"}}}";
 
-        static Play NewUser()
+        static Play NewUser(string moreFriends = "")
         {
             var p = new Play();
             p.File("db.json", Users);
-            Environment.SetEnvironmentVariable("FACEBOOK_USER", p.File("fb.json", "{\"id\":\"fb1\",\"name\":\"Bob\",\"email\":\"bob@fb.example\",\"friends\":[{\"id\":\"fb2\",\"name\":\"Dan\"}]}"));
+            Environment.SetEnvironmentVariable("FACEBOOK_USER", p.File("fb.json", "{\"id\":\"fb1\",\"name\":\"Bob\",\"email\":\"bob@fb.example\",\"friends\":[{\"id\":\"fb2\",\"name\":\"Dan\"}" + moreFriends + "]}"));
             var photo = new Texture2D(8, 8).EncodeToPNG();
             File.WriteAllBytes(Path.Combine(p.Data, "photo.png"), photo);
             Environment.SetEnvironmentVariable("IMAGE_PICKER_FILE", Path.Combine(p.Data, "photo.png"));
@@ -41,6 +41,18 @@ namespace Game.Tests
                 Assert.Equal(me, (string)p.Db("usernames/bobby"));
                 Assert.Equal("bobby", (string)p.Db("UserProfile/" + me + "/Username"));
                 Assert.StartsWith("file://", (string)p.Db("UserProfile/" + me + "/ProfilePictureURL"));
+            }
+        }
+
+        [Fact]
+        public void FriendPageAlsoListsFacebookFriendsNotOnTheGame()
+        {
+            using (var p = NewUser(",{\"id\":\"fb9\",\"name\":\"Zed\"}"))
+            {
+                p.Run("type Username bobby", "click UsernamePage/Continue", "click Facebook");
+                var friends = p.Show("Friends");
+                Assert.Contains("displayname  \"Dan\"", friends);
+                Assert.Contains("fb9  off\n    displayname  \"Zed\"", friends);
             }
         }
 

@@ -105,6 +105,8 @@ namespace Game.Tests
                 p.Run("call CreationHolder EditorManager.SaveGame -C1_tmp");
                 Assert.Equal(cube, (string)p.Db("build-data/-C1_tmp/nameObject/0"));
                 Assert.Equal(1001, (int)p.Db("build-data/-C1_tmp/viewID/0"));
+                // the server's shared copy is older than the device's, which goes back to the shared copy, not to the room
+                Put("build-data/-C1_tmp/SaveTime", "'2019-01-01 10:00:00'");
                 // a player whose copy differs gets the master's message and loads the shared copy
                 Engine.RunOnMain(() => Obj(cube).transform.localPosition = new Vector3(9, 0.5f, 0));
                 p.Run("call PhotonCreator PhotonCreator.LoadDataFromMaster -C1_tmp");
@@ -112,6 +114,8 @@ namespace Game.Tests
                 Assert.Equal(2, Obj(cube).transform.localPosition.x);
                 Assert.Equal(1001, View(cube).viewID);
                 Assert.Equal(new[] { cube }, Items());
+                Assert.NotEqual("2019-01-01 10:00:00", (string)p.Db("build-data/-C1_tmp/SaveTime"));
+                Assert.Equal("01_basicgeometry_01_cube_id007", (string)p.Db("build-data/-C1/nameObject/0"));
                 // later messages find the creation loaded already
                 Engine.RunOnMain(() => Obj(cube).transform.localPosition = new Vector3(9, 0.5f, 0));
                 p.Run("call PhotonCreator PhotonCreator.LoadDataFromMaster -C1_tmp", "wait 2");
