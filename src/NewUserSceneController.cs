@@ -422,6 +422,7 @@ public class NewUserSceneController : MonoBehaviour
 				newFriend.transform.Find("mask/sprite").GetComponent<Image>().sprite = userInfo[i].ProfilePicture.ConvertTexture2DToSprite();
 			}
 		}
+		NotificationWindow.HidePanel();
 	}
 
 	void FriendsProfilePicture(UserInfo friend)

@@ -53,6 +53,7 @@ namespace Game.Tests
                 var friends = p.Show("Friends");
                 Assert.Contains("displayname  \"Dan\"", friends);
                 Assert.Contains("fb9  off\n    displayname  \"Zed\"", friends);
+                Assert.DoesNotContain("Retrieving friends", p.Show("Notification"));
             }
         }
 
