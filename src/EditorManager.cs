@@ -312,6 +312,7 @@ public class EditorManager : MonoBehaviour
                             }
                             File.WriteAllBytes(DataManager.current.saveDataPath + DataManager.current.pathPlatform + "/" + nameObjectData[i].Split('_')[1] + "/" + name + ".drameren", wwwData.bytes);
                         }
+                        wwwData.Dispose();
                     }
 
                     // Load the object from file
@@ -336,8 +337,8 @@ public class EditorManager : MonoBehaviour
                             print("data not found ");
                         }
                         viewBundle.Unload(false);
-                        getView.Dispose();
                     }
+                    getView.Dispose();
                 }
 
                 if (tempObjPrefab != null)
@@ -410,11 +411,11 @@ public class EditorManager : MonoBehaviour
                                 wwwGetMaterial.Dispose();
                             }
 
-                            var AssetBundleMaterialRequest = materialManager.matBundle.LoadAssetAsync(materialNameData[i]);
+                            var AssetBundleMaterialRequest = materialManager.matBundle != null ? materialManager.matBundle.LoadAssetAsync(materialNameData[i]) : null;
 
                             yield return AssetBundleMaterialRequest;
 
-                            if (AssetBundleMaterialRequest.asset != null)
+                            if (AssetBundleMaterialRequest != null && AssetBundleMaterialRequest.asset != null)
                             {
                                 tempObjPrefab.GetComponent<Renderer>().sharedMaterial = AssetBundleMaterialRequest.asset as Material;
                                 materialLibrary.Add(AssetBundleMaterialRequest.asset as Material);
@@ -502,11 +503,11 @@ public class EditorManager : MonoBehaviour
                             }
                             wwwGetMaterial.Dispose();
                         }
-                        AssetBundleRequest AssetBundleMaterialRequest = materialManager.matBundle.LoadAssetAsync(tempDataUndoRedo.materialNameObject[ii]);
+                        AssetBundleRequest AssetBundleMaterialRequest = materialManager.matBundle != null ? materialManager.matBundle.LoadAssetAsync(tempDataUndoRedo.materialNameObject[ii]) : null;
 
                         yield return AssetBundleMaterialRequest;
 
-                        if (AssetBundleMaterialRequest.asset != null)
+                        if (AssetBundleMaterialRequest != null && AssetBundleMaterialRequest.asset != null)
                         {
                             existing = AssetBundleMaterialRequest.asset as Material;
                             materialLibrary.Add(AssetBundleMaterialRequest.asset as Material);
@@ -543,11 +544,11 @@ public class EditorManager : MonoBehaviour
                             }
                             wwwGetMaterial.Dispose();
                         }
-                        AssetBundleRequest AssetBundleMaterialRequest = materialManager.matBundle.LoadAssetAsync(tempDataUndoRedo.materialNameObject[ii]);
+                        AssetBundleRequest AssetBundleMaterialRequest = materialManager.matBundle != null ? materialManager.matBundle.LoadAssetAsync(tempDataUndoRedo.materialNameObject[ii]) : null;
 
                         yield return AssetBundleMaterialRequest;
 
-                        if (AssetBundleMaterialRequest.asset != null)
+                        if (AssetBundleMaterialRequest != null && AssetBundleMaterialRequest.asset != null)
                         {
                             existing = AssetBundleMaterialRequest.asset as Material;
                             materialLibrary.Add(AssetBundleMaterialRequest.asset as Material);

@@ -129,7 +129,7 @@ public class MaterialManager : MonoBehaviour
                 wwwMaterial.Dispose();
             }
 
-            for (int i = 0; i < requestButton.allAssets.Length; i++)
+            for (int i = 0; matBundle != null && i < requestButton.allAssets.Length; i++)
             {
                 if (requestButton.allAssets[i].name.Contains("_" + category + "_"))
                 {

@@ -47,7 +47,7 @@ public class NoPrefabBox : MonoBehaviour {
 				Directory.CreateDirectory (Path.GetDirectoryName (DataManager.current.saveDataPath + path));
 			File.WriteAllBytes (DataManager.current.saveDataPath + path, download.bytes);
 			Debug.Log ("one4 ");
-			if (photonCreator.editorManager.loadingData)
+			while (photonCreator.editorManager.loadingData)
 				yield return null;
 			Debug.Log ("loading data true");
 			photonCreator.editorManager.loadingData = true;
@@ -62,7 +62,10 @@ public class NoPrefabBox : MonoBehaviour {
 			photonCreator.editorManager.loadingData = false;
 			Debug.Log ("onfinisheddownload replace");
 			photonCreator.ReplaceNoPrefabBox (this);
-		} 
+		} else {
+			Debug.LogWarning ("download failed " + path + ": " + download.error);
+		}
+		download.Dispose ();
 	}
 	private static bool IsInsideFolder(string baseFolder, string filePath)
 	{

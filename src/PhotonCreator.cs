@@ -53,7 +53,7 @@ public class PhotonCreator : Photon.PunBehaviour
         view.ownerId = viewID / 1000;
         if (prefab != null && (gameObjectName.Contains("basic") || gameObjectName.Contains("architectural")))
         {
-            obj.GetComponent<Renderer>().sharedMaterial = MaterialNamed(materialName);
+            obj.GetComponent<Renderer>().sharedMaterial = MaterialNamed(materialName) ?? obj.GetComponent<Renderer>().sharedMaterial;
         }
     }
 
@@ -92,6 +92,10 @@ public class PhotonCreator : Photon.PunBehaviour
         if (obj != null)
         {
             obj.GetComponent<Renderer>().sharedMaterial = MaterialNamed(materialName);
+            if (obj.GetComponent<NoPrefabBox>() != null)
+            {
+                obj.GetComponent<NoPrefabBox>().materialName = materialName;
+            }
         }
     }
 
@@ -185,11 +189,12 @@ public class PhotonCreator : Photon.PunBehaviour
         else
         {
             MaterialManager materials = editorManager.materialManager;
-            if (materials.matBundle == null)
+            string file = DataManager.current.saveDataPath + DataManager.current.pathPlatform + "/materials.drameren";
+            if (materials.matBundle == null && File.Exists(file))
             {
-                materials.matBundle = AssetBundle.LoadFromMemory(File.ReadAllBytes(DataManager.current.saveDataPath + DataManager.current.pathPlatform + "/materials.drameren"));
+                materials.matBundle = AssetBundle.LoadFromMemory(File.ReadAllBytes(file));
             }
-            mat = materials.matBundle.LoadAsset(name, typeof(Material)) as Material;
+            mat = materials.matBundle != null ? materials.matBundle.LoadAsset(name, typeof(Material)) as Material : null;
         }
         if (mat != null)
         {

@@ -166,9 +166,9 @@ public class favoriteSlotManager : MonoBehaviour
        }
        getingMatDataJsonData.Dispose();
       }
-      AssetBundleRequest newMat = materialManager.matBundle.LoadAssetAsync(materialName[i]);
+      AssetBundleRequest newMat = materialManager.matBundle != null ? materialManager.matBundle.LoadAssetAsync(materialName[i]) : null;
       yield return newMat;
-      if (newMat.asset != null)
+      if (newMat != null && newMat.asset != null)
       {
        favoriteMaterial[i] = newMat.asset as Material;
        EditorManager.current.materialLibrary.Add(newMat.asset as Material);
@@ -293,7 +293,10 @@ public class favoriteSlotManager : MonoBehaviour
    {
     if (componentName[i].Contains("architectural") || componentName[i].Contains("basic"))
     {
-     tempItemLimit = UserInventoryManager.current.countItemLimit(favoriteMaterial[i].name);
+     if (favoriteMaterial[i] != null)
+     {
+      tempItemLimit = UserInventoryManager.current.countItemLimit(favoriteMaterial[i].name);
+     }
     }
     else
     {
@@ -376,7 +379,7 @@ public class favoriteSlotManager : MonoBehaviour
 
   creationManager.component = favoriteComponent[slotPosData];
   creationManager.prefabAddress = "_" + favoriteComponent[slotPosData].name.Split('_')[1] + "/" + favoriteComponent[slotPosData].name;
-  if (favoriteComponent[slotPosData].name.Contains("basic") || favoriteComponent[slotPosData].name.Contains("architectural"))
+  if ((favoriteComponent[slotPosData].name.Contains("basic") || favoriteComponent[slotPosData].name.Contains("architectural")) && favoriteMaterial[slotPosData] != null)
   {
    creationManager.material = favoriteMaterial[slotPosData];
    creationManager.materialAddress = "_materials/" + favoriteMaterial[slotPosData].name.Split('_')[1] + "/" + favoriteMaterial[slotPosData].name;
@@ -392,9 +395,13 @@ public class favoriteSlotManager : MonoBehaviour
   {
    if (btn.childCount >= 1)
    {
-    if (btn.GetChild(0).name.Contains("basic") || btn.GetChild(0).name.Contains("architectural"))
+    if (btn.GetChild(0).name.Contains("basic") || btn.GetChild(0).name.Contains("mechanical") || btn.GetChild(0).name.Contains("architectural"))
     {
-     if (!btn.GetChild(0).name.Contains("basic") && !btn.GetChild(0).name.Contains("architectural"))
+     if (btn.GetChild(0).name.Contains("mechanical"))
+     {
+      componentCategory("mechanical");
+     }
+     else if (!btn.GetChild(0).name.Contains("basic") && !btn.GetChild(0).name.Contains("architectural"))
      {
       componentCategory("customComponents");
      }
@@ -685,6 +692,8 @@ public class favoriteSlotManager : MonoBehaviour
  {
   Debug.Log("assigning current download");
   currentDownloadingPrefab = noPrefabBox.GetComponent<NoPrefabBox>();
+  tempComponentNameData = name;
+  tempBtnImage = null;
   pathDownloadComponent = DataManager.current.pathPlatform + "/" + name.Split('_')[1] + "/" + name.ToLower() + ".drameren";
   StartCoroutine(DownloadComponent(pathDownloadComponent));
  }
@@ -723,69 +732,76 @@ public class favoriteSlotManager : MonoBehaviour
    yield return tempOBJ9;
    if (tempOBJ9.asset != null)
    {
-    favoriteComponent[slotPosData] = tempOBJ9.asset as GameObject;
-    componentName[slotPosData] = favoriteComponent[slotPosData].name;
+    if (tempBtnImage != null)
+    {
+     favoriteComponent[slotPosData] = tempOBJ9.asset as GameObject;
+     componentName[slotPosData] = favoriteComponent[slotPosData].name;
+    }
     EditorManager.current.itemLibrary.Add(tempOBJ9.asset as GameObject);
    }
    newdata.Unload(false);
 
-   if (transform.GetChild(slotPosData).childCount > 0)
+   if (tempBtnImage != null)
    {
-    for (int j = 0; j < transform.GetChild(slotPosData).childCount; j++)
+    if (transform.GetChild(slotPosData).childCount > 0)
     {
-     Destroy(transform.GetChild(slotPosData).GetChild(j).gameObject);
+     for (int j = 0; j < transform.GetChild(slotPosData).childCount; j++)
+     {
+      Destroy(transform.GetChild(slotPosData).GetChild(j).gameObject);
+     }
     }
-   }
 
-   if (tempBtnImage.name.Contains("basic") || tempBtnImage.name.Contains("architectural"))
-   {
-    materialName[slotPosData] = materialManager.materialSelected.name;
-    favoriteMaterial[slotPosData] = materialManager.materialSelected;
-
-    transform.GetChild(slotPosData).GetComponent<Image>().sprite = null;
-    Transform nestedObject = Instantiate(tempBtnImage.GetChild(0),transform.GetChild(slotPosData), false);
-    nestedObject.localPosition = new Vector3(0f, 0f, -50f);
-
-    transform.GetChild(slotPosData).GetComponent<RectTransform>().localScale = new Vector3(1f, 1f, 1f);
-   }
-   else
-   {
-    transform.GetChild(slotPosData).GetComponent<Image>().sprite = tempBtnImage.GetComponent<Image>().sprite;
-    materialName[slotPosData] = "null";
-   }
-
-   int tempItemLimit = -1;
-   if (UserInventoryManager.current != null)
-   {
-    if (tempBtnImage.name.Contains("architectural") || tempBtnImage.name.Contains("basic"))
+    if (tempBtnImage.name.Contains("basic") || tempBtnImage.name.Contains("architectural"))
     {
-     tempItemLimit = UserInventoryManager.current.countItemLimit(materialManager.materialSelected.name);
+     materialName[slotPosData] = materialManager.materialSelected.name;
+     favoriteMaterial[slotPosData] = materialManager.materialSelected;
+
+     transform.GetChild(slotPosData).GetComponent<Image>().sprite = null;
+     Transform nestedObject = Instantiate(tempBtnImage.GetChild(0),transform.GetChild(slotPosData), false);
+     nestedObject.localPosition = new Vector3(0f, 0f, -50f);
+
+     transform.GetChild(slotPosData).GetComponent<RectTransform>().localScale = new Vector3(1f, 1f, 1f);
     }
     else
     {
-     tempItemLimit = UserInventoryManager.current.countItemLimit(tempBtnImage.name);
+     transform.GetChild(slotPosData).GetComponent<Image>().sprite = tempBtnImage.GetComponent<Image>().sprite;
+     materialName[slotPosData] = "null";
     }
-   }
-   if (tempItemLimit >= 0)
-   {
-    Transform limitObj = Instantiate(limitImage, transform.GetChild(slotPosData), false);
-    limitObj.SetAsLastSibling();
-    EditorManager.current.UpdateLimitItem(tempItemLimit, limitObj);
-   }
 
-   categoryComponent[slotPosData] = tempCategoryComponentData;
+    int tempItemLimit = -1;
+    if (UserInventoryManager.current != null)
+    {
+     if (tempBtnImage.name.Contains("architectural") || tempBtnImage.name.Contains("basic"))
+     {
+      tempItemLimit = UserInventoryManager.current.countItemLimit(materialManager.materialSelected.name);
+     }
+     else
+     {
+      tempItemLimit = UserInventoryManager.current.countItemLimit(tempBtnImage.name);
+     }
+    }
+    if (tempItemLimit >= 0)
+    {
+     Transform limitObj = Instantiate(limitImage, transform.GetChild(slotPosData), false);
+     limitObj.SetAsLastSibling();
+     EditorManager.current.UpdateLimitItem(tempItemLimit, limitObj);
+    }
 
-   creationManager.component = favoriteComponent[slotPosData];
-   creationManager.prefabAddress = "_" + favoriteComponent[slotPosData].name.Split('_')[1] + "/" + favoriteComponent[slotPosData].name;
-   if (favoriteMaterial[slotPosData] != null)
-   {
-    creationManager.material = favoriteMaterial[slotPosData];
-    creationManager.materialAddress = "_materials/" + favoriteMaterial[slotPosData].name.Split('_')[1] + "/" + favoriteMaterial[slotPosData].name;
+    categoryComponent[slotPosData] = tempCategoryComponentData;
+
+    creationManager.component = favoriteComponent[slotPosData];
+    creationManager.prefabAddress = "_" + favoriteComponent[slotPosData].name.Split('_')[1] + "/" + favoriteComponent[slotPosData].name;
+    if (favoriteMaterial[slotPosData] != null)
+    {
+     creationManager.material = favoriteMaterial[slotPosData];
+     creationManager.materialAddress = "_materials/" + favoriteMaterial[slotPosData].name.Split('_')[1] + "/" + favoriteMaterial[slotPosData].name;
+    }
+
+    transform.GetChild(slotPosData).name = tempBtnImage.name;
+    UpdateFavoriteSlotData();
    }
-
-   transform.GetChild(slotPosData).name = tempBtnImage.name;
-   UpdateFavoriteSlotData();
   }
+  wwwDownloadComponent.Dispose();
   StartCoroutine(componentsManager.PopulateBasicButtonComponents(componentsManager.categoryComponent));
   progressDownload.transform.parent.parent.parent.gameObject.SetActive(false);
   panelDownload.SetActive(false);
@@ -905,6 +921,11 @@ public class favoriteSlotManager : MonoBehaviour
    }
    ColorSwatches[CurrentColorSwatchIndex].SetImageColor(materialManager.ColorPicker.Color);
    ColorSwatches[CurrentColorSwatchIndex].transform.parent.SetAsFirstSibling();
+   if (ColorSwatchParentExtra != null)
+   {
+    ExtraColorSwatches[CurrentColorSwatchIndex].SetImageColor(materialManager.ColorPicker.Color);
+    ExtraColorSwatches[CurrentColorSwatchIndex].transform.parent.SetAsFirstSibling();
+   }
    CurrentColorSwatchIndex++;
   }
   else

@@ -150,6 +150,27 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void WithoutTheMaterialsBundleTheRoomStillOpensWithItsSlotsAndTheMaterialsListOnceItIsBack()
+        {
+            using (var p = new Play("ContentDownload"))
+            {
+                string bundle = Path.Combine(DataManager.current.saveDataPath, "ios", "materials.drameren"), local = Path.Combine(DataManager.current.saveDataPath, "localFiles");
+                File.Delete(bundle);
+                File.WriteAllText(Path.Combine(local, "-M1.txt"), Build(2, "2021-01-01 10:00:00"));
+                OpenRoom(p, "-M1", true);
+                Assert.Contains("LoadingPanel  (inactive)", p.Show("LoadingPanel"));
+                Assert.Equal(new Vector3(2, 0.5f, 0), T(Cube).localPosition);
+                Assert.Equal("01_basicgeometry_02_sphere", T("FavoriteSlots").GetChild(1).name);
+                p.Run("click FavoriteSlots/01_basicgeometry_02_sphere", Tap(new Vector3(-3, 0, 0)));
+                Assert.Contains("\"SPHERE\"", p.Show("NameOfComponent"));
+                Assert.NotNull(GameObject.Find(Sphere));
+                File.Copy(Path.Combine(new Uri(DataManager.current.serverPath).LocalPath, "ios", "materials.drameren"), bundle);
+                p.Run("click MaterialCategories/colors");
+                Assert.Equal(new[] { "01_colors_red", "02_colors_blue" }, T("MaterialContainer").Cast<Transform>().Select(t => t.name));
+            }
+        }
+
+        [Fact]
         public void TappingTheWorldOrABlockPlacesTheChosenItemAgainstTheFace()
         {
             using (var p = Editor())

@@ -169,6 +169,7 @@ namespace Game.Tests
                     File.Copy(f, to);
                 }
                 File.WriteAllText(Path.Combine(server, "ios", "animals", "01_animals_03_fox.drameren"), "item 01_animals_03_fox");
+                File.WriteAllText(Path.Combine(server, "ios", "architectural", "01_architectural_09_tower.drameren"), "item 01_architectural_09_tower architectural");
                 DataManager.current.serverPath = "file://" + server + "/";
                 Put("build-data/-C1/nameObject/0", "'01_animals_03_fox_id000'");
             }))
@@ -180,6 +181,33 @@ namespace Game.Tests
                 Assert.Null(Obj(fox).GetComponent<NoPrefabBox>());
                 Assert.Equal(new Vector3(2, 0.5f, 0), Obj(fox).transform.localPosition);
                 Assert.Equal(1001, View(fox).viewID);
+                // a box painted (another player's buffered RPCs arriving together) keeps that paint once its item arrives
+                const string tower = "01_architectural_09_tower_id1002";
+                Engine.RunOnMain(() =>
+                {
+                    var creator = UnityEngine.Object.FindObjectOfType<PhotonCreator>();
+                    creator.LoadAssetFunction("01_architectural_09_tower", "01_bricks_bricks-payne-grey", new Vector3(-2, 0.5f, 0), tower, 1002, Vector3.zero, Vector3.one);
+                    creator.ChangeMaterial(tower, "02_bricks_bricks-red");
+                });
+                Until(p, () => Obj(tower) && !Obj(tower).GetComponent<NoPrefabBox>());
+                Assert.Equal("02_bricks_bricks-red", Mat(tower));
+            }
+        }
+
+        [Fact]
+        public void WithoutTheMaterialsBundleEveryItemOfTheRoomStillLoads()
+        {
+            using (new Network())
+            using (var p = CollabRoom(() =>
+            {
+                File.Delete(Path.Combine(DataManager.current.saveDataPath, "ios", "materials.drameren"));
+                Put("build-data/-C1", "{'nameObject':['01_basicgeometry_01_cube_id007','01_basicgeometry_02_sphere_id008'],'positionObject':[{'x':2,'y':0.5,'z':0},{'x':4,'y':0.5,'z':0}],"
+                    + "'rotationObject':[{'x':0,'y':0,'z':0},{'x':0,'y':0,'z':0}],'sizeObject':[{'x':1,'y':1,'z':1},{'x':1,'y':1,'z':1}],'materialNameObject':['02_bricks_bricks-red','02_bricks_bricks-red'],'SaveTime':'2020-01-01 10:00:00'}");
+            }))
+            {
+                Assert.Equal(new[] { "01_basicgeometry_01_cube_id1001", "01_basicgeometry_02_sphere_id1002" }, Items());
+                p.Run("click Save");
+                Assert.Equal("01_basicgeometry_02_sphere_id1002", (string)p.Db("build-data/-C1/nameObject/1"));
             }
         }
     }
