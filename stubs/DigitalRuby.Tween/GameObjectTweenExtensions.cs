@@ -1,6 +1,6 @@
 // Stand-in for DigitalRuby.Tween's GameObject.Tween extension: a float tween that belongs to the GameObject (it
 // stops when the object is destroyed; keys are per object). Declared in the global namespace because
-// src/Geolocation/GeolocationUI.cs calls it without `using DigitalRuby.Tween;` (GAPS c2).
+// src/Geolocation/GeolocationUI.cs calls it without `using DigitalRuby.Tween;`.
 using System;
 using DigitalRuby.Tween;
 using UnityEngine;
