@@ -286,7 +286,7 @@ namespace Game.Tests
                 Assert.Equal(new[] { Sphere, Cube }, local.nameObject);
                 Assert.Equal(new[] { "02_bricks_bricks-red", "01_bricks_bricks-payne-grey" }, local.materialNameObject);
                 Assert.Equal(local.SaveTime, (string)p.Db("build-data/-S1/SaveTime"));
-                Assert.Equal((double)local.positionObject[0].x, (double)p.Db("build-data/-S1/positionObject/0/x"));
+                Assert.Equal(local.positionObject[0].x, (double)p.Db("build-data/-S1/positionObject/0/x"));
                 Assert.StartsWith("file://", (string)p.Db("DBrooms/-S1/thumbnail"));
                 p.Run("click SaveAndExit");
                 Assert.Equal("MenuProfile", SceneManager.GetActiveScene().name);

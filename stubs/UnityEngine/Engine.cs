@@ -494,8 +494,7 @@ namespace UnityEngine
         internal static AsyncOperation RequestAsyncLoad(string name)
         {
             var op = new AsyncOperation();
-            var entry = (name, op, 0f);
-            asyncLoads.Add(entry);
+            asyncLoads.Add((name, op, 0f));
             op.progressSource = () => { var e = asyncLoads.FirstOrDefault(x => x.op == op); return e.op == null ? 0.9f : e.progress; };
             return op;
         }

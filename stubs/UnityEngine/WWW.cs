@@ -48,7 +48,7 @@ namespace UnityEngine
             if (url.StartsWith("file://"))
             {
                 var path = Uri.UnescapeDataString(new Uri(url).AbsolutePath);
-                return Task.FromResult(File.Exists(path) ? (200L, File.ReadAllBytes(path), (string)null) : (0L, new byte[0], "Couldn't open file " + path));
+                return Task.FromResult(File.Exists(path) ? (200L, File.ReadAllBytes(path), null) : (0L, new byte[0], "Couldn't open file " + path));
             }
             var target = Resolve(url);
             if (target == null) return Task.FromResult((0L, new byte[0], "Cannot resolve destination host"));
@@ -83,7 +83,7 @@ namespace UnityEngine
         readonly Task<(long code, byte[] body, string error)> request;
         public readonly string url;
 
-        public WWW(string url) : this(url, (WWWForm)null) { }
+        public WWW(string url) : this(url, null) { }
         public WWW(string url, WWWForm form)
         {
             this.url = url;

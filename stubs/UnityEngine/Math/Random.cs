@@ -41,8 +41,8 @@ namespace UnityEngine
         // min..max-1 (max excluded); min when they are equal.
         public static int Range(int min, int max)
         {
-            if (min < max) return (int)(min + (long)(Next() % (uint)((long)max - min)));
-            if (min > max) return (int)(min - (long)(Next() % (uint)((long)min - max)));
+            if (min < max) return (int)(min + Next() % (uint)((long)max - min));
+            if (min > max) return (int)(min - Next() % (uint)((long)min - max));
             return min;
         }
     }
