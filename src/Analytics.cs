@@ -8,7 +8,7 @@ public class Analytics : MonoBehaviour
     // Start is called before the first frame update
     void Start()
     {
-        googleAnalytics = GoogleAnalyticsV4._Instance;
+        googleAnalytics = GoogleAnalyticsV4.instance;
         googleAnalytics.StartSession();
         SceneManager.sceneLoaded += OnSceneLoaded;
     }

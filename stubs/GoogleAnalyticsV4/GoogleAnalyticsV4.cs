@@ -5,8 +5,8 @@ using UnityEngine;
 
 public class GoogleAnalyticsV4 : MonoBehaviour
 {
-    public static GoogleAnalyticsV4 _Instance;
-    void Awake() { _Instance = this; }
+    public static GoogleAnalyticsV4 instance;
+    void Awake() { instance = this; }
     static void Record(string hit) { File.AppendAllText(Path.Combine(Application.persistentDataPath, "analytics.txt"), hit + "\n"); }
     public void StartSession() { Record("session start"); }
     public void LogScreen(string title) { Record("screen " + title); }
