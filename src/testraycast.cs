@@ -46,7 +46,7 @@ public class testraycast : MonoBehaviour
 				{
 					scaleHit = 0;
 				}
-				float MretaS = 1;
+				float prefabHalfSize = 1;
 				float sideLength = 0;
 				float sR = 1;
 				bool isDetectTriangle = false;
@@ -170,20 +170,20 @@ public class testraycast : MonoBehaviour
 					print(hd);
 					if (hd == HitDirection.Top || hd == HitDirection.Bottom)
 					{ //perfab must meshCollider
-						MretaS = perfab.transform.localScale.y * perfab.GetComponent<ColliderSnapData>().itemSize.y / 2;
-						tempScale = ((MyRayHit.transform.GetComponent<BoxCollider>().size.y * MyRayHit.transform.localScale.y / 2) * scaleHit) + MretaS;
+						prefabHalfSize = perfab.transform.localScale.y * perfab.GetComponent<ColliderSnapData>().itemSize.y / 2;
+						tempScale = ((MyRayHit.transform.GetComponent<BoxCollider>().size.y * MyRayHit.transform.localScale.y / 2) * scaleHit) + prefabHalfSize;
 					}
 					else if (hd == HitDirection.Back || hd == HitDirection.Forward)
 					{
 
-						MretaS = (perfab.transform.localScale.z * perfab.GetComponent<ColliderSnapData>().itemSize.z / 2);
-						tempScale = (MyRayHit.transform.GetComponent<BoxCollider>().size.z * MyRayHit.transform.localScale.z / 2) * scaleHit + MretaS;
+						prefabHalfSize = (perfab.transform.localScale.z * perfab.GetComponent<ColliderSnapData>().itemSize.z / 2);
+						tempScale = (MyRayHit.transform.GetComponent<BoxCollider>().size.z * MyRayHit.transform.localScale.z / 2) * scaleHit + prefabHalfSize;
 
 					}
 					else if (hd == HitDirection.Left || hd == HitDirection.Right)
 					{
-						MretaS = (perfab.transform.localScale.x * perfab.GetComponent<ColliderSnapData>().itemSize.x / 2);
-						tempScale = ((MyRayHit.transform.GetComponent<BoxCollider>().size.x * MyRayHit.transform.localScale.x / 2) * scaleHit) + MretaS;
+						prefabHalfSize = (perfab.transform.localScale.x * perfab.GetComponent<ColliderSnapData>().itemSize.x / 2);
+						tempScale = ((MyRayHit.transform.GetComponent<BoxCollider>().size.x * MyRayHit.transform.localScale.x / 2) * scaleHit) + prefabHalfSize;
 					}
 					if (snap)
 					{
