@@ -8,7 +8,7 @@ public class testShareMaterial : MonoBehaviour
 
 	public GameObject objData;
 
-	int ii;
+	int loadCount;
 
 	public int materialPos;
 
@@ -76,7 +76,7 @@ public class testShareMaterial : MonoBehaviour
 		{
 			yield break;
 		}
-		ii = ii + 1;
+		loadCount = loadCount + 1;
 		updateMaterialUsed(objData, mat [0]);
 	}
 	void updateMaterialUsed(GameObject gm, Material mat)
@@ -102,7 +102,7 @@ public class testShareMaterial : MonoBehaviour
 		matt = materialUsed [pos];
 		gm.GetComponent<Renderer>().sharedMaterial = matt;
 		GameObject testClone = Instantiate(objData);
-		testClone.transform.position = new Vector3(ii * 1, 0, 0);
+		testClone.transform.position = new Vector3(loadCount * 1, 0, 0);
 		testClone.transform.SetParent(parrr);
 	}
 }
