@@ -51,9 +51,9 @@ public class CheckConnection : MonoBehaviour
           
             if (GameObject.Find("ConnectionOffline") == null)
             {
-                GameObject gg = Instantiate(Resources.Load<GameObject>("ConnectionOffline"));
-                gg.transform.GetChild(0).GetChild(0).GetChild(1).GetComponent<Button>().onClick.AddListener(()=> { checkwww(); });
-                gg.name = "ConnectionOffline";
+                GameObject offlineBanner = Instantiate(Resources.Load<GameObject>("ConnectionOffline"));
+                offlineBanner.transform.GetChild(0).GetChild(0).GetChild(1).GetComponent<Button>().onClick.AddListener(()=> { checkwww(); });
+                offlineBanner.name = "ConnectionOffline";
             }
         }
     }
