@@ -166,12 +166,12 @@ public class favoriteSlotManager : MonoBehaviour
        }
        getingMatDataJsonData.Dispose();
       }
-      AssetBundleRequest newMat = materialManager.matBundle != null ? materialManager.matBundle.LoadAssetAsync(materialName[i]) : null;
-      yield return newMat;
-      if (newMat != null && newMat.asset != null)
+      AssetBundleRequest materialRequest = materialManager.matBundle != null ? materialManager.matBundle.LoadAssetAsync(materialName[i]) : null;
+      yield return materialRequest;
+      if (materialRequest != null && materialRequest.asset != null)
       {
-       favoriteMaterial[i] = newMat.asset as Material;
-       EditorManager.current.materialLibrary.Add(newMat.asset as Material);
+       favoriteMaterial[i] = materialRequest.asset as Material;
+       EditorManager.current.materialLibrary.Add(materialRequest.asset as Material);
       }
      }
     }
@@ -182,8 +182,8 @@ public class favoriteSlotManager : MonoBehaviour
    CancelInvoke("ReloadScene");
    if (string.IsNullOrEmpty(getFavButtonJsonData.error))
    {
-    AssetBundle newdata = getFavButtonJsonData.assetBundle;
-    AssetBundleRequest btnobj = newdata.LoadAssetAsync(componentName[i]);
+    AssetBundle buttonBundle = getFavButtonJsonData.assetBundle;
+    AssetBundleRequest btnobj = buttonBundle.LoadAssetAsync(componentName[i]);
     yield return btnobj;
     if (transform.GetChild(i).childCount > 0)
     {
@@ -191,12 +191,12 @@ public class favoriteSlotManager : MonoBehaviour
     }
     if (btnobj.asset != null)
     {
-     GameObject tempOBJ4 = btnobj.asset as GameObject;
+     GameObject buttonPrefab = btnobj.asset as GameObject;
 
-     if (tempOBJ4.name.Contains("basic") || tempOBJ4.name.Contains("architectural"))
+     if (buttonPrefab.name.Contains("basic") || buttonPrefab.name.Contains("architectural"))
      {
       transform.GetChild(i).GetComponent<Image>().sprite = null;
-      Transform nestedObject = Instantiate(tempOBJ4.transform.GetChild(0),transform.GetChild(i),false);
+      Transform nestedObject = Instantiate(buttonPrefab.transform.GetChild(0),transform.GetChild(i),false);
       if (nestedObject.name.Contains("basic") || nestedObject.name.Contains("architectural"))
       {
        nestedObject.GetComponent<Renderer>().sharedMaterial = favoriteMaterial[i];
@@ -205,11 +205,11 @@ public class favoriteSlotManager : MonoBehaviour
      }
      else
      {
-      transform.GetChild(i).GetComponent<Image>().sprite = tempOBJ4.GetComponent<Image>().sprite;
+      transform.GetChild(i).GetComponent<Image>().sprite = buttonPrefab.GetComponent<Image>().sprite;
       transform.GetChild(i).GetComponent<Image>().type = Image.Type.Simple;
      }
     }
-    newdata.Unload(false);
+    buttonBundle.Unload(false);
    }
    else
    {
@@ -217,10 +217,10 @@ public class favoriteSlotManager : MonoBehaviour
    }
    getFavButtonJsonData.Dispose();
 
-   GameObject tempOBJ5 = EditorManager.current.itemLibrary.Where(x => x.name == componentName[i]).SingleOrDefault();
-   if (tempOBJ5 != null)
+   GameObject libraryItem = EditorManager.current.itemLibrary.Where(x => x.name == componentName[i]).SingleOrDefault();
+   if (libraryItem != null)
    {
-    favoriteComponent[i] = tempOBJ5;
+    favoriteComponent[i] = libraryItem;
     if (i == 0)
     {
      creationManager.component = favoriteComponent[i];
@@ -263,10 +263,10 @@ public class favoriteSlotManager : MonoBehaviour
     CancelInvoke("ReloadScene");
     if (string.IsNullOrEmpty(getingItemDataJsonData.error))
     {
-     AssetBundle newdata2 = getingItemDataJsonData.assetBundle;
-     AssetBundleRequest tempOBJ6 = newdata2.LoadAssetAsync(componentName[i]);
-     yield return tempOBJ6;
-     favoriteComponent[i] = tempOBJ6.asset as GameObject;       
+     AssetBundle itemBundle = getingItemDataJsonData.assetBundle;
+     AssetBundleRequest itemRequest = itemBundle.LoadAssetAsync(componentName[i]);
+     yield return itemRequest;
+     favoriteComponent[i] = itemRequest.asset as GameObject;       
      if(i == 0)
      {
       creationManager.component = favoriteComponent[i];
@@ -279,7 +279,7 @@ public class favoriteSlotManager : MonoBehaviour
        creationManager.materialAddress = "_materials/" + favoriteMaterial[i].name.Split('_')[1] + "/" + favoriteMaterial[i].name;
       }       
      }
-     newdata2.Unload(false);
+     itemBundle.Unload(false);
     }
     else
     {
@@ -556,13 +556,13 @@ public class favoriteSlotManager : MonoBehaviour
   yield return getMatBtnJsonData;
   if (string.IsNullOrEmpty(getMatBtnJsonData.error))
   {
-   AssetBundle newMatData = getMatBtnJsonData.assetBundle;
-   AssetBundleRequest tempMatOBJ = newMatData.LoadAssetAsync<GameObject>(matName);
-   yield return tempMatOBJ;
-   GameObject tempMatOBJ2 = tempMatOBJ.asset as GameObject;
-   panelStore.transform.GetChild(0).GetChild(1).GetChild(0).GetComponent<Image>().sprite = tempMatOBJ2.transform.GetComponent<Image>().sprite;
+   AssetBundle buttonBundle = getMatBtnJsonData.assetBundle;
+   AssetBundleRequest buttonRequest = buttonBundle.LoadAssetAsync<GameObject>(matName);
+   yield return buttonRequest;
+   GameObject materialButton = buttonRequest.asset as GameObject;
+   panelStore.transform.GetChild(0).GetChild(1).GetChild(0).GetComponent<Image>().sprite = materialButton.transform.GetComponent<Image>().sprite;
    panelStore.transform.GetChild(0).GetChild(1).GetChild(0).GetComponent<Image>().preserveAspect = true;
-   newMatData.Unload(false);
+   buttonBundle.Unload(false);
   }
   getMatBtnJsonData.Dispose();
  }
@@ -573,10 +573,10 @@ public class favoriteSlotManager : MonoBehaviour
   {
    categoryComponentData = "furnitures";
   }
-  GameObject tempOBJ7 = EditorManager.current.itemLibrary.Where(x => x.name == componentNameData).SingleOrDefault();
-  if (tempOBJ7 != null)
+  GameObject libraryItem = EditorManager.current.itemLibrary.Where(x => x.name == componentNameData).SingleOrDefault();
+  if (libraryItem != null)
   {
-   favoriteComponent[slotPosData] = tempOBJ7;
+   favoriteComponent[slotPosData] = libraryItem;
    componentName[slotPosData] = favoriteComponent[slotPosData].name;
   }
   else
@@ -595,16 +595,16 @@ public class favoriteSlotManager : MonoBehaviour
    yield return getingItemDataJsonData;
    if (string.IsNullOrEmpty(getingItemDataJsonData.error))
    {
-    AssetBundle newdata2 = getingItemDataJsonData.assetBundle;
-    AssetBundleRequest tempOBJ8 = newdata2.LoadAssetAsync(componentNameData);
-    yield return tempOBJ8;
-    if (tempOBJ8.asset != null)
+    AssetBundle itemBundle = getingItemDataJsonData.assetBundle;
+    AssetBundleRequest itemRequest = itemBundle.LoadAssetAsync(componentNameData);
+    yield return itemRequest;
+    if (itemRequest.asset != null)
     {
-     favoriteComponent[slotPosData] = tempOBJ8.asset as GameObject;
+     favoriteComponent[slotPosData] = itemRequest.asset as GameObject;
      componentName[slotPosData] = favoriteComponent[slotPosData].name;
-     EditorManager.current.itemLibrary.Add(tempOBJ8.asset as GameObject);
+     EditorManager.current.itemLibrary.Add(itemRequest.asset as GameObject);
     }
-    newdata2.Unload(false);
+    itemBundle.Unload(false);
    }
    else
    {
@@ -726,20 +726,20 @@ public class favoriteSlotManager : MonoBehaviour
    }
    File.WriteAllBytes(DataManager.current.saveDataPath + path, wwwDownloadComponent.bytes);
 
-   AssetBundle newdata = wwwDownloadComponent.assetBundle;
-   AssetBundleRequest tempOBJ9 = newdata.LoadAssetAsync(tempComponentNameData);
+   AssetBundle itemBundle = wwwDownloadComponent.assetBundle;
+   AssetBundleRequest itemRequest = itemBundle.LoadAssetAsync(tempComponentNameData);
    Debug.Log("temp component data" + tempComponentNameData);
-   yield return tempOBJ9;
-   if (tempOBJ9.asset != null)
+   yield return itemRequest;
+   if (itemRequest.asset != null)
    {
     if (tempBtnImage != null)
     {
-     favoriteComponent[slotPosData] = tempOBJ9.asset as GameObject;
+     favoriteComponent[slotPosData] = itemRequest.asset as GameObject;
      componentName[slotPosData] = favoriteComponent[slotPosData].name;
     }
-    EditorManager.current.itemLibrary.Add(tempOBJ9.asset as GameObject);
+    EditorManager.current.itemLibrary.Add(itemRequest.asset as GameObject);
    }
-   newdata.Unload(false);
+   itemBundle.Unload(false);
 
    if (tempBtnImage != null)
    {
