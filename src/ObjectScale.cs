@@ -225,25 +225,25 @@ public class ObjectScale : MonoBehaviour
             GizmoObject.SetActive(true);
         }
 
-        Vector3 s = Vector3.one;
+        Vector3 bounds = Vector3.one;
         if (SelectedObject.transform.childCount > 0)
         {
             var coll = SelectedObject.transform.GetChild(0).GetComponent<Collider>();
-            s = coll.bounds.size;
+            bounds = coll.bounds.size;
         }
 
-        float s1 = 1.995f; float s2 = 2.0f; float s3 = 0.203f;
+        float basePosition = 1.995f; float baseSize = 2.0f; float modifier = 0.203f;
 
-        GizmoObject.transform.localPosition = new Vector3(2.074f + (s3 * s.x), GizmoObject.transform.localPosition.y, GizmoObject.transform.localPosition.z);
-        GizmoObject.transform.localScale = new Vector3(GizmoObject.transform.localScale.x, s2 + (s3 * s.x), GizmoObject.transform.localScale.z);
+        GizmoObject.transform.localPosition = new Vector3(2.074f + (modifier * bounds.x), GizmoObject.transform.localPosition.y, GizmoObject.transform.localPosition.z);
+        GizmoObject.transform.localScale = new Vector3(GizmoObject.transform.localScale.x, baseSize + (modifier * bounds.x), GizmoObject.transform.localScale.z);
 
-        x.transform.localPosition = new Vector3(s1  + (s3 * s.x), 0, 0);
-        y.transform.localPosition = new Vector3(0f, s1 + (s3 * s.y), 0);
-        z.transform.localPosition = new Vector3(0f, 0f, s1 + (s3 * s.z));
+        x.transform.localPosition = new Vector3(basePosition  + (modifier * bounds.x), 0, 0);
+        y.transform.localPosition = new Vector3(0f, basePosition + (modifier * bounds.y), 0);
+        z.transform.localPosition = new Vector3(0f, 0f, basePosition + (modifier * bounds.z));
         
-        x.transform.localScale = new Vector3(x.transform.localScale.x, s2 + (s3 * s.x), x.transform.localScale.z);
-        y.transform.localScale = new Vector3(y.transform.localScale.x, s2 + (s3 * s.y), y.transform.localScale.z);
-        z.transform.localScale = new Vector3(z.transform.localScale.x, s2 + (s3 * s.z), z.transform.localScale.z);
+        x.transform.localScale = new Vector3(x.transform.localScale.x, baseSize + (modifier * bounds.x), x.transform.localScale.z);
+        y.transform.localScale = new Vector3(y.transform.localScale.x, baseSize + (modifier * bounds.y), y.transform.localScale.z);
+        z.transform.localScale = new Vector3(z.transform.localScale.x, baseSize + (modifier * bounds.z), z.transform.localScale.z);
 
         if(transformObject.MobileUI != null)
         {
@@ -324,55 +324,55 @@ public class ObjectScale : MonoBehaviour
         }
 
         roundedScale += new Vector3(move.x, move.y, move.z) * 2f;
-        Vector3 pe = roundedScale;
-        float ps = posY;
+        Vector3 newScale = roundedScale;
+        float newPosY = posY;
 
         if (SnapToggle.isOn == true)
         {
-            pe.x = (float)Math.Round(roundedScale.x, MidpointRounding.AwayFromZero);
-            pe.y = (float)Math.Round(roundedScale.y, MidpointRounding.AwayFromZero);
-            pe.z = (float)Math.Round(roundedScale.z, MidpointRounding.AwayFromZero);
+            newScale.x = (float)Math.Round(roundedScale.x, MidpointRounding.AwayFromZero);
+            newScale.y = (float)Math.Round(roundedScale.y, MidpointRounding.AwayFromZero);
+            newScale.z = (float)Math.Round(roundedScale.z, MidpointRounding.AwayFromZero);
 
             if (CurrentAxis == ScaleAxis.ALL)
             {
                 posY += move.x;
-                ps = (float)System.Math.Round(posY * 2, MidpointRounding.AwayFromZero) / 2;
+                newPosY = (float)System.Math.Round(posY * 2, MidpointRounding.AwayFromZero) / 2;
             }
             else if (CurrentAxis == ScaleAxis.Y)
             {
                 posY += move.y;
-                ps = (float)System.Math.Round(posY * 2, MidpointRounding.AwayFromZero) / 2;
+                newPosY = (float)System.Math.Round(posY * 2, MidpointRounding.AwayFromZero) / 2;
             }
         }
         else if (CurrentAxis == ScaleAxis.ALL || CurrentAxis == ScaleAxis.Y)
         {
             posY += CurrentAxis == ScaleAxis.ALL ? move.x : move.y;
-            ps = posY;
+            newPosY = posY;
         }
 
         if (CurrentAxis == ObjectScale.ScaleAxis.ALL)
         {
-            SelectedObject.transform.localScale = new Vector3(pe.x, pe.y, pe.z );
-            SelectedObject.transform.position = new Vector3(SelectedObject.transform.position.x, ps, SelectedObject.transform.position.z);
+            SelectedObject.transform.localScale = new Vector3(newScale.x, newScale.y, newScale.z );
+            SelectedObject.transform.position = new Vector3(SelectedObject.transform.position.x, newPosY, SelectedObject.transform.position.z);
             GizmoObject.transform.localPosition += new Vector3(move.x / 2, 0f, 0f);
             GizmoObject.transform.localScale += new Vector3(0f, move.x / 2, 0f);
         }
         else if (CurrentAxis == ObjectScale.ScaleAxis.X)
         {
-            SelectedObject.transform.localScale = new Vector3(pe.x, SelectedObject.transform.localScale.y, SelectedObject.transform.localScale.z );
+            SelectedObject.transform.localScale = new Vector3(newScale.x, SelectedObject.transform.localScale.y, SelectedObject.transform.localScale.z );
             x.transform.localPosition += new Vector3(move.x / 2, 0f, 0f);
             x.transform.localScale += new Vector3(0f, move.x / 2, 0f);
         }
         else if (CurrentAxis == ObjectScale.ScaleAxis.Y)
         {
-            SelectedObject.transform.localScale = new Vector3(SelectedObject.transform.localScale.x, pe.y, SelectedObject.transform.localScale.z);
-            SelectedObject.transform.position = new Vector3(SelectedObject.transform.position.x, ps, SelectedObject.transform.position.z);
+            SelectedObject.transform.localScale = new Vector3(SelectedObject.transform.localScale.x, newScale.y, SelectedObject.transform.localScale.z);
+            SelectedObject.transform.position = new Vector3(SelectedObject.transform.position.x, newPosY, SelectedObject.transform.position.z);
             y.transform.localPosition += new Vector3(0f, move.y / 2, 0f);
             y.transform.localScale += new Vector3(0f, move.y / 2, 0f);
         }
         else if (CurrentAxis == ObjectScale.ScaleAxis.Z)
         {
-            SelectedObject.transform.localScale = new Vector3(SelectedObject.transform.localScale.x, SelectedObject.transform.localScale.y, pe.z );
+            SelectedObject.transform.localScale = new Vector3(SelectedObject.transform.localScale.x, SelectedObject.transform.localScale.y, newScale.z );
             z.transform.localPosition += new Vector3(0f, 0f, move.z / 2);
             z.transform.localScale += new Vector3(0f, move.z / 2, 0f);
         }
@@ -412,55 +412,55 @@ public class ObjectScale : MonoBehaviour
         }
 
         roundedScale += new Vector3(move.x, move.y, move.z) * 2f;
-        Vector3 pe = roundedScale;
-        float ps = posY;
+        Vector3 newScale = roundedScale;
+        float newPosY = posY;
 
         if (SnapToggle.isOn == true)
         {
-            pe.x = (float)Math.Round(roundedScale.x, MidpointRounding.AwayFromZero);
-            pe.y = (float)Math.Round(roundedScale.y, MidpointRounding.AwayFromZero);
-            pe.z = (float)Math.Round(roundedScale.z, MidpointRounding.AwayFromZero);
+            newScale.x = (float)Math.Round(roundedScale.x, MidpointRounding.AwayFromZero);
+            newScale.y = (float)Math.Round(roundedScale.y, MidpointRounding.AwayFromZero);
+            newScale.z = (float)Math.Round(roundedScale.z, MidpointRounding.AwayFromZero);
 
             if (CurrentAxis == ScaleAxis.ALL)
             {
                 posY += move.x;
-                ps = (float)System.Math.Round(posY * 2, MidpointRounding.AwayFromZero) / 2;
+                newPosY = (float)System.Math.Round(posY * 2, MidpointRounding.AwayFromZero) / 2;
             }
             else if (CurrentAxis == ScaleAxis.Y)
             {
                 posY += move.y;
-                ps = (float)System.Math.Round(posY * 2, MidpointRounding.AwayFromZero) / 2;
+                newPosY = (float)System.Math.Round(posY * 2, MidpointRounding.AwayFromZero) / 2;
             }
         }
         else if (CurrentAxis == ScaleAxis.ALL || CurrentAxis == ScaleAxis.Y)
         {
             posY += CurrentAxis == ScaleAxis.ALL ? move.x : move.y;
-            ps = posY;
+            newPosY = posY;
         }
 
         if (CurrentAxis == ObjectScale.ScaleAxis.ALL)
         {
-            SelectedObject.transform.localScale = new Vector3(pe.x, pe.y, pe.z);
-            SelectedObject.transform.position = new Vector3(SelectedObject.transform.position.x, ps, SelectedObject.transform.position.z);
+            SelectedObject.transform.localScale = new Vector3(newScale.x, newScale.y, newScale.z);
+            SelectedObject.transform.position = new Vector3(SelectedObject.transform.position.x, newPosY, SelectedObject.transform.position.z);
             GizmoObject.transform.localPosition += new Vector3(move.x / 2, 0f, 0f);
             GizmoObject.transform.localScale += new Vector3(0f, move.x / 2, 0f);
         }
         else if (CurrentAxis == ObjectScale.ScaleAxis.X)
         {
-            SelectedObject.transform.localScale = new Vector3(pe.x, SelectedObject.transform.localScale.y, SelectedObject.transform.localScale.z);
+            SelectedObject.transform.localScale = new Vector3(newScale.x, SelectedObject.transform.localScale.y, SelectedObject.transform.localScale.z);
             x.transform.localPosition += new Vector3(move.x / 2, 0f, 0f);
             x.transform.localScale += new Vector3(0f, move.x / 2, 0f);
         }
         else if (CurrentAxis == ObjectScale.ScaleAxis.Y)
         {
-            SelectedObject.transform.localScale = new Vector3(SelectedObject.transform.localScale.x, pe.y, SelectedObject.transform.localScale.z);
-            SelectedObject.transform.position = new Vector3(SelectedObject.transform.position.x, ps, SelectedObject.transform.position.z);
+            SelectedObject.transform.localScale = new Vector3(SelectedObject.transform.localScale.x, newScale.y, SelectedObject.transform.localScale.z);
+            SelectedObject.transform.position = new Vector3(SelectedObject.transform.position.x, newPosY, SelectedObject.transform.position.z);
             y.transform.localPosition += new Vector3(0f, move.y / 2, 0f);
             y.transform.localScale += new Vector3(0f, move.y / 2, 0f);
         }
         else if (CurrentAxis == ObjectScale.ScaleAxis.Z)
         {
-            SelectedObject.transform.localScale = new Vector3(SelectedObject.transform.localScale.x, SelectedObject.transform.localScale.y, pe.z);
+            SelectedObject.transform.localScale = new Vector3(SelectedObject.transform.localScale.x, SelectedObject.transform.localScale.y, newScale.z);
             z.transform.localPosition += new Vector3(0f, 0f, move.z / 2);
             z.transform.localScale += new Vector3(0f, move.z / 2, 0f);
         }
@@ -481,17 +481,17 @@ public class ObjectScale : MonoBehaviour
         origt.parent = GizmoObject.transform;
         origt.localPosition = new Vector3(0f, -1.077848f, 0f);
 
-        float s1 = 1.995f; float s2 = 2.0f; float s3 = 0.203f;
+        float basePosition = 1.995f; float baseSize = 2.0f; float modifier = 0.203f;
 
-        GizmoObject.transform.localPosition = new Vector3(2.074f + (s3 * size.x), GizmoObject.transform.localPosition.y, GizmoObject.transform.localPosition.z);
-        GizmoObject.transform.localScale = new Vector3(GizmoObject.transform.localScale.x, s2 + (s3 * size.x), GizmoObject.transform.localScale.z);
+        GizmoObject.transform.localPosition = new Vector3(2.074f + (modifier * size.x), GizmoObject.transform.localPosition.y, GizmoObject.transform.localPosition.z);
+        GizmoObject.transform.localScale = new Vector3(GizmoObject.transform.localScale.x, baseSize + (modifier * size.x), GizmoObject.transform.localScale.z);
 
-        x.transform.localPosition = new Vector3(s1  + (s3 * size.x), 0, 0);
-        y.transform.localPosition = new Vector3(0f, s1 + (s3 * size.y), 0);
-        z.transform.localPosition = new Vector3(0f, 0f, s1 + (s3 * size.z));
+        x.transform.localPosition = new Vector3(basePosition  + (modifier * size.x), 0, 0);
+        y.transform.localPosition = new Vector3(0f, basePosition + (modifier * size.y), 0);
+        z.transform.localPosition = new Vector3(0f, 0f, basePosition + (modifier * size.z));
 
-        x.transform.localScale = new Vector3(x.transform.localScale.x, s2 + (s3 * size.x), x.transform.localScale.z);
-        y.transform.localScale = new Vector3(y.transform.localScale.x, s2 + (s3 * size.y), y.transform.localScale.z);
-        z.transform.localScale = new Vector3(z.transform.localScale.x, s2 + (s3 * size.z), z.transform.localScale.z);
+        x.transform.localScale = new Vector3(x.transform.localScale.x, baseSize + (modifier * size.x), x.transform.localScale.z);
+        y.transform.localScale = new Vector3(y.transform.localScale.x, baseSize + (modifier * size.y), y.transform.localScale.z);
+        z.transform.localScale = new Vector3(z.transform.localScale.x, baseSize + (modifier * size.z), z.transform.localScale.z);
     }
 }
