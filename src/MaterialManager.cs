@@ -138,17 +138,17 @@ public class MaterialManager : MonoBehaviour
                     {
                         matLimit = UserInventoryManager.current.countItemLimit(requestButton.allAssets[i].name);
                     }
-                    GameObject gm = Instantiate(requestButton.allAssets[i] as GameObject);
-                    gm.name = requestButton.allAssets[i].name;
-                    gm.transform.SetParent(materialContainer);
-                    gm.transform.localPosition = Vector3.zero;
-                    gm.transform.localScale = Vector3.one * 0.9f;
-                    gm.gameObject.AddComponent<MaterialInvoker>();
+                    GameObject button = Instantiate(requestButton.allAssets[i] as GameObject);
+                    button.name = requestButton.allAssets[i].name;
+                    button.transform.SetParent(materialContainer);
+                    button.transform.localPosition = Vector3.zero;
+                    button.transform.localScale = Vector3.one * 0.9f;
+                    button.gameObject.AddComponent<MaterialInvoker>();
 
                     //search material
                     AssetBundleRequest requestMaterial = matBundle.LoadAssetAsync(requestButton.allAssets[i].name);
                     yield return requestMaterial;
-                    gm.gameObject.GetComponent<MaterialInvoker>().material = requestMaterial.asset as Material;
+                    button.gameObject.GetComponent<MaterialInvoker>().material = requestMaterial.asset as Material;
                     if (materialSelected == null)
                     {
                         materialSelected = requestMaterial.asset as Material;
@@ -156,29 +156,29 @@ public class MaterialManager : MonoBehaviour
 
                     if (UserInventoryManager.current != null && matLimit >= 0)
                     {
-                        Transform child = Instantiate(limitImage, gm.transform,false);
+                        Transform child = Instantiate(limitImage, button.transform,false);
                         EditorManager.current.UpdateLimitItem(matLimit, child);
-                        if (matLimit == 0 && gm.GetComponent<Image>()!=null)
+                        if (matLimit == 0 && button.GetComponent<Image>()!=null)
                         {
-                            gm.GetComponent<Image>().color = new Color32((byte)255, (byte)255, (byte)255, (byte)125);
+                            button.GetComponent<Image>().color = new Color32(255, 255, 255, 125);
                         }
                     }
                     if (ExtraPanel != null)
                     {
-                        GameObject gm2 = Instantiate(requestButton.allAssets[i] as GameObject);
-                        gm2.name = requestButton.allAssets[i].name;
-                        gm2.transform.SetParent(ExtraPanel);
-                        gm2.transform.localPosition = Vector3.zero;
-                        gm2.transform.localScale = Vector3.one * 0.9f;
-                        gm2.gameObject.AddComponent<MaterialInvoker>();
-                        gm2.gameObject.GetComponent<MaterialInvoker>().material = requestMaterial.asset as Material;
+                        GameObject extraButton = Instantiate(requestButton.allAssets[i] as GameObject);
+                        extraButton.name = requestButton.allAssets[i].name;
+                        extraButton.transform.SetParent(ExtraPanel);
+                        extraButton.transform.localPosition = Vector3.zero;
+                        extraButton.transform.localScale = Vector3.one * 0.9f;
+                        extraButton.gameObject.AddComponent<MaterialInvoker>();
+                        extraButton.gameObject.GetComponent<MaterialInvoker>().material = requestMaterial.asset as Material;
                         if (materialSelected == null)
                         {
                             materialSelected = requestMaterial.asset as Material;
                         }
                         if (UserInventoryManager.current != null && matLimit >= 0)
                         {
-                            Transform child = Instantiate(limitImage, gm2.transform,false);
+                            Transform child = Instantiate(limitImage, extraButton.transform,false);
                             EditorManager.current.UpdateLimitItem(matLimit, child);
                         }
                     }
