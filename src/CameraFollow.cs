@@ -38,7 +38,7 @@ public class CameraFollow : MonoBehaviour
             if (currentIndex != childNumber)
             {
                 currentIndex = childNumber;
-                var moveTween = TweenFactory.Tween
+                TweenFactory.Tween
                     (
                      transform.position,
                      transform.position,

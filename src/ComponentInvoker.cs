@@ -24,7 +24,6 @@ public class ComponentInvoker : MonoBehaviour , IPointerUpHandler, ISelectHandle
         if (eventData.dragging == false)
         {
             OnSelect(eventData);
-            string compName = transform.name;
             creationManager.CreationModeSelector("create");
             creationManager.CreationModeSelector("create");
 

@@ -160,7 +160,7 @@ public class ComponentsManager : MonoBehaviour,ISelectHandler
 
                     if (!System.IO.File.Exists(DataManager.current.saveDataPath + DataManager.current.pathPlatform + "/" + category + "/" + btn.transform.name + ".drameren"))
                     {
-                        Transform statusDownload = Instantiate(downloadStatus, btn.transform.position, Quaternion.identity, btn.transform);
+                        Instantiate(downloadStatus, btn.transform.position, Quaternion.identity, btn.transform);
                     }
 
                 }

@@ -76,7 +76,7 @@ public class ViewGizmo : MonoBehaviour
             Ray ray = UICamera.ScreenPointToRay(Input.mousePosition);
             RaycastHit hit;
 
-            if (Physics.Raycast(ray, out hit, Mathf.Infinity, (int)TargetMask))
+            if (Physics.Raycast(ray, out hit, Mathf.Infinity, TargetMask))
             {
                 if (hit.collider.gameObject.name.Contains("viewGizmo"))
                 {
@@ -102,7 +102,7 @@ public class ViewGizmo : MonoBehaviour
                     Ray ray = UICamera.ScreenPointToRay(Input.GetTouch(0).position);
                     RaycastHit hit;
 
-                    if (Physics.Raycast(ray, out hit, Mathf.Infinity, (int)TargetMask))
+                    if (Physics.Raycast(ray, out hit, Mathf.Infinity, TargetMask))
                     {
                         if (hit.collider.gameObject.name.Contains("viewGizmo"))
                         {
