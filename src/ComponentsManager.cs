@@ -34,7 +34,7 @@ public class ComponentsManager : MonoBehaviour,ISelectHandler
     string lastStateComponent;
     Transform limitImage;
 
-    public Object[] gmm;
+    public Object[] buttonAssets;
     // Start is called before the first frame update
     bool tablet = true;
     void Start()
@@ -110,7 +110,7 @@ public class ComponentsManager : MonoBehaviour,ISelectHandler
             var requestButtonCOmponent = bundleComp.LoadAllAssetsAsync();
             yield return requestButtonCOmponent;
 
-            gmm = requestButtonCOmponent.allAssets;
+            buttonAssets = requestButtonCOmponent.allAssets;
 
             if (category == "furnitures")
             {

@@ -566,11 +566,11 @@ public class EditorManager : MonoBehaviour
         UserInventoryManager.current.UpdateAllLimitCreation();
     }
 
-    void DeleteDuplicates(List<string> go)
+    void DeleteDuplicates(List<string> objectNames)
     {
-        for (int oo = 0; oo < go.Count; oo++)
+        for (int oo = 0; oo < objectNames.Count; oo++)
         {
-            deleteObject(go[oo]);
+            deleteObject(objectNames[oo]);
         }
         UserInventoryManager.current.UpdateAllLimitCreation();
     }

@@ -19,12 +19,12 @@ public class NoPrefabBox : MonoBehaviour {
 		photonCreator = FindObjectOfType<PhotonCreator> ();
 		faveSlotManager = FindObjectOfType<favoriteSlotManager> ();
 	}
-	public void SaveData(string name,string material,Vector3 position,string nameGameObject,int id1,Vector3 size,Vector3 rotation){
+	public void SaveData(string name,string material,Vector3 position,string nameGameObject,int id,Vector3 size,Vector3 rotation){
 		nameObject = name;
 		materialName = material;
 		positionObject = position;
 		gameObjectName = nameGameObject;
-		viewID = id1;
+		viewID = id;
 		rotationObject = rotation;
 		sizeObject = size;
 		StartCoroutine (DownloadPrefab ());
