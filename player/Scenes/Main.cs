@@ -40,7 +40,6 @@ namespace GamePlayer
             return badge;
         }
 
-        // Sets an inspector field, private ones ([SerializeField]) too.
         static RectTransform Rect(string name, Transform parent) { return (RectTransform)Ui(name, parent).transform; }
         static Toggle Toggle(string name, Transform parent, Action<bool> onChange = null)
         {
