@@ -2,48 +2,34 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 
-// Token: 0x02000002 RID: 2
 public class ExploreRoomObject : MonoBehaviour
 {
-	// Token: 0x04000002 RID: 2
 	public bool Published = true;
 
-	// Token: 0x04000003 RID: 3
 	public Image Thumbnail;
 
-	// Token: 0x04000004 RID: 4
 	public ExploreProject Data;
 
-	// Token: 0x04000005 RID: 5
 	public TextMeshProUGUI LikeCount;
 
-	// Token: 0x04000006 RID: 6
 	public TextMeshProUGUI CommentCount;
 
-	// Token: 0x04000007 RID: 7
 	public Text HostName;
 
-	// Token: 0x04000008 RID: 8
 	public Text Description;
 
-	// Token: 0x04000009 RID: 9
 	public Image LikeImage;
 
-	// Token: 0x0400000A RID: 10
 	public Image CreatorPicture;
 
-	// Token: 0x0400000B RID: 11
 	[SerializeField]
 	private Color LikeButtonColor;
 
-	// Token: 0x0400000C RID: 12
 	[SerializeField]
 	private Color InitLikeButtonColor = Color.white;
 
-	// Token: 0x0400000D RID: 13
 	public bool ThumbnailLoaded;
 
-	// Token: 0x0400000E RID: 14
 	public int TextDisplayLength;
 
 	private bool Liking;
