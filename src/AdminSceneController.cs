@@ -150,7 +150,7 @@ public class AdminSceneController : MonoBehaviour
         MenuController.ChangeMenu(2);
         Loading.SetActive(true);
 
-        SearchTitle.text = "Projects by : " + "\"" + ((TMP_Text)userObject.Username).text +"\"";
+        SearchTitle.text = "Projects by : " + "\"" + userObject.Username.text +"\"";
         CurrentState = MenuState.USERPROJECT;
     }
 
