@@ -92,7 +92,6 @@ public class RoomObject : MonoBehaviour, IPointerDownHandler, IPointerUpHandler 
 
         Sprite sprite = Sprite.Create(texture, rect, new Vector2(0, 0), 1);
         RoomImage.sprite = sprite;
-        RectTransform imageRT = RoomImage.GetComponent<RectTransform>();
     }
 
     public void SetCurrentRoom() {
