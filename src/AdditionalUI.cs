@@ -70,16 +70,14 @@ public class AdditionalUI : MonoBehaviour {
 
 	public void HidePanel() {
 		for (int i = 0; i < HideShowPanels.Length; i++) {
-            int ii = i;
-            HideShowPanels[ii].DOAnchorPos(HidePanelPositions[ii], 0.5f).SetEase(Ease.OutQuint);
+            HideShowPanels[i].DOAnchorPos(HidePanelPositions[i], 0.5f).SetEase(Ease.OutQuint);
 		}
         MaterialTransform.DOAnchorPos(ShowMatPosition, 0.5f).SetEase(Ease.OutQuint);
 	}
 
 	public void ShowPanel() {
 		for (int i = 0; i < HideShowPanels.Length; i++) {
-            int ii = i;
-            HideShowPanels[ii].DOAnchorPos(ShowPanelPositions[ii], 0.5f).SetEase(Ease.OutQuint);
+            HideShowPanels[i].DOAnchorPos(ShowPanelPositions[i], 0.5f).SetEase(Ease.OutQuint);
 		}
         MaterialTransform.DOAnchorPos(HideMatPosition, 0.5f).SetEase(Ease.OutQuint);
         if (MaterialPanel != null) MaterialPanel.DOAnchorPos(HideMatPanelPosition, 0.5f).SetEase(Ease.OutQuint);
