@@ -52,13 +52,13 @@ public class AdditionalUI : MonoBehaviour {
 
     public void ToggleMaterial() {
         showingMaterial = !showingMaterial;
-        Vector2 ttar;
+        Vector2 targetPosition;
         if (showingMaterial == true) {
-            ttar = ShowMatPanelPosition;
+            targetPosition = ShowMatPanelPosition;
         } else {
-            ttar = HideMatPanelPosition;
+            targetPosition = HideMatPanelPosition;
         }
-        MaterialPanel.DOAnchorPos(ttar, 0.5f).SetEase(Ease.OutQuint);
+        MaterialPanel.DOAnchorPos(targetPosition, 0.5f).SetEase(Ease.OutQuint);
     }
 
     public void HideMaterial() {
