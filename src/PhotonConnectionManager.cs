@@ -246,11 +246,9 @@ public class PhotonConnectionManager : Photon.PunBehaviour
         previousRoom = PhotonNetwork.room.Name;
         PlayerPrefs.SetString(previousRoomPlayerPrefKey, previousRoom);
         
-        var playrzz = PhotonNetwork.playerList;
-
-        foreach (var pl in playrzz)
+        foreach (var player in PhotonNetwork.playerList)
         {
-            Debug.Log(pl.NickName);
+            Debug.Log(player.NickName);
         }
 
         if (SceneManager.GetActiveScene().name != "Main")
