@@ -60,9 +60,9 @@ public class UserProfile : MonoBehaviour
         if (tex != null)
         {
             Rect rect = new Rect(0, 0, tex.width, tex.height);
-            Sprite test1 = Sprite.Create(tex, rect, new Vector2(0, 0), 1);
-            Photo.sprite = test1;
-            DetailPagePhoto.sprite = test1;
+            Sprite sprite = Sprite.Create(tex, rect, new Vector2(0, 0), 1);
+            Photo.sprite = sprite;
+            DetailPagePhoto.sprite = sprite;
         }
     }
 
