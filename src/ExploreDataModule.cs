@@ -126,8 +126,8 @@ public class ExploreDataModule : DataModule
 	public void GetFeaturedProjects(int limit)
 	{
 		ExploreProjects.Clear();
-		Query limitToFirst = dataReference.Child("explore-featured").LimitToFirst(limit);
-		limitToFirst.GetValueAsync().ContinueWith(delegate(Task<DataSnapshot> task)
+		Query query = dataReference.Child("explore-featured").LimitToFirst(limit);
+		query.GetValueAsync().ContinueWith(delegate(Task<DataSnapshot> task)
 		{
 			if (!task.IsFaulted && task.IsCompleted)
 			{
@@ -253,14 +253,14 @@ public class ExploreDataModule : DataModule
 				{
 					if (task.IsCompleted)
 					{
-						bool liked2 = false;
+						bool liked = false;
 						if (!string.IsNullOrEmpty(task.Result.GetRawJsonValue()))
 						{
-							liked2 = true;
+							liked = true;
 						}
 						if (OnGetProjectLikeEvent != null)
 						{
-							OnGetProjectLikeEvent.Invoke(ExploreProjects[currentIndex].ID, liked2);
+							OnGetProjectLikeEvent.Invoke(ExploreProjects[currentIndex].ID, liked);
 						}
 					}
 				}, TaskScheduler.FromCurrentSynchronizationContext());
@@ -275,14 +275,14 @@ public class ExploreDataModule : DataModule
 			{
 				if (task.IsCompleted)
 				{
-					bool liked2 = false;
+					bool liked = false;
 					if (!string.IsNullOrEmpty(task.Result.GetRawJsonValue()))
 					{
-						liked2 = true;
+						liked = true;
 					}
 					if (OnGetProjectLikeEvent != null)
 					{
-						OnGetProjectLikeEvent.Invoke(projectID, liked2);
+						OnGetProjectLikeEvent.Invoke(projectID, liked);
 					}
 				}
 			}, TaskScheduler.FromCurrentSynchronizationContext());
@@ -853,23 +853,22 @@ public class ExploreDataModule : DataModule
 				else if (task.IsCompleted)
 				{
 					DataSnapshot result = task.Result;
-					string empty = string.Empty;
+					string pictureUrl = string.Empty;
 					if (result.HasChild("ProfilePictureURL"))
 					{
-						empty = result.Child("ProfilePictureURL").Value.ToString();
+						pictureUrl = result.Child("ProfilePictureURL").Value.ToString();
 					}
 					else if (result.HasChild("FacebookID"))
 					{
-						empty = "http://graph.facebook.com/" + result.Child("FacebookID").Value.ToString() + "/picture?type=square";
+						pictureUrl = "http://graph.facebook.com/" + result.Child("FacebookID").Value.ToString() + "/picture?type=square";
 					}
 					else
 					{
-						empty = string.Empty;
+						pictureUrl = string.Empty;
 					}
-					string empty2 = string.Empty;
-					empty2 = ((!(result.HasChild("Username") && !string.IsNullOrEmpty(result.Child("Username").Value.ToString()))) ? ((!result.HasChild("Name")) ? "Someone" : result.Child("Name").Value.ToString()) : result.Child("Username").Value.ToString());
-					notif.Message = empty2 + notif.Message;
-					Backend.Instance.StartCoroutine(LoadProfilePicture(empty, notif));
+					string senderName = ((!(result.HasChild("Username") && !string.IsNullOrEmpty(result.Child("Username").Value.ToString()))) ? ((!result.HasChild("Name")) ? "Someone" : result.Child("Name").Value.ToString()) : result.Child("Username").Value.ToString());
+					notif.Message = senderName + notif.Message;
+					Backend.Instance.StartCoroutine(LoadProfilePicture(pictureUrl, notif));
 				}
 			}, TaskScheduler.FromCurrentSynchronizationContext());
 	}
@@ -1004,13 +1003,13 @@ public class ExploreDataModule : DataModule
 					else if (task.IsCompleted)
 					{
 						DataSnapshot result = task.Result;
-						string empty = string.Empty;
+						string oldestTime = string.Empty;
 						foreach (DataSnapshot child in result.Children)
 						{
 							json.data.Add(new JsonData(child.Key.ToString(), child.Child("thumbnailURL").Value.ToString(), child.Child("publishTime").Value.ToString()));
-							if (string.IsNullOrEmpty(empty))
+							if (string.IsNullOrEmpty(oldestTime))
 							{
-								empty = child.Child("publishTime").Value.ToString();
+								oldestTime = child.Child("publishTime").Value.ToString();
 							}
 							if (!publishedProjectData.ContainsKey(child.Key.ToString()))
 							{
@@ -1019,7 +1018,7 @@ public class ExploreDataModule : DataModule
 						}
 						if (json.data.Count > 0)
 						{
-							FreshPageIDPagination = empty;
+							FreshPageIDPagination = oldestTime;
 							json.data.Reverse();
 						}
 						if (OnExploreProjectsRetrieved != null)
@@ -1043,23 +1042,23 @@ public class ExploreDataModule : DataModule
 				}
 				else if (task.IsCompleted)
 				{
-					DataSnapshot result2 = task.Result;
-					string empty2 = string.Empty;
-					foreach (DataSnapshot child2 in result2.Children)
+					DataSnapshot result = task.Result;
+					string oldestTime = string.Empty;
+					foreach (DataSnapshot child in result.Children)
 					{
-						json.data.Add(new JsonData(child2.Key.ToString(), child2.Child("thumbnailURL").Value.ToString(), child2.Child("publishTime").Value.ToString()));
-						if (string.IsNullOrEmpty(empty2))
+						json.data.Add(new JsonData(child.Key.ToString(), child.Child("thumbnailURL").Value.ToString(), child.Child("publishTime").Value.ToString()));
+						if (string.IsNullOrEmpty(oldestTime))
 						{
-							empty2 = child2.Child("publishTime").Value.ToString();
+							oldestTime = child.Child("publishTime").Value.ToString();
 						}
-						if (!publishedProjectData.ContainsKey(child2.Key.ToString()))
+						if (!publishedProjectData.ContainsKey(child.Key.ToString()))
 						{
-							publishedProjectData.Add(child2.Key.ToString(), child2.Child("publishTime").Value.ToString());
+							publishedProjectData.Add(child.Key.ToString(), child.Child("publishTime").Value.ToString());
 						}
 					}
 					if (json.data.Count > 0)
 					{
-						FreshPageIDPagination = empty2;
+						FreshPageIDPagination = oldestTime;
 						json.data.Reverse();
 					}
 					if (OnExploreProjectsRetrieved != null)
@@ -1088,26 +1087,26 @@ public class ExploreDataModule : DataModule
 					else if (task.IsCompleted)
 					{
 						DataSnapshot result = task.Result;
-						string empty = string.Empty;
+						string oldestTime = string.Empty;
 						foreach (DataSnapshot child in result.Children)
 						{
 							if (child.HasChild("ID") && child.HasChild("thumbnail") && !string.IsNullOrEmpty(child.Child("thumbnail").Value.ToString()) && child.HasChild("CreatedTime") && child.HasChild("Published") && (bool)child.Child("Published").Value)
 							{
-								string text = child.Child("thumbnail").Value.ToString();
+								string thumbnailUrl = child.Child("thumbnail").Value.ToString();
 								if (child.HasChild("PublishedThumbnail"))
 								{
-									text = child.Child("PublishedThumbnail").Value.ToString();
+									thumbnailUrl = child.Child("PublishedThumbnail").Value.ToString();
 								}
-								json.data.Add(new JsonData(child.Child("ID").Value.ToString(), text));
-								if (string.IsNullOrEmpty(empty))
+								json.data.Add(new JsonData(child.Child("ID").Value.ToString(), thumbnailUrl));
+								if (string.IsNullOrEmpty(oldestTime))
 								{
-									empty = child.Child("CreatedTime").Value.ToString();
+									oldestTime = child.Child("CreatedTime").Value.ToString();
 								}
 							}
 						}
 						if (json.data.Count > 0)
 						{
-							FreshPageIDPagination = empty;
+							FreshPageIDPagination = oldestTime;
 							json.data.Reverse();
 						}
 						if (OnExploreProjectsRetrieved != null)
@@ -1129,27 +1128,27 @@ public class ExploreDataModule : DataModule
 				}
 				else if (task.IsCompleted)
 				{
-					DataSnapshot result2 = task.Result;
-					string empty2 = string.Empty;
-					foreach (DataSnapshot child2 in result2.Children)
+					DataSnapshot result = task.Result;
+					string oldestTime = string.Empty;
+					foreach (DataSnapshot child in result.Children)
 					{
-						if (child2.HasChild("ID") && child2.HasChild("thumbnail") && !string.IsNullOrEmpty(child2.Child("thumbnail").Value.ToString()) && child2.HasChild("CreatedTime") && child2.HasChild("Published") && (bool)child2.Child("Published").Value)
+						if (child.HasChild("ID") && child.HasChild("thumbnail") && !string.IsNullOrEmpty(child.Child("thumbnail").Value.ToString()) && child.HasChild("CreatedTime") && child.HasChild("Published") && (bool)child.Child("Published").Value)
 						{
-							string text2 = child2.Child("thumbnail").Value.ToString();
-							if (child2.HasChild("PublishedThumbnail"))
+							string thumbnailUrl = child.Child("thumbnail").Value.ToString();
+							if (child.HasChild("PublishedThumbnail"))
 							{
-								text2 = child2.Child("PublishedThumbnail").Value.ToString();
+								thumbnailUrl = child.Child("PublishedThumbnail").Value.ToString();
 							}
-							json.data.Add(new JsonData(child2.Child("ID").Value.ToString(), text2));
-							if (string.IsNullOrEmpty(empty2))
+							json.data.Add(new JsonData(child.Child("ID").Value.ToString(), thumbnailUrl));
+							if (string.IsNullOrEmpty(oldestTime))
 							{
-								empty2 = child2.Child("CreatedTime").Value.ToString();
+								oldestTime = child.Child("CreatedTime").Value.ToString();
 							}
 						}
 					}
 					if (json.data.Count > 0)
 					{
-						FreshPageIDPagination = empty2;
+						FreshPageIDPagination = oldestTime;
 						json.data.Reverse();
 					}
 					if (OnExploreProjectsRetrieved != null)
