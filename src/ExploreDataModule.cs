@@ -304,8 +304,7 @@ public class ExploreDataModule : DataModule
 			}
 			else
 			{
-				Texture2D texture = new Texture2D(www.texture.width, www.texture.height, TextureFormat.DXT1, false);
-				texture = ((!(www.texture == null)) ? www.texture : Backend.Instance.DefaultPhotoProfile.texture);
+				Texture2D texture = ((www.texture != null) ? www.texture : Backend.Instance.DefaultPhotoProfile.texture);
 				Sprite sprite = DramerenUtility.ConvertTexture2DToSprite(texture);
 				if (OnThumbnailRetrieved != null)
 				{
@@ -557,11 +556,9 @@ public class ExploreDataModule : DataModule
 				{
 					DataSnapshot result = task.Result;
 					List<ExploreComment> list = new List<ExploreComment>();
-					DataSnapshot[] array = result.Children.ToArray();
-					foreach (DataSnapshot dataSnapshot in array)
+					foreach (DataSnapshot dataSnapshot in result.Children)
 					{
-						ExploreComment item = new ExploreComment();
-						item = JsonUtility.FromJson<ExploreComment>(dataSnapshot.GetRawJsonValue());
+						ExploreComment item = JsonUtility.FromJson<ExploreComment>(dataSnapshot.GetRawJsonValue());
 						list.Add(item);
 					}
 					Backend.Instance.StartCoroutine(GetName(projectID, list));
@@ -672,7 +669,6 @@ public class ExploreDataModule : DataModule
 	public void InitExplorePage()
 	{
 		UnityEngine.Debug.Log("cuy");
-		DatabaseReference reference = FirebaseDatabase.DefaultInstance.GetReference("explore-featured");
 		dataReference.Child("explore-featured").Child("big-1").Child("like")
 			.RunTransaction((MutableData mutableData) =>
 			{
@@ -772,7 +768,7 @@ public class ExploreDataModule : DataModule
 
 	public void AddNotification(string targetUserID, string message, string projectID)
 	{
-		if (!(targetUserID == Backend.Instance.CurrentUser.UserId))
+		if (targetUserID != Backend.Instance.CurrentUser.UserId)
 		{
 			Dictionary<string, object> dictionary = new Dictionary<string, object>();
 			dictionary.Add("message", message);
@@ -806,8 +802,7 @@ public class ExploreDataModule : DataModule
 			UnityEngine.Debug.LogError(args.DatabaseError.Message);
 			return;
 		}
-		object[] parameters = new object[1] { args.Snapshot.GetRawJsonValue() };
-		UnityEngine.Debug.Log(string.Format("{0}", parameters));
+		UnityEngine.Debug.Log(string.Format("{0}", args.Snapshot.GetRawJsonValue()));
 		DataSnapshot snapshot = args.Snapshot;
 		Notification notif = new Notification();
 		notif.ID = snapshot.Key;
@@ -888,8 +883,7 @@ public class ExploreDataModule : DataModule
 			yield return www;
 			if (string.IsNullOrEmpty(www.error))
 			{
-				Texture2D texture = new Texture2D(www.texture.width, www.texture.height, TextureFormat.DXT1, false);
-				texture = ((!(www.texture == null)) ? www.texture : Backend.Instance.DefaultPhotoProfile.texture);
+				Texture2D texture = ((www.texture != null) ? www.texture : Backend.Instance.DefaultPhotoProfile.texture);
 				notif.NotifImage = DramerenUtility.ConvertTexture2DToSprite(texture);
 			}
 			if (OnNotificationAdded != null)
