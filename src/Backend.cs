@@ -100,7 +100,7 @@ public class Backend : MonoBehaviour {
         _UserDataModule.FBSignOut();
     }
 
-    static string ErrorOf(System.Threading.Tasks.Task task) {
+    static string ErrorOf(Task task) {
         if (task.Exception == null) return "Cancelled.";
         return task.Exception.GetBaseException().Message;
     }

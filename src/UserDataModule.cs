@@ -364,24 +364,22 @@ public class UserDataModule : DataModule {
 
             // Convert from default data structure (hard to access)
             Dictionary<string, object> rootData = Json.Deserialize(result.RawResult) as Dictionary<string, object>;
-            List<object> friendsData = new List<object>();
-            friendsData = (List<object>)rootData["data"];
+            List<object> friendsData = (List<object>)rootData["data"];
 
             if (friendsData.Count > 0) {
                 for (int i = 0; i < friendsData.Count; i++) {
 
-                    Dictionary<string, object> friends = (Dictionary<string, object>)friendsData[i];
+                    Dictionary<string, object> friendData = (Dictionary<string, object>)friendsData[i];
                     Dictionary<string, string> friend = new Dictionary<string, string>();
-                    friend["id"] = (string)friends["id"];
-                    friend["name"] = (string)friends["name"];
+                    friend["id"] = (string)friendData["id"];
+                    friend["name"] = (string)friendData["name"];
 
                     FacebookFriends.Add(new UserInfo {
                         FacebookID = friend["id"],
                         Name = friend["name"],
                     });
 
-                    int index = i;
-                    GetFirebaseID(index);
+                    GetFirebaseID(i);
                 }
             }
         }
@@ -744,8 +742,8 @@ public class UserDataModule : DataModule {
 
             foreach (DataSnapshot s in snap.Children) {
                 placementResult = MiniJSON.Json.Deserialize(s.GetRawJsonValue()) as Dictionary<string, object>;
-                var long1 = double.Parse(placementResult["longitude"].ToString());
-                if (long1 > location.longitude - latDiff && long1 < location.longitude + latDiff) {
+                var longitude = double.Parse(placementResult["longitude"].ToString());
+                if (longitude > location.longitude - latDiff && longitude < location.longitude + latDiff) {
                     result.Add(placementResult);
                 }
             }
