@@ -30,7 +30,7 @@ public class Spawner : BaseMechanical
                 counter += 1 * Time.deltaTime;
             else
             {
-                GameObject clonedObject = (GameObject)Instantiate(objectSpawn, transform.position, Quaternion.identity);
+                GameObject clonedObject = Instantiate(objectSpawn, transform.position, Quaternion.identity);
                 clonedObject.SetActive(false);
                 clonedObject.AddComponent<ObjectSpawnDestroyer>();
                 clonedObject.GetComponent<ObjectSpawnDestroyer>().lifeTime = objectSpawnLifeTime;
