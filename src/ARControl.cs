@@ -109,7 +109,7 @@ public class ARControl : MonoBehaviour {
             float currentMagnitude = (tapone.position - taptwo.position).magnitude;
 
             //cari perbedaan jarak antara jarak sebelumnya dan sekarang
-            float tapLimitedTime = prevMagnitude - currentMagnitude;
+            float magnitudeDiff = prevMagnitude - currentMagnitude;
 
             if (!doubleTouch)
             {
@@ -119,7 +119,7 @@ public class ARControl : MonoBehaviour {
 
             if (!CreationManager.IsPointerOverUIObject())
             {
-                objectEdit.localScale -= new Vector3(tapLimitedTime / Screen.width * 10, tapLimitedTime / Screen.width * 10, tapLimitedTime / Screen.width * 10);
+                objectEdit.localScale -= new Vector3(magnitudeDiff / Screen.width * 10, magnitudeDiff / Screen.width * 10, magnitudeDiff / Screen.width * 10);
                 Vector3 tmpGravity = Physics.gravity;
                 tmpGravity.y = -9.81f * objectEdit.localScale.x * 0.1f;
                 Physics.gravity = tmpGravity;

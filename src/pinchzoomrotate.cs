@@ -52,11 +52,11 @@ public class pinchzoomrotate : MonoBehaviour
             float currentMagnitude = (tapone.position - taptwo.position).magnitude;
 
             //cari perbedaan jarak antara jarak sebelumnya dan sekarang
-            float tapLimitedTime = prevMagnitude - currentMagnitude;
+            float magnitudeDiff = prevMagnitude - currentMagnitude;
             singleTouch = false;
 
             // scale object sesuai perbedaan jarak di atas
-            objEdit.localScale -= new Vector3(tapLimitedTime / Screen.width * 10, tapLimitedTime / Screen.width * 10, tapLimitedTime / Screen.width * 10);
+            objEdit.localScale -= new Vector3(magnitudeDiff / Screen.width * 10, magnitudeDiff / Screen.width * 10, magnitudeDiff / Screen.width * 10);
 
             if (objEdit.localScale.x < minsize)
             {
