@@ -62,8 +62,8 @@ namespace Servers
                         if (!items.Any(i => Distance(lat, lng, i.lat, i.lng) <= Far)) Scatter(lat, lng);
                         return (200, Json(items.Where(i => Distance(lat, lng, i.lat, i.lng) <= Far), true));
                     case "nearby":
-                        double at = Number(form, "lat"), lon = Number(form, "lng"), radius = Number(form, "radius");
-                        return (200, Json(items.Where(i => Distance(at, lon, i.lat, i.lng) <= radius), true));
+                        double latitude = Number(form, "lat"), longitude = Number(form, "lng"), radius = Number(form, "radius");
+                        return (200, Json(items.Where(i => Distance(latitude, longitude, i.lat, i.lng) <= radius), true));
                     case "free":
                         var c = catalogue[pick.Next(catalogue.Count)];
                         return (200, Json(new[] { new Item { name = c.name, probability = c.probability } }, false));
