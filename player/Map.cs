@@ -15,10 +15,10 @@ namespace GamePlayer
         {
             var hosts = "api.example=" + ItemMapServer.Start() + ",serials.example=" + SerialServer.Start();
             // unless the setting names them itself
-            var now = Environment.GetEnvironmentVariable("UNITY_HOSTS") ?? "";
+            var setting = Environment.GetEnvironmentVariable("UNITY_HOSTS") ?? "";
             foreach (var pair in hosts.Split(','))
-                if (!("," + now).Contains("," + pair.Split('=')[0] + "=")) now = now == "" ? pair : now + "," + pair;
-            Environment.SetEnvironmentVariable("UNITY_HOSTS", now);
+                if (!("," + setting).Contains("," + pair.Split('=')[0] + "=")) setting = setting == "" ? pair : setting + "," + pair;
+            Environment.SetEnvironmentVariable("UNITY_HOSTS", setting);
         }
 
         // location LAT LNG: the GPS reports this location (the first one is the map's origin).
